@@ -1,0 +1,10 @@
+namespace Pridanor.Agent.Core.Exceptions
+{
+    public class ConfigurationReadException : ExceptionBase
+    {
+        public ConfigurationReadException(string message)
+            : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Pridanor.Agent.Core.Exceptions
+{
+    public class ReceiverNotConnectedException : ExceptionBase
+    {
+        public ReceiverNotConnectedException(string message)
+            : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Pridanor.Common.Data
+{
+  public enum MinRangeOperator
+  {
+    GreaterThan,
+    GreaterThanOrEqual,
+  }
+}

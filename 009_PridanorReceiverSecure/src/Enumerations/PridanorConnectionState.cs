@@ -1,0 +1,133 @@
+using System;
+
+namespace Pridanor.Receiver.Secure.Enumerations
+{
+    /// <summary>
+    /// Connection progress values; 5 and 77 to 85 are unused, and 255 marks completion.
+    /// </summary>
+    [Obsolete(CompilerMessages.ObsoleteEnum)]
+    public enum PridanorConnectionState : byte
+    {
+        /// <summary>
+        /// Zero means inactive.
+        /// </summary>
+        NotActive = 0,
+        ScanStart = 1,
+        ConnectStart = 2,
+        ReconnectStart = 3,
+        ConnectionRetryStart = 4,
+        /// <summary>
+        /// Value 5 is not assigned.
+        /// </summary>
+        ReEncryptLinkStart = 6,
+        ReEncryptLinkSuccess = 7,
+        ReEncryptLinkFailed = 8,
+        ServiceDiscoveryStart = 9,
+        AuthSubscribeStart = 10,
+        AuthSubscribeSuccess = 11,
+        AuthSendChallengeTxId = 12,
+        AuthSendChallengeTxIdWriteAck = 13,
+        AuthSendChallengeAppKey = 14,
+        AuthSendChallengeAppKeyWriteAck = 15,
+        AuthSendChallengeRetryTxId = 16,
+        AuthSendChallengeRetryTxIdWriteAck = 17,
+        AuthCheckHash = 18,
+        AuthSendHashUsingAppKey = 19,
+        AuthSendHashUsingAppKeyBackup = 20,
+        AuthSendHashUsingTxId = 21,
+        AuthSendHashWriteAck = 22,
+        AuthHashCheckFailed = 23,
+        AuthSuccess = 24,
+        AuthRejected = 25,
+        PairStart = 26,
+        PairSecurityParamsRequest = 27,
+        PairSecurityParamsRequestFailed = 28,
+        PairEncryptedLinkSuccess = 29,
+        PairEncryptedLinkFailed = 30,
+        PairBondSuccess = 31,
+        PairSuccess = 32,
+        PairBondFailed = 33,
+        SyncTimeStart = 34,
+        CgmSubscribeStart = 35,
+        CgmSubscribeSuccess = 36,
+        TxVersionStart = 37,
+        TxVersionWriteAck = 38,
+        TxVersionSuccess = 39,
+        TxVersionFailed = 40,
+        TxVersionCrc = 41,
+        AuthKeyExchangeStart = 42,
+        AuthKeyExchangeStartExpired = 43,
+        AuthKeyExchangeStartWriteAck = 44,
+        AuthKeyExchangeSuccess = 45,
+        AuthKeyExchangeFail = 46,
+        CgmSessionSigStart = 47,
+        CgmSessionSigWriteAck = 48,
+        CgmSessionSigSuccess = 49,
+        CgmSessionSigFailed = 50,
+        CgmSessionSigCrc = 51,
+        CgmStartSensorStart = 52,
+        CgmStartSensorWriteAck = 53,
+        CgmStartSensorSuccess = 54,
+        CgmStartSensorFailed = 55,
+        CgmStartSensorCrc = 56,
+        CgmStopSensorStart = 57,
+        CgmStopSensorWriteAck = 58,
+        CgmStopSensorSuccess = 59,
+        CgmStopSensorFailed = 60,
+        CgmStopSensorCrc = 61,
+        CgmCalibrateStart = 62,
+        CgmCalibrateWriteAck = 63,
+        CgmCalibrateSuccess = 64,
+        CgmCalibrateFailed = 65,
+        CgmCalibrateCrc = 66,
+        CgmEgvStart = 67,
+        CgmEgvWriteAck = 68,
+        CgmEgvSuccess = 69,
+        CgmEgvFailed = 70,
+        CgmEgvCrc = 71,
+        CgmCalBoundsStart = 72,
+        CgmCalBoundsWriteAck = 73,
+        CgmCalBoundsSuccess = 74,
+        CgmCalBoundsFailed = 75,
+        CgmCalBoundsCrc = 76,
+        /// <summary>
+        /// Values 77 to 85 are not assigned.
+        /// </summary>
+        ExchSubscribeStart = 86,
+        ExchSubscribeSuccess = 87,
+        TxVersionExtendedStart = 88,
+        TxVersionExtendedWriteAck = 89,
+        TxVersionExtendedSuccess = 90,
+        TxVersionExtendedFailed = 91,
+        TxVersionExtendedCrc = 92,
+        CgmDataStreamStart = 93,
+        CgmDataStreamStartWriteAck = 94,
+        ExchDataStreamStartReceiving = 95,
+        CgmDataStreamSuccess = 96,
+        CgmDataStreamFailed = 97,
+        CgmUnsubscribeStart = 98,
+        CgmUnsubscribeSuccess = 99,
+        ExchUnsubscribeStart = 100,
+        ExchUnsubscribeSuccess = 101,
+        DisconnectRequest = 102,
+        CgmSetOpIntervalRequest = 103,
+        CgmSetOpIntervalWriteAck = 104,
+        AuthSendWriteAckUnknown = 105,
+        AuthDataSubscribeStart = 106,
+        AuthDataSubscribeSuccess = 107,
+        PakeStart = 108,
+        PakeReqAck = 109,
+        PakeSuccess = 110,
+        PakeFailed = 111,
+        PkiStart = 112,
+        PkiReqAck = 113,
+        PkiSuccess = 114,
+        PkiFailed = 115,
+        DataStreamControlStart = 116,
+        DataStreamControlSuccess = 117,
+        /// <summary>
+        /// Marks completion, set apart at 255.
+        /// </summary>
+        Complete = 255
+    }
+}

@@ -1,0 +1,8 @@
+namespace Pridanor.Receiver.Secure
+{
+    using System;
+
+    public partial class SecureReceiverApi : IDisposable, ISecureReceiverApi
+    {
+    }
+}

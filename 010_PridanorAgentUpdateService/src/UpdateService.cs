@@ -1,0 +1,105 @@
+using System;
+using System.ServiceProcess;
+using System.Threading;
+using Pridanor.Agent.Core;
+using Pridanor.Agent.Core.Win;
+
+namespace Pridanor.Agent.UpdateService
+{
+    /// <summary>
+    /// Windows service wrapper that runs the updater host on its own threads so the service control
+    /// manager callbacks return quickly.
+    /// </summary>
+    public class UpdateService : ServiceBase
+    {
+        private UploaderUpdateServiceHost updaterService;
+        private ILogger logger;
+
+        public UpdateService()
+        {
+            // Automatic event logging is off; lifecycle messages go through the EventLogger
+            // instead.
+            AutoLog = false;
+            ServiceName = "Pridanor Updater Service";
+            EventLogger.SetSource(ServiceName);
+            logger = new EventLogger();
+        }
+
+        internal ILogger Logger()
+        {
+            return logger;
+        }
+
+        protected override void OnStart(string[] args)
+        {
+            if (logger != null)
+            {
+                logger.WriteInfo(ServiceName + " OnStart Called");
+            }
+
+            // Foreground thread, so the process stays alive until the host start finishes even if
+            // the start callback has already returned.
+            Thread appStartupThread = new Thread(this.StartUpdaterService)
+            {
+                Name = "Worker Thread for " + ServiceName,
+                IsBackground = false
+            };
+            appStartupThread.Start();
+            if (logger != null)
+            {
+                // Logged as soon as the thread is launched, so it does not mean the host has
+                // started.
+                logger.WriteInfo(ServiceName + " startup complete");
+            }
+        }
+
+        protected override void OnStop()
+        {
+            if (logger != null)
+            {
+                logger.WriteInfo(ServiceName + " OnStop Called");
+            }
+
+            // Stopping runs on a foreground thread and OnStop does not wait for it to finish.
+            Thread appShutdownThread = new Thread(this.StopUpdaterService)
+            {
+                Name = "Worker Thread for stopping " + ServiceName,
+                IsBackground = false
+            };
+            appShutdownThread.Start();
+        }
+
+        public void StartUpdaterService()
+        {
+            // The host is created on the worker thread, so updaterService stays null until this
+            // runs and a stop that comes earlier does nothing.
+            this.updaterService = new UploaderUpdateServiceHost(new UpdateServiceWin(this.logger), this.logger);
+            try
+            {
+                this.updaterService.Start();
+            }
+            catch (Exception ex)
+            {
+                // Failures go only to the console, which has no window when running as a service.
+                Console.WriteLine("Failed to start updater service: " + ex.Message);
+            }
+        }
+
+        public void StopUpdaterService()
+        {
+            try
+            {
+                if (this.updaterService != null)
+                {
+                    this.updaterService.Stop();
+                    // Cleared so a second stop call does nothing.
+                    this.updaterService = null;
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Failed to stop updater service: " + ex.Message);
+            }
+        }
+    }
+}

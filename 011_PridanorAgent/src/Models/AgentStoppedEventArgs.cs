@@ -1,0 +1,11 @@
+using System;
+
+namespace Pridanor.Agent.Models
+{
+    public class AgentStoppedEventArgs : EventArgs
+    {
+        public AgentStoppedEventArgs()
+        {            
+        }
+    }
+}
