@@ -1,5 +1,4 @@
 using System;
-using Pridanor.LongRunningOperations;
 
 namespace Pridanor.Common
 {

@@ -66,5 +66,13 @@ namespace Pridanor.Common
                 throw new NotImplementedException();
             }
         }
+
+        /// <summary>
+        /// Real time has no delta to increment.
+        /// </summary>
+        void ITimeProvider.IncrementDelta(TimeSpan increment)
+        {
+            throw new NotImplementedException();
+        }
     }
 }

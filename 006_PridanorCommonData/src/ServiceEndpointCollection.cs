@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml.Linq;
-using Pridanor.Common.Extensions;
 
 namespace Pridanor.Common.Data
 {

@@ -1,5 +1,4 @@
 using System;
-using Pridanor.Common.Extensions;
 
 namespace Pridanor.Common.Data
 {

@@ -1,0 +1,13 @@
+namespace Pridanor.Common.Data
+{
+    /// <summary>
+    /// Names shared by the programs that post telemetry.
+    /// </summary>
+    public static class CommonConstants
+    {
+        /// <summary>
+        /// Key of the event name in a telemetry message (see DataPostHelper's parameters).
+        /// </summary>
+        public const string PostMessageName = "event";
+    }
+}
