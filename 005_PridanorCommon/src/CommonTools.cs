@@ -7,7 +7,7 @@ namespace Pridanor.Common
         /// <summary>
         /// Gives a Guid in its registry form, e.g. {xxxxxxxx-xxxx-xxxx-xxxx-xxxxxxxxxxxx}.
         /// </summary>
-        public static string ConvertToString(Guid id)
+        public static string ConvertToString(this Guid id)
         {
             return id.ToString("B").ToUpperInvariant();
         }

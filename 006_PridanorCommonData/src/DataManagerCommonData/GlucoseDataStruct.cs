@@ -1,7 +1,7 @@
 using System;
 using System.Xml.Serialization;
 
-namespace Pridanor.Common.Data.DataManagerCommonData
+namespace Pridanor.Common.Data
 {
   ////////////////////////////////////////////////////////////////////////////////
 

@@ -1,4 +1,4 @@
-namespace Pridanor.Common.Data
+namespace Pridanor.Common
 {
     /// <summary>
     /// Names shared by the programs that post telemetry.
@@ -6,7 +6,7 @@ namespace Pridanor.Common.Data
     public static class CommonConstants
     {
         /// <summary>
-        /// Key of the event name in a telemetry message (see DataPostHelper's parameters).
+        /// Key of the event name in a telemetry message (see the agent's DataPostHelper parameters).
         /// </summary>
         public const string PostMessageName = "event";
     }

@@ -1,0 +1,9 @@
+namespace Pridanor.Common
+{
+    public partial class XCollection<T>
+    {
+        public XCollection(string tag) : base(tag)
+        {
+        }
+    }
+}
