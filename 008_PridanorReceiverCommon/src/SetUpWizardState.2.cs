@@ -37,6 +37,7 @@ namespace Pridanor.Receiver.Common
 		SensorCodeNoCode,
 		TransmitterIDFind,
 		TransmitterIDConfirm,
-		PairingInfoConfirm
+		PairingInfoConfirm,
+		EmulationSetup
 	}
 }

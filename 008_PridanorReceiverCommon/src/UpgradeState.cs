@@ -1,5 +1,3 @@
-using Pridanor.Lang;
-using Pridanor.Logging;
 using System.Runtime.CompilerServices;
 
 namespace Pridanor.Receiver.Common

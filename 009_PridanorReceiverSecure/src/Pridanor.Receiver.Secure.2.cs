@@ -7,7 +7,6 @@ using System.Xml;
 using Pridanor.Receiver.Secure;
 using Pridanor.Receiver.Secure.Enumerations;
 using Pridanor.Receiver.Secure.PInvoke;
-using Pridanor.Receiver.Secure.Resources;
 using Pridanor.Receiver.Secure.Schema;
 
 namespace Pridanor.Receiver.Secure
@@ -22,7 +21,7 @@ namespace Pridanor.Receiver.Secure
                 worker.ReportProgress(0);
             }
 
-            var result = SendCommand(ReceiverCommand.ReceiverRecordDump, worker, Timeout, receiverTimeSince, (byte) recordType);
+            var result = SendCommand(ReceiverCommand.DownloadDatabasePartitionSinceDateTime, worker, Timeout, receiverTimeSince, (byte) recordType);
             
             worker?.ReportProgress(100);
             return result;
@@ -232,7 +231,7 @@ namespace Pridanor.Receiver.Secure
                 throw new PridanorException(PridanorExceptionStrings.UnknownPartition);
             }
 
-            var retval = SendCommand(ReceiverCommand.ReadFlashWordUnprotected, Timeout, (uint)(partitionOffset + 4096*segment) /* Must be uint or command will break */);
+            var retval = SendCommand(ReceiverCommand.ReadDatabaseSegment, Timeout, (uint)(partitionOffset + 4096*segment) /* Must be uint or command will break */);
             ReceiverApiHelpers.VerifyPayloadLength(retval.Length, 4096);
             return retval;
         }
@@ -340,19 +339,6 @@ namespace Pridanor.Receiver.Secure
             return SendCommand(command, Timeout, data);
         }
 
-        protected virtual void Dispose(bool disposing)
-        {
-            if (!disposedValue)
-            {
-                if (disposing)
-                {
-                    ReleasePortAndCleanup();
-                }
-
-                disposedValue = true;
-            }
-        }
-
         private void ReleasePortAndCleanup()
         {
             DisconnectNoThrow();
@@ -362,12 +348,6 @@ namespace Pridanor.Receiver.Secure
                 _port.Dispose();
                 _port = null;
             }
-        }
-
-        public void Dispose()
-        {
-            Dispose(true);
-            GC.SuppressFinalize(this);
         }
     }
 }

@@ -10,6 +10,9 @@ namespace Pridanor.Receiver.Secure
         internal static readonly Version MinimumCompatibleFirmwareVersion = new Version("2.4.3.4");
         internal const string LibraryPath = "Pridanor.Receiver.Secure.Core.dll";
         internal const ulong Success = 0;
+        internal const uint ErrorSuccess = 0;
+        internal const string RepeatSoundBuffer = "RepeatSoundBuffer";
+        internal const string LoopCycleDuration = "LoopCycleDuration";
         internal static IntPtr InvalidHandleValue = new IntPtr(-1);
 
         /// <summary>

@@ -103,6 +103,7 @@ namespace Pridanor.Receiver.Secure
         /// <param name="innerException">The exception that is the cause of the current exception. If the innerException parameter is not a null reference, the current exception is raised in a catch block that handles the inner exception.</param>
         public ReceiverCommunicationException(string message, Exception innerException) : base(message, innerException) { Code = ReceiverErrorCode.Null; }
         internal static ReceiverErrorCode ConvertErrorCodeFromUInt32(uint code) { return Enum.IsDefined(typeof(ReceiverErrorCode), (int)code) ? (ReceiverErrorCode)code : ReceiverErrorCode.Null; }
+        internal ReceiverCommunicationException(uint code, string message) : base(message) { Code = ConvertErrorCodeFromUInt32(code); }
         internal ReceiverCommunicationException(uint code, string message, Exception innerException) : base(message, innerException) { Code = ConvertErrorCodeFromUInt32(code); }
     }
 }

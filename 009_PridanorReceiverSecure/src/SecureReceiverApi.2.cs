@@ -35,7 +35,7 @@ namespace Pridanor.Receiver.Secure
         public static bool FirmwareCompatibilityCheckDisabled {
             get
             {
-                return es;
+                return _disableFirmwareCompatibilityCheck;
             }
         }
         public string PortName
@@ -81,8 +81,8 @@ namespace Pridanor.Receiver.Secure
 
         public TimeSpan Timeout
         {
-            get { return et; }
-            set { et = value; }
+            get { return _instanceTimeout; }
+            set { _instanceTimeout = value; }
         }
 
         #endregion // Timeout

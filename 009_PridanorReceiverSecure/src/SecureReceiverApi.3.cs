@@ -243,7 +243,7 @@ namespace Pridanor.Receiver.Secure
             string wellKnownRecordName = MetadataTools.ReceiverRecordTypeToWellKnownRecordName(receiverRecordType);
             RecordDefinition metaData = ReceiverSchema[wellKnownRecordName.ToLower()];
 
-            byte[] rawData = SendCommand(ReceiverCommand.ReadRecord, Timeout, (byte)receiverRecordType, (uint)index);
+            byte[] rawData = SendCommand(ReceiverCommand.ReadDatabaseRecord, Timeout, (byte)receiverRecordType, (uint)index);
 
             return DynamicRecord.Create(metaData, rawData, 0);
         }
@@ -278,7 +278,7 @@ namespace Pridanor.Receiver.Secure
         public IDynamicRecord ReadDatabaseHeader()
         {
             VerifyAuthenticatedMode();
-            byte[] rawData = SendCommand(ReceiverCommand.ReadDatabasePartitionInfo, Timeout);
+            byte[] rawData = SendCommand(ReceiverCommand.ReadDatabaseHeader, Timeout);
             return ReceiverSchema.CreateRecordFromPayload(WellKnownRecordNames.DatabaseHeader, rawData);
         }
 
@@ -331,7 +331,7 @@ namespace Pridanor.Receiver.Secure
         /// <param name="alertTime">The time.</param>
         public void SetReAlertTime(TimeSpan alertTime)
         {
-            byte[] data = SendCommand(ReceiverCommand.WriteAlertRepeatDelay, Timeout, (byte)alertTime.TotalSeconds);
+            byte[] data = SendCommand(ReceiverCommand.SetReAlertTime, Timeout, (byte)alertTime.TotalSeconds);
             ReceiverApiHelpers.VerifyPayloadLength(0, data.Length);
         }
 
@@ -341,7 +341,7 @@ namespace Pridanor.Receiver.Secure
         /// <returns>System.Byte[].</returns>
         public byte[] GetAlertStatus()
         {
-            return SendCommand(ReceiverCommand.ReadAlerts, Timeout);
+            return SendCommand(ReceiverCommand.GetAlertStatus, Timeout);
         }
 
         /// <summary>
@@ -361,7 +361,7 @@ namespace Pridanor.Receiver.Secure
         /// <param name="state">the new sleep mode state</param>
         public void SetSleepModeState(bool state)
         {
-            byte[] data = SendCommand(ReceiverCommand.SleepMode, Timeout, (byte)(state ? 1 : 0));
+            byte[] data = SendCommand(ReceiverCommand.SetSleepModeState, Timeout, (byte)(state ? 1 : 0));
             ReceiverApiHelpers.VerifyPayloadLength(0, data.Length);
         }
 
@@ -384,7 +384,7 @@ namespace Pridanor.Receiver.Secure
 
                 VerifyCorrectEnumerationName(area, EnumNames.FlashAreaId);
 
-                byte[] responsePayload = SendCommand(ReceiverCommand.WriteFlashDirectly,
+                byte[] responsePayload = SendCommand(ReceiverCommand.WriteToFlashDirectly,
                                                     Timeout,
                                                     area.ToByte(),
                                                     (uint)offset,
@@ -429,7 +429,7 @@ namespace Pridanor.Receiver.Secure
         /// <returns>IDynamicRecord.</returns>
         public IDynamicRecord GetRecordRange(ReceiverRecordType recordType)
         {
-            byte[] rawData = SendCommand(ReceiverCommand.ReadRecordRange, Timeout, (byte)recordType);
+            byte[] rawData = SendCommand(ReceiverCommand.ReadDatabaseRecordRange, Timeout, (byte)recordType);
             VerifyRecordPayloadLength(WellKnownRecordNames.RecordRange, rawData);
 
             return ReceiverSchema.CreateRecordFromPayload(WellKnownRecordNames.RecordRange, rawData);

@@ -3,12 +3,9 @@ using System.IO;
 using System.Linq;
 using System.Collections.Generic;
 
-using Pridanor.Core;
 
 using Pridanor.Receiver.Secure.Schema;
 using Pridanor.Receiver.Secure.Enumerations;
-using Pridanor.Receiver.Secure.Internal.Commands.Standard;
-using Pridanor.Receiver.Secure.Internal.Commands;
 using System.Drawing.Imaging;
 
 namespace Pridanor.Receiver.Secure
@@ -234,7 +231,7 @@ namespace Pridanor.Receiver.Secure
         public bool ReadBlindedMode()
         {
 
-            byte[] payload = SendCommand(ReceiverCommand.ReadBlindMode, Timeout);
+            byte[] payload = SendCommand(ReceiverCommand.ReadBlindedMode, Timeout);
             ReceiverApiHelpers.VerifyPayloadLength(1, payload.Length);
 
             return (1 == payload[0]);
@@ -301,7 +298,7 @@ namespace Pridanor.Receiver.Secure
         public void WriteBlindedMode(bool mode)
         {
             byte[] payload = SendCommand(
-                ReceiverCommand.WriteBlindMode,
+                ReceiverCommand.WriteBlindedMode,
                 Timeout,
                 mode ? (byte)1 : (byte)0);
 
@@ -572,6 +569,7 @@ namespace Pridanor.Receiver.Secure
             DatabaseDecrypter = decrypter;
 
             _baudRate = baudRate;
+            Timeout = timeout;
 
             //Connect Normally.
             DoConnect(serialPortName, timeout, _baudRate, null, true);

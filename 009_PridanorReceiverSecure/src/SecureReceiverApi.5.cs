@@ -5,13 +5,9 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading;
 using System.Xml;
-using Pridanor.Common.Common;
-using Pridanor.Common.Drawing.Imaging;
 using Pridanor.Receiver.Secure.Enumerations;
-using Pridanor.Receiver.Secure.Interfaces;
 using Pridanor.Receiver.Secure.PInvoke;
 using Pridanor.Receiver.Secure.Schema;
-using Pridanor.Receiver.Secure.Utility;
 
 namespace Pridanor.Receiver.Secure
 {

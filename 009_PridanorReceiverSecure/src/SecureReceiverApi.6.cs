@@ -163,7 +163,7 @@ namespace Pridanor.Receiver.Secure
             }
 
             SendCommand(
-                ReceiverCommand.GenerateDeviceAssertAndWaitForReset,
+                ReceiverCommand.GenerateDeviceAssert,
                 Timeout,
                 ReceiverApiHelpers.BoolToByte(assert),
                 faultCode.ToByte(),

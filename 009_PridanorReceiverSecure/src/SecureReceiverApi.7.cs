@@ -11,13 +11,13 @@ namespace Pridanor.Receiver.Secure
     /// </summary>
     public partial class SecureReceiverApi : IDisposable, ISecureReceiverApi
     {
-        private void DoDisplayLcdTestPattern(IDynamicEnumeration color, bool areaBlockedOut, ushort x, ushort y, ushort blockedOutAreaWidth, ushort blockedOutAreaHeight)
+        private void DoDisplayLcdTestPattern(IDynamicEnumeration color, bool isSolidBlock, ushort coordinateX, ushort coordinateY, ushort blockedOutAreaWidth, ushort blockedOutAreaHeight)
         {
             var write = CreateEmptyRecord(WellKnownRecordNames.DisplayTest);
             write[WellKnownRecordNames.Color] = color;
-            write[WellKnownRecordNames.AreaBlockedOut] = areaBlockedOut;
-            write[WellKnownRecordNames.X] = x;
-            write[WellKnownRecordNames.Y] = y;
+            write[WellKnownRecordNames.AreaBlockedOut] = isSolidBlock;
+            write[WellKnownRecordNames.X] = coordinateX;
+            write[WellKnownRecordNames.Y] = coordinateY;
             write[WellKnownRecordNames.BlockedOutAreaWidth] = blockedOutAreaWidth;
             write[WellKnownRecordNames.BlockedOutAreaHeight] = blockedOutAreaHeight;
             WriteCommandRecord(ReceiverCommand.DisplayLcdTestPattern, write);
@@ -125,7 +125,7 @@ namespace Pridanor.Receiver.Secure
                     throw new ArgumentException(String.Format(CultureInfo.CurrentCulture, Resources.DecodedStringLengthIsUnexpected, bytes.Length), nameof(pairingCode));
                 }
 
-                ReceiverApiHelpers.VerifyPayloadLength(SendCommand(ReceiverCommand.WritePairingCode, Timeout, bytes).Length, 0);
+                ReceiverApiHelpers.VerifyPayloadLength(SendCommand(ReceiverCommand.WriteParingCode, Timeout, bytes).Length, 0);
             }
             catch (ArgumentException ex)
             {
@@ -162,7 +162,7 @@ namespace Pridanor.Receiver.Secure
         public void WriteChargerState(IDynamicEnumeration state)
         {
             VerifyCorrectEnumerationName(state, EnumNames.UsbChargingState);
-            SendCommand(ReceiverCommand.WriteChargerState, Timeout, state.ToByte());
+            SendCommand(ReceiverCommand.WriteChargerCurrentSetting, Timeout, state.ToByte());
         }
 
         /// <summary>
@@ -255,7 +255,7 @@ namespace Pridanor.Receiver.Secure
                 throw new ArgumentException($"{nameof(testType)} must specify a {EnumNames.VibratorTestType} enumeration.");
             }
 
-            var result = SendCommand(ReceiverCommand.VibratorTest, Timeout, testType.ToByte());
+            var result = SendCommand(ReceiverCommand.TestVibrator, Timeout, testType.ToByte());
             ReceiverApiHelpers.VerifyPayloadLength(0, result.Length);
         }
 
@@ -317,7 +317,7 @@ namespace Pridanor.Receiver.Secure
         {
             VerifyCorrectEnumerationName(source, EnumNames.ButtonStatusSource);
             var write = WellKnownRecordNames.ButtonState;
-            var payload = SendCommand(ReceiverCommand.ButtonState, Timeout, source.ToByte());
+            var payload = SendCommand(ReceiverCommand.GetButtonStatus, Timeout, source.ToByte());
             ReceiverApiHelpers.DebugWriteByteArray(payload);
             ReceiverApiHelpers.VerifyPayloadLength(GetWellKnownRecordSize(WellKnownRecordNames.ButtonState), payload.Length);
             return DynamicRecord.Create(ReceiverSchema[write], payload, 0);
@@ -349,7 +349,7 @@ namespace Pridanor.Receiver.Secure
             VerifyCorrectEnumerationName(alert, EnumNames.AlertType);
             VerifyCorrectEnumerationName(state, EnumNames.CommandState);
 
-            var result = SendCommand(ReceiverCommand.GenerateAlert, Timeout, alert.ToByte(), state.ToByte());
+            var result = SendCommand(ReceiverCommand.SignalAlert, Timeout, alert.ToByte(), state.ToByte());
             ReceiverApiHelpers.VerifyPayloadLength(0, result.Length);
         }
 
@@ -360,7 +360,7 @@ namespace Pridanor.Receiver.Secure
         public IDynamicRecord ReadScreenState()
         {
             const string recordName = WellKnownRecordNames.ScreenState;
-            var payload = SendCommand(ReceiverCommand.ScreenState, Timeout);
+            var payload = SendCommand(ReceiverCommand.ReadScreenState, Timeout);
             ReceiverApiHelpers.VerifyPayloadLength(GetWellKnownRecordSize(recordName), payload.Length);
             return ReceiverSchema.CreateRecordFromPayload(recordName, payload);
         }
@@ -373,7 +373,7 @@ namespace Pridanor.Receiver.Secure
         /// <returns>The screen state in a bitmap.</returns>
         public Bitmap DownloadScreenBuffer(int rows, int width)
         {
-            var payload = SendCommand(ReceiverCommand.ScreenBuffer, Timeout);
+            var payload = SendCommand(ReceiverCommand.DownloadScreenBuffer, Timeout);
 
             var pixelSize = GetWellKnownRecordSize(WellKnownRecordNames.ScreenBufferPixel);
             var rowHeaderSize = GetWellKnownRecordSize(WellKnownRecordNames.ScreenBufferRowHeader);

@@ -5,8 +5,6 @@ using System.Linq;
 using System.Xml;
 using Pridanor.Receiver.Secure.Enumerations;
 using Pridanor.Receiver.Secure.Schema;
-using Pridanor.Receiver.Secure.Tools;
-using PridanorReceiverTool.Strings;
 
 // ReSharper disable ArrangeThisQualifier - Not using "this." for instance members because 1) it's not necessary, 2) it makes the code easier to read, 3) the Resharper settings don't update it properly(I didn't try to change it).
 
@@ -153,11 +151,11 @@ namespace Pridanor.Receiver.Secure
 
             if (receiverTimeSince == 0)
             {
-                raw = SendCommand(ReceiverCommand.ReadFullDisplayPartition, worker, Timeout);
+                raw = SendCommand(ReceiverCommand.DownloadDatabase, worker, Timeout);
             }
             else
             {
-                raw = SendCommand(ReceiverCommand.ReadPartialDisplayPartition, worker, Timeout, receiverTimeSince);
+                raw = SendCommand(ReceiverCommand.DownloadDatabaseSinceDateTime, worker, Timeout, receiverTimeSince);
             }
 
             return raw;

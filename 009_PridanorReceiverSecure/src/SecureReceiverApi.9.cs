@@ -4,5 +4,6 @@ namespace Pridanor.Receiver.Secure
 
     public partial class SecureReceiverApi : IDisposable, ISecureReceiverApi
     {
+        private const string Tab = "\t";
     }
 }

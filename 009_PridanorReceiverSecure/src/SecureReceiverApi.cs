@@ -5,8 +5,6 @@ using System.IO.Ports;
 using System.Linq;
 using System.Threading;
 using Pridanor.Receiver.Secure.Enumerations;
-using Pridanor.Receiver.Secure.Events;
-using Pridanor.Receiver.Secure.Licensing.Exceptions;
 using Pridanor.Receiver.Secure.PInvoke;
 using Pridanor.Receiver.Secure.Schema;
 using System.Reflection;
@@ -346,7 +344,7 @@ namespace Pridanor.Receiver.Secure
         /// </summary>
         public void VerifyReceiverPki()
         {
-            byte[] response = SendCommand(ReceiverCommand.VerifyReceiverPKI, Timeout);
+            byte[] response = SendCommand(ReceiverCommand.VerifyReceiverPki, Timeout);
             ReceiverApiHelpers.VerifyPayloadLength(0, response.Length);
         }
 
@@ -474,7 +472,7 @@ namespace Pridanor.Receiver.Secure
                 {
                     if (_port != null)
                     {
-                        Close();
+                        DisconnectNoThrow();
                         _port.Dispose();
                         _port = null;
                         _schemaInternal = null;

@@ -104,5 +104,7 @@ namespace Pridanor.Receiver.Secure
         internal static string PartitionInfoPartitionOffset = "Partition Offset"; 
         public static string RecordRangeFirstRecord = "Beginning Record Number";
         public static string RecordRangeLastRecord = "Ending Record Number";
+        internal static string NumberOfRecords = "NumberOfRecords";
+        internal static string RecordLength = "RecordLength";
     }
 }

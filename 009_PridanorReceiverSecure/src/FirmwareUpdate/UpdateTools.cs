@@ -200,7 +200,7 @@ namespace Pridanor.Receiver.Secure.FirmwareUpdate
                 throw new ArgumentException(string.Format("The offset {0} must be a multiple of 4 bytes", offset), "offset");
             }
 
-            byte[] response = connection.SendCommand(ReceiverCommand.ReadFlashData,
+            byte[] response = connection.SendCommand(ReceiverCommand.ReadFlashChunk,
                                                      timeout,
                                                      (byte)flashArea,
                                                      (uint)offset,
@@ -263,7 +263,7 @@ namespace Pridanor.Receiver.Secure.FirmwareUpdate
             byte reserved = 0;
             try
             {
-                byte[] response = connection.SendCommand(ReceiverCommand.WriteFlashData, timeout, area, chunkIndex,
+                byte[] response = connection.SendCommand(ReceiverCommand.WriteFlashChunk, timeout, area, chunkIndex,
                                                         dataLength, reserved, data);
                 ReceiverApiHelpers.VerifyPayloadLength(0, response.Length);
             }

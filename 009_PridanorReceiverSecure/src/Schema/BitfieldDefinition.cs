@@ -162,7 +162,7 @@ namespace Pridanor.Receiver.Secure.Schema
             {
                 // looking for <entry>
                 string typeName;
-                var entry = new BitfieldEntryDefinition(node, entries.Count, bitfield, out typeName);
+                var entry = new BitfieldEntryDefinition(node, bitOffset, bitfield, out typeName);
                 if (entry.BitLength + bitOffset > totalBitLength)
                 {
                     throw new ReceiverCommunicationException(

@@ -59,7 +59,7 @@ namespace Pridanor.Receiver.Secure.Schema
         /// <returns>true if the names are the same</returns>
         public bool IsSameName(string otherName)
         {
-            return String.Compare(Name, otherName, StringComparison.InvariantCulture) == 0;
+            return String.Compare(Name, otherName, StringComparison.InvariantCultureIgnoreCase) == 0;
         }
 
         #endregion private functions

@@ -13,6 +13,8 @@ namespace Pridanor.Receiver.Secure.Schema
 	{
 		private const string SizeAttributeName = "Size";
 
+		private const string TypeAttributeName = "Type";
+
 		private const string TreatAsAttributeName = "TreatAs";
 
 		private static readonly Dictionary<Type, string> _typeAliases;
@@ -163,14 +165,14 @@ namespace Pridanor.Receiver.Secure.Schema
 			{
 				throw new ArgumentNullException(Resources.ErrorFieldDefinitionArgument);
 			}
-			string xmlAttributeAsString = ReceiverApiHelpers.GetXmlAttributeAsString(definition, TypeAttributeName, throwIfMissing: true);
+			string xmlAttributeAsString = ReceiverApiHelpers.GetXmlAttributeAsString(definition, TypeAttributeName, true);
 			string baseTypeName = FieldDefinition.GetBaseTypeName(xmlAttributeAsString);
 			FieldDefinition fieldDefinition;
 			if (EnumerationDefinition.IsFieldNodeAnEnum(definition))
 			{
 				string enumDefinitionName = EnumerationDefinition.GetEnumDefinitionName(definition);
 				EnumerationDefinition enumeration = enumDefinitions[enumDefinitionName.ToLower()];
-				int xmlAttributeAsInteger2 = ReceiverApiHelpers.GetXmlAttributeAsInteger(definition, SizeAttributeName, throwIfMissing: true);
+				int xmlAttributeAsInteger2 = ReceiverApiHelpers.GetXmlAttributeAsInteger(definition, SizeAttributeName, true);
 				fieldDefinition = new FieldDefinition(definition.Name, xmlAttributeAsInteger2, offset, enumeration, index,isPartOfUnion);
 			}
 			else
@@ -182,7 +184,7 @@ namespace Pridanor.Receiver.Secure.Schema
 				}
 				Type receiverType = FieldDefinition.ParseReceiverTypeName(baseTypeName);
 				int byteLength = FieldDefinition.ComputeByteLength(receiverType, dimensions);
-				TreatAs treatAs = FieldDefinition.ParseTreatAsAttribute(ReceiverApiHelpers.GetXmlAttributeAsString(definition, "TreatAs"));
+				TreatAs treatAs = FieldDefinition.ParseTreatAsAttribute(ReceiverApiHelpers.GetXmlAttributeAsString(definition, "TreatAs", false));
 				fieldDefinition = new FieldDefinition(definition.Name, byteLength, offset, receiverType, dimensions, treatAs,index,isPartOfUnion)
 				{
 					IsSigned = ReceiverApiHelpers.IsSignedNumericType(receiverType)

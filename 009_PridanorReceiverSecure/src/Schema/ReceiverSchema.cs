@@ -1,5 +1,3 @@
-using Pridanor.Cryptography;
-using Pridanor.Receiver.Secure.Server;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

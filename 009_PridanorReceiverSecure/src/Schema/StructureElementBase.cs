@@ -270,5 +270,15 @@ namespace Pridanor.Receiver.Secure.Schema
             comment = string.Empty;
             dimensions = System.Array.Empty<int>();
         }
+
+        protected StructureElementBase(string name, int byteLength, int offset, int index, bool isPartOfUnion)
+            : this()
+        {
+            this.name = name;
+            this.byteLength = byteLength;
+            this.offset = offset;
+            this.index = index;
+            unionElement = isPartOfUnion;
+        }
     }
 }

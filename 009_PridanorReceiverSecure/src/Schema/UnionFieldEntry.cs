@@ -102,7 +102,7 @@ namespace Pridanor.Receiver.Secure.Schema
             if( Parent.HasDependentField )
             {
                 int elementIndex;
-                var dependentElement = parentUnion.ParentStructure.FindNamedElement( parentUnion.DependentField, out elementIndex, false ) as EnumerationDefinition;
+                var dependentElement = ((StructureElementBase)parentUnion.ParentStructure).FindNamedElement( parentUnion.DependentField, out elementIndex, false ) as EnumerationDefinition;
                 if( dependentElement == null )
                 {
                     dependentDescription = string.Format( CultureInfo.InvariantCulture, "[{0}]", DependentValue );
