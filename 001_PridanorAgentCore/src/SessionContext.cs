@@ -37,7 +37,7 @@ namespace Pridanor.Agent.Core
 					throw new InvalidOperationException("Cannot reset the auth type.");
 				}
 
-				if (authType == AuthenticationType.V1)
+				if (value == AuthenticationType.V1)
 				{
                     Logger.WriteError($"Attemtping to authenticate using V1 auth.", null);
 					throw new InvalidOperationException("Cannot use V1 authentication.");

@@ -25,10 +25,11 @@ namespace Pridanor.Agent.Core
         private string SettingsFile = $"/Library/Preferences/Pridanor/{SettingsFileName}";
 
 
-        public UploaderUpdateServiceHost(IUploaderUpdateService service, ILogger logger)
+        public UploaderUpdateServiceHost(IUploaderUpdateService service, ILogger logger, string settingsFile = null)
         {
             this.service = service;
             this.logger = logger;
+            SettingsFile = settingsFile ?? SettingsFile;
         }
 
         public int Port { get; private set; }
@@ -90,7 +91,7 @@ namespace Pridanor.Agent.Core
         {
             try
             {
-                return ConfigurationHelper.GetConfigValue(SettingsFile, "Port");
+                return ConfigurationHelper.GetConfigValue(SettingsFile, DefaultPortKeyName);
             }
             catch (Exception ex)
             {
@@ -106,6 +107,7 @@ namespace Pridanor.Agent.Core
 
         private void CreatePortSettingsConfigFile()
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(SettingsFile));
             File.Copy(
                 Path.Combine(Path.GetDirectoryName(
                     System.Reflection.Assembly.GetEntryAssembly().Location), 

@@ -12,6 +12,24 @@ namespace Pridanor.Agent.Core.Win {
         private DateTime currentDate;
         private string downloadUrl;
 
+        private const string LOG_NAMETEMPLATE = "MsiInstall";
+        private const string MsiExe = "msiexec.exe";
+        private const string MsiExeLog = "/qn /i ";
+        private const string MsiLogOption = "/l*v ";
+        private const string RunMsiMessage = "Running msiexec {0}";
+        private const string ErrorInstallingMessage = "Error installing the msi";
+        private const string ErrorVerifyingMsi = "Error verifying the msi ";
+        private const string IncorrectInstallerPathMessage = InstallHelper.INSTALL_COULD_NOT_LOCATE_INSTALLER_FORMAT;
+        private const string ErrorNoCertificate = "No certificate found in ";
+        private const string ErrorEvaluatingCert = "Error evaluating the certificate of ";
+
+        public MsiHelper(string installerPath, string downloadUrl) : this(installerPath, downloadUrl, DateTime.Now, null) { }
+
+        public MsiHelper(string installerPath, string downloadUrl, DateTime currentDate, string installerArgs) : base(installerPath, installerArgs) {
+            this.downloadUrl = downloadUrl;
+            this.currentDate = currentDate;
+        }
+
         public void StartInstall() {
             try {
                 if (VerifyMsi()) {

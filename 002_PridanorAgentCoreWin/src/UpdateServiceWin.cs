@@ -6,15 +6,17 @@ namespace Pridanor.Agent.Core.Win
     using System.IO;
     using System.Text;
     using System.Threading.Tasks;
+    using System.ServiceModel;
     using Pridanor.Agent.Core.Utils;
-    using Pridanor.Protobuf.Updater;
-    using Grpc.Core;
     using Pridanor.Agent.Core.Models;
 
     /// <summary>
     /// Service for installing updates on Windows.
     /// </summary>
-    public class UpdateServiceWin : UpdateService.UpdateServiceBase
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single,
+     ConcurrencyMode = ConcurrencyMode.Multiple,
+     IncludeExceptionDetailInFaults = true)]
+    public class UpdateServiceWin : IUploaderUpdateService
     {
         /// <summary>
         /// The name of the updater executable in the install folder.
@@ -35,17 +37,24 @@ namespace Pridanor.Agent.Core.Win
         /// <summary>
         /// Performs the update on an external installer application.
         /// </summary>
-        /// <param name="updateRequest">
-        /// Request information for the update,
-        /// including the path to the update files and URL to download updates from.
-        /// </param>
-        /// <param name="context">gRPC Context.</param>
-        /// <returns>Task resolving to an update response. See <see cref="UpdateResponse"/></returns>
-        public override async Task<UpdateResponse> PerformUpdateOnInstaller(UpdateRequest updateRequest, ServerCallContext context)
+        /// <param name="path">The path to the downloaded installer.</param>
+        /// <param name="args">Installer arguments.</param>
+        /// <param name="downloadDomain">URL the installer was downloaded from.</param>
+        /// <param name="downloadTime">When the installer was downloaded.</param>
+        /// <param name="token">Not used on Windows.</param>
+        /// <param name="selfUpdate">Whether the installer updates the agent and this service.</param>
+        /// <returns>The install result. See <see cref="InstallEventArgsBase"/></returns>
+        public InstallEventArgsBase PerformUpdateOnInstaller(string path, string args, string downloadDomain, DateTime downloadTime, string token, bool selfUpdate)
         {
-            this.SendInstallData(updateRequest.Path, updateRequest.DownloadUrl);
+            this.SendInstallData(path, downloadDomain);
 
-            return await this.ExecuteSafeUpdate(updateRequest.Path, updateRequest.DownloadUrl);
+            // A self update replaces this service too, so the updater runs it from its own copy.
+            if (selfUpdate)
+            {
+                return this.ExecuteSafeUpdate(path, downloadDomain);
+            }
+
+            return InstallerRunner.GetInstallerRunner(path, args, downloadDomain, downloadTime).RunInstallAsync().Result;
         }
 
         // Helper method that calls data post helper
@@ -62,7 +71,7 @@ namespace Pridanor.Agent.Core.Win
             }
         }
 
-        private Task<UpdateResponse> ExecuteSafeUpdate(string path, string downloadUrl)
+        private InstallEventArgsBase ExecuteSafeUpdate(string path, string downloadUrl)
         {
             string localInstallerPath = FileHelper.BuildLocalFilePath(UpdateServiceWin.UPDATOR_BIN_FILE_NAME);
 
@@ -71,7 +80,7 @@ namespace Pridanor.Agent.Core.Win
 
             try
             {
-                arguments = QuoteArgument("/path:" + path) + " " + QuoteArgument("/url:" + downloadUrl);
+                arguments = "/file " + QuoteArgument(path) + " /url " + QuoteArgument(downloadUrl);
                 this.logger.WriteInfo($"Running process: {localInstallerPath} with: { arguments}");
 
                 ProcessStartInfo processInfo = new ProcessStartInfo
@@ -83,10 +92,9 @@ namespace Pridanor.Agent.Core.Win
                 // This can throw an exception if file fails to launch or is missing
                 Process.Start(processInfo);
 
-                return Task.FromResult(new UpdateResponse(
-                    new CompletedEvent(
-                        (int)InstallSuccessCode.InstallProcessStarted,
-                        "Install Process successfully started.")));
+                return new InstallCompletedEventArgs(
+                        (int)InstallErrorCode.Success,
+                        "Install Process successfully started.");
             }
             catch (Exception e)
             {
@@ -94,10 +102,9 @@ namespace Pridanor.Agent.Core.Win
                     $"Process: {localInstallerPath} could not be started with command: { path }",
                     e);
 
-                return Task.FromResult(new UpdateResponse(
-                    new FailedEvent(
-                        (int)PreInstallFailureCode.NotAbleToStartInstallProcessOrBadInstallFile,
-                        $"Process: {localInstallerPath} could not be started with command: {path}")));
+                return new InstallFailedEventArgs(
+                        (int)InstallErrorCode.CouldNotExecuteInstaller,
+                        $"Process: {localInstallerPath} could not be started with command: {path}");
             }
         }
 

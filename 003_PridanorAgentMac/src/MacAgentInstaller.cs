@@ -83,7 +83,7 @@ namespace Pridanor.Agent.Mac
                 try
                 {
                     // Code 1 from the service means success; any exception counts as failure.
-                    InstallEventArgsBase message = UpdateServiceClient.SafeUpdaterServiceCall(packagePath, config: "", args: downloadDomain, downloadTime: downloadTime, status: "do_it", isSelfUpdate: selfUpdate);
+                    InstallEventArgsBase message = UpdateServiceClient.SafeUpdaterServiceCall(packagePath, "", downloadDomain, downloadTime, "do_it", selfUpdate);
                     isInstalled = message.Code == 1;
                  }catch(Exception ex)
                 {

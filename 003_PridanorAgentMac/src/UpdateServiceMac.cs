@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Pridanor.Agent.Core;
 using System.ServiceModel;
 using Pridanor.Agent.Core.Models;
-using Pridanor.Common.Utils;
 using AppKit;
 using Pridanor.Common;
 using Pridanor.Agent.Core.Utils;

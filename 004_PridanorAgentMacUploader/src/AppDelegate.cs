@@ -95,11 +95,11 @@ namespace Pridanor.Agent.Mac.Uploader
                 var alert = new NSAlert()
                 {
                     AlertStyle = NSAlertStyle.Warning,
-                    InformativeText = agent.LocalizedValueForKey(ResourceKeyTypes.AppAlreadyRunning.ToString(), appName),
+                    InformativeText = agent.LocalizedValueForKey(ResourceKeyTypes.Already_Running.ToString(), appName),
                     MessageText = appName
                 };
 
-                alert.AddButton(agent.LocalizedValueForKey(ResourceKeyTypes.OkTitle.ToString()));
+                alert.AddButton(agent.LocalizedValueForKey(ResourceKeyTypes.Common_OK.ToString()));
                 alert.RunModal();
                 Environment.Exit(0);
             }
@@ -127,7 +127,7 @@ namespace Pridanor.Agent.Mac.Uploader
         private NSMenu constructMenu()
         {
             var menu = new NSMenu(appName);
-            var t = agent.LocalizedMenuValueForKey(ResourceKeyTypes.AboutTitle.ToString(), true);
+            var t = agent.LocalizedMenuValueForKey(ResourceKeyTypes.Icon_Menu_About.ToString(), true);
             menu.AddItem(new NSMenuItem(t.Item1, t.Item2, delegate {
 
                 // A still-visible window from an earlier click is closed before a new one replaces
@@ -157,7 +157,7 @@ namespace Pridanor.Agent.Mac.Uploader
                 NSApplication.SharedApplication.RunModalForWindow(m_aboutWindow);
                 m_statusItem.Button.Highlight(false);
             }));
-            t = agent.LocalizedMenuValueForKey(ResourceKeyTypes.QuitTitle.ToString(), true);
+            t = agent.LocalizedMenuValueForKey(ResourceKeyTypes.Icon_Menu_Exit.ToString(), true);
             menu.AddItem(NSMenuItem.SeparatorItem);
             menu.AddItem(new NSMenuItem(t.Item1, t.Item2, delegate {
 
@@ -166,12 +166,12 @@ namespace Pridanor.Agent.Mac.Uploader
                     var alert = new NSAlert()
                     {
                         AlertStyle = NSAlertStyle.Warning,
-                        InformativeText = agent.LocalizedValueForKey(ResourceKeyTypes.ExitMessage.ToString()),
+                        InformativeText = agent.LocalizedValueForKey(ResourceKeyTypes.Exit_Confirmation.ToString()),
                         MessageText = appName,
                         Icon = m_statusItem.Button.Image
                     };
-                    alert.AddButton(agent.LocalizedValueForKey(ResourceKeyTypes.QuitTitle.ToString()));
-                    alert.AddButton(agent.LocalizedValueForKey(ResourceKeyTypes.CancelTitle.ToString()));
+                    alert.AddButton(agent.LocalizedValueForKey(ResourceKeyTypes.Icon_Menu_Exit.ToString()));
+                    alert.AddButton(agent.LocalizedValueForKey(ResourceKeyTypes.Common_Cancel.ToString()));
                     // Cancel or any other result leaves the agent running.
                     var result = alert.RunModal();
                     if(result == EXIT_RESULT)

@@ -45,10 +45,10 @@ namespace Pridanor.Agent.Mac.Uploader
             
             // Each label is a localized caption followed by the value the agent reports, for
             // example "caption: version".
-            this.agentVersion.StringValue = this.agent.LocalizedValueForKey(ResourceKeyTypes.ApplicationVersion.ToString()) + ": " + this.agent.Version;
-            this.fetchVersion.StringValue = this.agent.LocalizedValueForKey(ResourceKeyTypes.FetchVersion.ToString()) + ": " + this.agent.FetchVersion;
-            this.versionsHeader.StringValue = this.agent.LocalizedValueForKey(ResourceKeyTypes.VersionsHeaderTitle.ToString());
-            this.doneButton.Title = this.agent.LocalizedValueForKey(ResourceKeyTypes.DoneTitle.ToString());
+            this.agentVersion.StringValue = this.agent.LocalizedValueForKey(ResourceKeyTypes.About_Agent_Version.ToString()) + ": " + this.agent.Version;
+            this.fetchVersion.StringValue = this.agent.LocalizedValueForKey(ResourceKeyTypes.About_Fetch_Version.ToString()) + ": " + this.agent.FetchVersion;
+            this.versionsHeader.StringValue = this.agent.LocalizedValueForKey(ResourceKeyTypes.About_Versions_Header.ToString());
+            this.doneButton.Title = this.agent.LocalizedValueForKey(ResourceKeyTypes.Common_Done.ToString());
         }
 
         public override void ViewDidAppear()

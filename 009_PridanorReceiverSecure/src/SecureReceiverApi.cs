@@ -292,7 +292,7 @@ namespace Pridanor.Receiver.Secure
                 AuthenticationResponseParams responseParams = 
                     new AuthenticationResponseParams(deviceSalt, deviceEntityCertificate, deviceIssuerCertificate);
 
-                ISessionKeyAndNonce key = _authenticator.GenerateSymmetricSessionKeyAndNonce(responseParams);
+                ISessionKeyAndNonce key = Authenticator.GenerateSymmetricSessionKeyAndNonce(responseParams);
                 if (key == null)
                 {
                     throw new ReceiverCommunicationException(ReceiverErrorCode.AuthenticatorKey,

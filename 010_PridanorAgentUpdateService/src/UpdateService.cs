@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.ServiceProcess;
 using System.Threading;
 using Pridanor.Agent.Core;
@@ -12,6 +13,13 @@ namespace Pridanor.Agent.UpdateService
     /// </summary>
     public class UpdateService : ServiceBase
     {
+        /// <summary>
+        /// The port settings the agent reads the service port from (the Windows place of the Mac
+        /// /Library/Preferences/Pridanor).
+        /// </summary>
+        public static readonly string SettingsFile = Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pridanor", UploaderUpdateServiceHost.SettingsFileName);
+
         private UploaderUpdateServiceHost updaterService;
         private ILogger logger;
 
@@ -73,7 +81,7 @@ namespace Pridanor.Agent.UpdateService
         {
             // The host is created on the worker thread, so updaterService stays null until this
             // runs and a stop that comes earlier does nothing.
-            this.updaterService = new UploaderUpdateServiceHost(new UpdateServiceWin(this.logger), this.logger);
+            this.updaterService = new UploaderUpdateServiceHost(new UpdateServiceWin(this.logger), this.logger, SettingsFile);
             try
             {
                 this.updaterService.Start();

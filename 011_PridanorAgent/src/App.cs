@@ -19,7 +19,6 @@ using Newtonsoft.Json;
 using System.Security.Cryptography.X509Certificates;
 using Unity.Lifetime;
 using Unity.Injection;
-using Pridanor.Agent.Core.Fetch.DisconnectStatus;
 using Newtonsoft.Json.Linq;
 using Pridanor.Agent.Core.Store;
 
@@ -94,11 +93,11 @@ namespace Pridanor.Agent
                     CultureInfo cultureInfo = new CultureInfo(preferredLanguages[i]);
                     MappedCultureEntry mappedCulture = resourcesManager.GetMappedCultureEntry(cultureInfo);
 
-                    if (mappedCulture.Match == MappedCultureEntry.CultureMapType.ExactMatch)
+                    if (mappedCulture.Match == MappedCultureEntry.CultureMapType.Exact)
                     {
                         cultureSelection = mappedCulture.Target;
                     }
-                    else if (mappedCulture.Match == MappedCultureEntry.CultureMapType.LanguageMatch)
+                    else if (mappedCulture.Match == MappedCultureEntry.CultureMapType.Neutral)
                     {
                         cultureSelection = mappedCulture.Target;
                     }

@@ -59,7 +59,7 @@ namespace Pridanor.Agent.Updater
         {
             // The update service is restarted after a completed install, whatever result code it
             // reports.
-            var serviceHelper = new ServiceHelper("Pridanor Agent Update Service", logger);
+            var serviceHelper = new ServiceHelper("Pridanor Updater Service", logger);
             serviceHelper.StartService();
 
             ExitCode = HandleResponse(e);

@@ -49,11 +49,10 @@ namespace Pridanor.Agent.Updater
 
         public string ToCommandLineArgs()
         {
-            // A null url yields "/url " with nothing after it, which the relaunched copy's parser
-            // then treats as the value-less switch... the next token "/file" becomes its value.
-            var result = "/url " + Url;
+            // Without a url the switch is left out, so "/file" is not read as its value.
+            var result = Url.IsNullOrWhiteSpace() ? "" : "/url " + Url + " ";
             // The path is quoted so paths with spaces survive as one argument.
-            result += " /file \""+MsiPath+"\"";
+            result += "/file \""+MsiPath+"\"";
 
             if (IsCopySkipped)
             {

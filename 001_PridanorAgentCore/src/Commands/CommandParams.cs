@@ -68,6 +68,24 @@ namespace Pridanor.Agent.Core.Commands
             }
         }
 
+        /// <summary>
+        /// An enum parameter given by its name or its number.
+        /// </summary>
+        public T GetEnumValue<T>(string parameterName, T defaultValue) where T : struct
+        {
+            if (!ContainsKey(parameterName))
+            {
+                return defaultValue;
+            }
+
+            T value;
+            if (!Enum.TryParse(Convert.ToString(parameters[parameterName]), true, out value) || !Enum.IsDefined(typeof(T), value))
+            {
+                throw new CommandParametersTypeMismatchException(parameterName, typeof(T));
+            }
+            return value;
+        }
+
         public void ValidateExpectedCount(int expectedCount)
         {
             if (parameters.Keys.Count > expectedCount)

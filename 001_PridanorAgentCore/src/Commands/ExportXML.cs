@@ -1,7 +1,6 @@
 using Pridanor.Agent.Core.Exceptions;
 using Pridanor.Agent.Core.Fetch;
 using Pridanor.Agent.Core.Models;
-using Pridanor.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Linq;

@@ -1,4 +1,3 @@
-using Pridanor.Agent.Core.Commands.CommandExceptions;
 using Pridanor.Agent.Core.Fetch;
 using Pridanor.Agent.Core.Models;
 using Pridanor.Agent.Core.Utils;

@@ -2,7 +2,6 @@ using Pridanor.Agent.Core.Exceptions;
 using Pridanor.Agent.Core.Fetch;
 using Pridanor.Agent.Core.Fetch.Tasks;
 using Pridanor.Agent.Core.Models;
-using Pridanor.Logging;
 using Newtonsoft.Json;
 using System;
 using System.Linq;

@@ -34,7 +34,7 @@ namespace Pridanor.Agent.Core.Commands
         {
             sessionContext = context;
             var diag = new DiagTools(context.Logger);
-            if (diag.Ping(requestUri, timeout: 5))
+            if (diag.Ping(requestUri, timeoutSeconds: 5))
             {
                 return CommandResult.CreateAsComplete();
             }

@@ -1,7 +1,5 @@
 using Pridanor.Agent.Core.Exceptions;
 using Pridanor.Agent.Core.Extensions;
-using Pridanor.Agent.Core.Fetch.ActionItems;
-using Pridanor.Agent.Core.Logging;
 using Pridanor.Agent.Core.Models;
 using Pridanor.Agent.Core.Store;
 using Pridanor.Agent.Core.Utils;
@@ -40,26 +38,35 @@ namespace Pridanor.Agent.Core.Commands
         {
             agentApp.ToggleAvailability(false);
 
-            var productStore = new ProductStore(store, STORE_URL_SCHEME, context);
+            // An exception below turns availability back on before it is reported.
+            try
+            {
+                var productStore = new ProductStore(store, STORE_URL_SCHEME, context);
 
-            string error;
-            ResponseErrorCode errorCode;
-            var s3BucketItem = GetS3BucketItem(productStore, AGENT_PRODUCT_NAME, null, out error, out errorCode);
+                string error;
+                ResponseErrorCode errorCode;
+                var s3BucketItem = GetS3BucketItem(productStore, AGENT_PRODUCT_NAME, null, out error, out errorCode);
 
-            if(error != null)
+                if(error != null)
+                {
+                    agentApp.ToggleAvailability(true);
+                    return CommandResult.CreateAsError(error, ResponseErrorCode.BadGateway);
+                }
+
+                if (SemanticVerParser.VersionCompare(s3BucketItem.Version, agentApp.Version) <= 0)
+                {
+                    agentApp.ToggleAvailability(true);
+                    return CommandResult.CreateAsError("A newer, or equivalent, version is already installed", ResponseErrorCode.BadRequest);
+                }
+
+                StartInstall(context, agentInstaller, "", new Uri(s3BucketItem.Link), true);
+                return CommandResult.CreateAsAsync();
+            }
+            catch (Exception)
             {
                 agentApp.ToggleAvailability(true);
-                return CommandResult.CreateAsError(error, ResponseErrorCode.BadGateway);
+                throw;
             }
-
-            if (SemanticVerParser.VersionCompare(s3BucketItem.Version, agentApp.Version) <= 0)
-            {
-                agentApp.ToggleAvailability(true);
-                return CommandResult.CreateAsError("A newer, or equivalent, version is already installed", ResponseErrorCode.BadRequest);
-            }
-
-            StartInstall(context, agentInstaller, "", new Uri(s3BucketItem.Link), true);
-            return CommandResult.CreateAsAsync();
         }
 
         protected override void InstallFailed(object sender, InstallFailedEventArgs e)

@@ -1,7 +1,5 @@
 using Pridanor.Agent.Core.Exceptions;
 using Pridanor.Agent.Core.Extensions;
-using Pridanor.Agent.Core.Fetch.ActionItems;
-using Pridanor.Agent.Core.Logging;
 using Pridanor.Agent.Core.Models;
 using Pridanor.Agent.Core.Store;
 using Pridanor.Agent.Core.Utils;
@@ -48,26 +46,35 @@ namespace Pridanor.Agent.Core.Commands
         {
             agentApp.ToggleAvailability(false);
 
-            if (SemanticVerParser.VersionCompare(version, agentApp.Version) <= 0)
+            // An exception below turns availability back on before it is reported.
+            try
+            {
+                if (SemanticVerParser.VersionCompare(version, agentApp.Version) <= 0)
+                {
+                    agentApp.ToggleAvailability(true);
+                    return CommandResult.CreateAsError("A newer, or equivalent, version is already installed", ResponseErrorCode.BadRequest);
+                }
+
+                var productStore = new ProductStore(store, STORE_URL_SCHEME, context);
+
+                string error;
+                ResponseErrorCode errorCode;
+                var s3ObjectItem = GetS3BucketItem(productStore, AGENT_PRODUCT_NAME, version, out error, out errorCode);
+
+                if (error != null)
+                {
+                    agentApp.ToggleAvailability(true);
+                    return CommandResult.CreateAsError(error, errorCode);
+                }
+
+                StartInstall(context, agentInstaller, "", new Uri(s3ObjectItem.Link), true);
+                return CommandResult.CreateAsAsync();
+            }
+            catch (Exception)
             {
                 agentApp.ToggleAvailability(true);
-                return CommandResult.CreateAsError("A newer, or equivalent, version is already installed", ResponseErrorCode.BadRequest);
+                throw;
             }
-
-            var productStore = new ProductStore(store, STORE_URL_SCHEME, context);
-
-            string error;
-            ResponseErrorCode errorCode;
-            var s3ObjectItem = GetS3BucketItem(productStore, AGENT_PRODUCT_NAME, version, out error, out errorCode);
-
-            if (error != null)
-            {
-                agentApp.ToggleAvailability(true);
-                return CommandResult.CreateAsError(error, errorCode);
-            }
-
-            StartInstall(context, agentInstaller, "", new Uri(s3ObjectItem.Link), true);
-            return CommandResult.CreateAsAsync();
         }
 
         protected override void InstallFailed(object sender, InstallFailedEventArgs e)

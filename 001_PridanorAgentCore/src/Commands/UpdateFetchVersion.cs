@@ -1,8 +1,6 @@
 using Pridanor.Agent.Core.Exceptions;
 using Pridanor.Agent.Core.Extensions;
 using Pridanor.Agent.Core.Fetch;
-using Pridanor.Agent.Core.Fetch.ActionItems;
-using Pridanor.Agent.Core.Logging;
 using Pridanor.Agent.Core.Models;
 using Pridanor.Agent.Core.Store;
 using Pridanor.Agent.Core.Utils;

@@ -6,6 +6,11 @@ namespace Pridanor.Agent.Core.Exceptions
     {
         public string SWNumber { get; private set; }
 
+        public UnknownSWNumberException(string swNumber) : base(string.Format("unknown SW number '{0}'", swNumber))
+        {
+            SWNumber = swNumber;
+        }
+
         public Dictionary<string, object> LogParameters()
         {
             return new Dictionary<string, object>

@@ -109,7 +109,7 @@ namespace Pridanor.Agent.Core.Fetch
 
         public void Dispose()
         {
-            Driver?.Dispose();
+            driver?.Dispose();
         }
 
         public FetchResult ExecuteCustomCommand(
@@ -144,7 +144,7 @@ namespace Pridanor.Agent.Core.Fetch
 
         public IDeviceFamilyDriver GetDeviceFamilyDriver(PridanorDeviceType deviceType, ClarityAuthParameters authParams)
         {
-            if (deviceType == PridanorDeviceType.G6Scout || deviceType == PridanorDeviceType.Clarity)
+            if (deviceType == PridanorDeviceType.G6Scout || deviceType >= PridanorDeviceType.Clarity)
             {
                 var ports = UsbSerialPort.FindReceiverPorts();
 

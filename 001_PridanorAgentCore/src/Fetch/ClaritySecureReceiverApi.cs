@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using Pridanor.Agent.Core.Fetch.Interfaces;
-using Pridanor.Internal.Utilities;
 using Pridanor.Receiver.Secure;
 using Pridanor.Receiver.Secure.Enumerations;
 
@@ -13,7 +12,16 @@ namespace Pridanor.Agent.Core.Fetch
     {
         private const int ChunkHeaderLength = 3;
 
+        // SecureReceiverApi.DefaultTimeout is never set (zero): a connection gets this one
+        private static readonly TimeSpan ConnectionTimeout = TimeSpan.FromSeconds(10);
+
         private IAuthenticator authenticator;
+
+        public ClaritySecureReceiverApi(string serialPortName, IAuthenticator authenticator)
+            : base(serialPortName, authenticator, ConnectionTimeout, 0, DefaultDataDecrypter)
+        {
+            this.authenticator = authenticator;
+        }
 
         public IDynamicEnumeration MGDL { get; private set; }
         public IDynamicEnumeration MMOL { get; private set; }
@@ -57,7 +65,7 @@ namespace Pridanor.Agent.Core.Fetch
 
         public byte[] ReadDatabaseHeaderBytes()
         {
-            return SendCommand(ReceiverCommand.ReadDataBaseHeader, DefaultTimeout);
+            return SendCommand(ReceiverCommand.ReadDatabaseHeader, DefaultTimeout);
         }
 
         public string ReadFirmwareHeaderCompat()
@@ -71,7 +79,7 @@ namespace Pridanor.Agent.Core.Fetch
             return (DateTime) ReadReceiverTimes()[ReceiverLiterals.Names.SystemTime];
         }
 
-        public (byte[] Data, int Length) ExportRawPartitionWithoutHeader(
+        public (byte[] rawPartition, int dataOffsetRead) ExportRawPartitionWithoutHeader(
             DateTime since,
             ReceiverRecordType recordId)
         {

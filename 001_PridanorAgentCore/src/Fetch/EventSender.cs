@@ -1,5 +1,4 @@
 using Pridanor.Agent.Core.Utils;
-using Pridanor.Logging;
 using Newtonsoft.Json;
 using System;
 using System.IO;

@@ -1,9 +1,7 @@
 using Pridanor.Agent.Core.Models;
-using Pridanor.Logging;
 using System;
 using Pridanor.Agent.Core.Utils;
 using Newtonsoft.Json.Linq;
-using Pridanor.Agent.Core.Web;
 
 namespace Pridanor.Agent.Core.Fetch
 {

@@ -1,4 +1,3 @@
-using Pridanor.Agent.Core.Web;
 
 namespace Pridanor.Agent.Core.Fetch
 {

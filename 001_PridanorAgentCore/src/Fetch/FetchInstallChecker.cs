@@ -1,7 +1,6 @@
 using System;
 
 using Pridanor.Agent.Core.Utils;
-using Pridanor.Logging;
 
 namespace Pridanor.Agent.Core.Fetch
 {

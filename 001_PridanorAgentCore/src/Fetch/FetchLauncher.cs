@@ -1,4 +1,3 @@
-using Pridanor.Logging;
 using System.Diagnostics;
 using System;
 

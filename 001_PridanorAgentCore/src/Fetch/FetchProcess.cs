@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 
-using Pridanor.Logging;
 using Pridanor.Agent.Core.Fetch.Tasks;
 
 namespace Pridanor.Agent.Core.Fetch

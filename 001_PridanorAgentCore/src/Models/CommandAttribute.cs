@@ -30,7 +30,7 @@ namespace Pridanor.Agent.Core.Models
         /// The name must not be blank. The roles are copied into a new list, so later changes to
         /// the array do not affect it.
         /// </summary>
-        public CommandAttribute(string name, string[] roles)
+        public CommandAttribute(string name, params string[] roles)
         {
             name.ThrowOnNullOrWhiteSpace(() => name);
 

@@ -12,6 +12,7 @@ namespace Pridanor.Agent.Core.Models
     BadRequest = 400,
     Unauthorized = 401,
     NotFound = 404,
+    RequestTimeout = 408,
     InternalServerError = 500,          // Mostly for HTTP requests...
     /// <summary>
     /// 508 is kept as-is, so callers compare against this enum value and not a standard code.

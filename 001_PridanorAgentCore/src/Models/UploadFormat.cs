@@ -6,6 +6,7 @@ namespace Pridanor.Agent.Core.Models
     public enum UploadFormat
     {
         binary = 0,
-        xml = 1
+        xml = 1,
+        xmlgz = 2
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading;
 using Pridanor.Common;
-using Pridanor.Common.Data;
 
 namespace Pridanor.Agent.Core.Utils
 {

@@ -6,6 +6,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using Pridanor.Agent.Core.Config;
 using Pridanor.Agent.Core.Models;
+using PublicKey = Pridanor.Agent.Core.Config.PublicKey;
 
 namespace Pridanor.Agent.Core.Utils
 {

@@ -64,11 +64,12 @@ namespace Pridanor.Agent.Core.Utils
             var handler = new JwtSecurityTokenHandler();
             if (handler.CanReadToken(token))
             {
-                var readToken = handler.ReadJwtToken(token);
-                role = readToken?.Payload?[ROLE] as string;
-                challenge = readToken?.Payload?[ONE_TIME_CHALLENGE] as string;
-                keysetName = readToken?.Payload?[UPLOADER_KEYSET_NAME] as string;
-                revokedKeysetNames = (readToken?.Payload?[REVOKED_KEYSET_NAMES] as JArray)?.ToObject<string[]>();
+                var payload = handler.ReadJwtToken(token)?.Payload;
+                object claim = null;
+                role = payload?.TryGetValue(ROLE, out claim) == true ? claim as string : null;
+                challenge = payload?.TryGetValue(ONE_TIME_CHALLENGE, out claim) == true ? claim as string : null;
+                keysetName = payload?.TryGetValue(UPLOADER_KEYSET_NAME, out claim) == true ? claim as string : null;
+                revokedKeysetNames = payload?.TryGetValue(REVOKED_KEYSET_NAMES, out claim) == true ? (claim as JArray)?.ToObject<string[]>() : null;
             }
 
             return (role, challenge, keysetName, revokedKeysetNames);

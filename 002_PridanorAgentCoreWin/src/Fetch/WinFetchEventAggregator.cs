@@ -63,7 +63,7 @@ namespace Pridanor.Agent.Core.Win.Fetch
         {
             commandName.ThrowOnNullOrWhiteSpace(() => commandName);
 
-            var retVal = new CommandBinding(SessionId, commandName, CommandResponseFormat.String);
+            var retVal = new CommandBinding(SessionId, commandName, CommandResponseFormat.SingleValue);
 
             lock (fetchEventOutgoingPipeLockObject)
             {
@@ -112,7 +112,10 @@ namespace Pridanor.Agent.Core.Win.Fetch
         {
             try
             {
-                var server = new NamedPipeServerStream(pipe, PipeDirection.InOut, 10, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 0, 0, SetUpPipeSecurity());
+                // Pipe access rules are Windows' own; other systems (Mono) take the pipe without them.
+                var server = Environment.OSVersion.Platform == PlatformID.Win32NT
+                    ? new NamedPipeServerStream(pipe, PipeDirection.InOut, 10, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 0, 0, SetUpPipeSecurity())
+                    : new NamedPipeServerStream(pipe, PipeDirection.InOut, 10, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
 
                 server.BeginWaitForConnection((asyncResult) =>
                 {
@@ -140,7 +143,7 @@ namespace Pridanor.Agent.Core.Win.Fetch
                         }
 
 
-                        localServer.WaitForPipeDrain();
+                        if (Environment.OSVersion.Platform == PlatformID.Win32NT) localServer.WaitForPipeDrain();
                         pipeStreamHandler.Invoke(pipe, localServer);
 
                         if (keepPipeOpen)
@@ -171,7 +174,7 @@ namespace Pridanor.Agent.Core.Win.Fetch
                     var binding = GetCommandBinding(pipe);
                     logger.WriteInfo($"pipe: {pipe}, Result: {jsonString}");
 
-                    var callback = binding.ResponseFormat == CommandResponseFormat.Object
+                    var callback = binding.ResponseFormat == CommandResponseFormat.JsonAsText
                         ? JsonConvert.DeserializeObject(jsonString.ToString())
                         : jsonString;
 

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Pridanor.Agent.Core.Fetch;
@@ -46,7 +47,7 @@ namespace Pridanor.Agent.Core.Win.Fetch
                 if (key != null)
                 {
                     var location = key.GetValue("Location", null) as string;
-                    if (!location.IsNullOrWhiteSpace()) dir = location.EndsWith("\\") ? location + EXECUTABLE_NAME_WINDOWS : location + @"\" + EXECUTABLE_NAME_WINDOWS;
+                    if (!location.IsNullOrWhiteSpace()) dir = Path.Combine(location, EXECUTABLE_NAME_WINDOWS);
                     key.Close();
                 }
 
@@ -68,7 +69,7 @@ namespace Pridanor.Agent.Core.Win.Fetch
             json = json.Replace(" ", "");
             json = json.Replace("\"", "\'");
 
-            return string.Format("/Event {0} {1}", json, version);
+            return string.Format("/Event \"{0}\" {1}", json, version);
         }
 
         #endregion

@@ -1,3 +1,4 @@
+using Pridanor.Agent.Core;
 using Pridanor.Agent.Core.Fetch;
 using Pridanor.Agent.Core.Models;
 using Newtonsoft.Json;
@@ -59,7 +60,7 @@ namespace Pridanor.Agent.Mac.Fetch
         {
             commandName.ThrowOnNullOrWhiteSpace(() => commandName);
 
-            var commandBinding = new CommandBinding(SessionId, commandName, CommandResponseFormat.Raw);
+            var commandBinding = new CommandBinding(SessionId, commandName, CommandResponseFormat.SingleValue);
             Bind(FETCH_EVENT_OUTGOING_NOTIFICATION_NAME, commandBinding, HandleNotificationWithFetchEvent);
             return commandBinding;
         }
@@ -91,7 +92,7 @@ namespace Pridanor.Agent.Mac.Fetch
 
                 Unbind(notification.Name);
 
-                object data = binding.ResponseFormat == CommandResponseFormat.Json
+                object data = binding.ResponseFormat == CommandResponseFormat.JsonAsText
                     ? JsonConvert.DeserializeObject(eventRaw.ToString())
                     : eventRaw;
 

@@ -1,4 +1,3 @@
-using Pridanor.Common.Utils;
 using System;
 using System.IO;
 using Pridanor.Agent.Core;

@@ -10,6 +10,7 @@ using Pridanor.Agent.Core.Models;
 using Pridanor.Agent.Core.Utils;
 using Pridanor.Receiver.Secure;
 using Newtonsoft.Json.Linq;
+using ClarityAuthenticator = Pridanor.Agent.Core.Fetch.ClarityAuthenticator;
 
 namespace Pridanor.Agent.Core.Commands.FetchCommands
 {
@@ -21,6 +22,7 @@ namespace Pridanor.Agent.Core.Commands.FetchCommands
         public const string RECEIVER_GENERATION_PARAMETER_NAME = "receiverGeneration";
         public const string RECEIVER_AUTH_URL_PARAMETER_NAME = "receiverAuthUrl";
         public const string RECEIVER_AUTH_TOKEN_PARAMETER_NAME = "receiverAuthToken";
+        public const string RESERIAL = "reserial";
 
         protected PridanorDeviceType deviceType;
         protected ClarityAuthenticator.ClarityAuthParameters authParameters;
@@ -101,15 +103,15 @@ namespace Pridanor.Agent.Core.Commands.FetchCommands
         protected void ReadDeviceTypeAndAuth()
         {
             deviceType = Params.GetEnumValue<PridanorDeviceType>(
-                "d8",
+                RECEIVER_GENERATION_PARAMETER_NAME,
                 PridanorDeviceType.G5Scout);
 
             string clarityAccessToken = Params.GetValue<string>(
-                "d9",
+                RECEIVER_AUTH_TOKEN_PARAMETER_NAME,
                 null);
 
             string clarityRefreshUrl = Params.GetValue<string>(
-                "d10",
+                RECEIVER_AUTH_URL_PARAMETER_NAME,
                 null);
 
             if ((int)deviceType >= 30)

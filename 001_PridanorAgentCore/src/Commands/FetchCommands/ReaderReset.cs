@@ -45,7 +45,7 @@ namespace Pridanor.Agent.Core.Commands.FetchCommands
             }
             if (context.AuthType == AuthenticationType.V2)
             {
-                return context.AuthorizedRole == RoleNames.DataStorage;
+                return context.AuthorizedRole == RequiredRoles.Discovery;
             }
             return false;
         }

@@ -18,7 +18,7 @@ namespace Pridanor.Agent.Core.Commands.FetchCommands
 
         public override void OnInitialized()
         {
-            receiverSerial = Params.GetValue<string>(nameof(receiverSerial));
+            receiverSerial = Params.GetValue<string>(RESERIAL);
 
             ReadDeviceTypeAndAuth();
         }

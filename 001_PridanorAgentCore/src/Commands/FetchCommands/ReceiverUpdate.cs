@@ -36,6 +36,12 @@ namespace Pridanor.Agent.Core.Commands.FetchCommands
         private readonly PridanorDeviceType[] allowedDevices = new[] { PridanorDeviceType.G7Receiver, PridanorDeviceType.G7PlusReceiver, PridanorDeviceType.BlockchargerReceiver,
                                                                      PridanorDeviceType.ONE, PridanorDeviceType.Blast, PridanorDeviceType.BlastPlus, PridanorDeviceType.SharpEagle };
 
+        /// <inheritdoc />
+        public ReceiverUpdate(IClarityCommandExecutor executor, IFetchTaskLibrary fetchTaskLibrary) : base(executor, fetchTaskLibrary)
+        {
+            permissionLevel = PermissionLevel.ReadWrite;
+        }
+
         /// <summary>
         /// Determines if a receiver update is currently in progress.
         /// </summary>
@@ -54,7 +60,7 @@ namespace Pridanor.Agent.Core.Commands.FetchCommands
         {
             firmwareImageUrl = Params.GetValue<string>(FIRMWARE_IMAGE_URL_PARAMETER_NAME);
 
-            if (!DomainAndSchemeVerifier.IsDomainAllowed(firmwareImageUrl))
+            if (!DomainAndSchemeVerifier.IsWhitelistedDomain(firmwareImageUrl))
             {
                 throw new CommandParameterException(
                     $"{firmwareImageUrl} is not a supported {FIRMWARE_IMAGE_URL_PARAMETER_NAME} param domain");

@@ -20,6 +20,7 @@ namespace Pridanor.Agent.Core.Fetch.ClarityAuthenticator
         private readonly byte[] entityCertificate;
         private readonly byte[] issuerCertificate;
         private readonly byte[] salt;
+        private readonly byte[] entityKey;
 
         public AuthenticationInformation(ClarityAuthParameters authInfo, ILogger logger)
         {
@@ -28,6 +29,7 @@ namespace Pridanor.Agent.Core.Fetch.ClarityAuthenticator
             entityCertificate = Convert.FromBase64String(authenticationInformation["certificates"]["device"].ToString()); 
             issuerCertificate = Convert.FromBase64String(authenticationInformation["certificates"]["ca"].ToString());
             salt = Convert.FromBase64String(authenticationInformation["certificates"]["salt"].ToString());
+            entityKey = Convert.FromBase64String(authenticationInformation["certificates"]["key"].ToString());
         }
 
         private JObject RequestAuthenticationInformation(string receiverAuthenticationURL, string accessToken, PermissionLevel permissionLevel, ILogger logger)
@@ -83,6 +85,14 @@ namespace Pridanor.Agent.Core.Fetch.ClarityAuthenticator
         public byte[] GetSalt()
         {
             return salt;
+        }
+
+        /// <summary>
+        /// The private key (PKCS#8) of the entity certificate.
+        /// </summary>
+        public byte[] GetEntityKey()
+        {
+            return entityKey;
         }
     }
 }

@@ -13,6 +13,15 @@ namespace Pridanor.Agent.Core.Fetch.Communications
         private IResponseAdapter responseAdapter;
         private DateTime lastUpdateTime;
         private ReceiverAction cachedAction;
+
+        public StatusHandlerEx(string commandName, string sessionId, ILogger logger, IResponseAdapter responseAdapter)
+        {
+            this.commandName = commandName;
+            this.sessionId = sessionId;
+            this.logger = logger;
+            this.responseAdapter = responseAdapter;
+        }
+
         public static (Dictionary<string, object>, Dictionary<string, object>) CreateDataDict()
         {
             var data = new Dictionary<string, object>();
@@ -33,6 +42,11 @@ namespace Pridanor.Agent.Core.Fetch.Communications
             var data = CreateDataDict().Item1;
             data.Add("Text", text);
             PostData(data, IpcEventTypes.UpdateUpload, uploadError);
+        }
+
+        public void SetTitleText(string text)
+        {
+            logger?.WriteInfo("Set title text to: " + text);
         }
 
         public void SetProgress(uint progress, uint max, ReceiverAction receiverAction)

@@ -2,7 +2,6 @@ using System;
 using System.Xml.Serialization;
 using System.Collections.Generic;
 using Pridanor.Agent.Core.Fetch.Interfaces;
-using Pridanor.Receiver.Common.Commercial;
 
 namespace Pridanor.Agent.Core.Fetch.Models
 {

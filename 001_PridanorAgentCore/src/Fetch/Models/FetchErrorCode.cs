@@ -8,6 +8,9 @@ namespace Pridanor.Agent.Core.Fetch.Models
     {
         ClientLaunched = 100,
         NoError = 0,
+        None = NoError,
+        Success = NoError,
+        ErrOk = NoError,
         DeviceNotFound = -1,
         DeviceCommunicationsError = -2,
         NetworkCommunicationsError = -3,
@@ -24,6 +27,11 @@ namespace Pridanor.Agent.Core.Fetch.Models
         MissingParameter = -14,
         PairingError = -15,
         TransmitterDoesNotMatch = -16,
+        ErrNoReceiverConnected = -17,
+        ErrMultipleReceiversDetected = -18,
+        ErrNoTransmittersDetected = -19,
+        ErrMultipleTransmittersDetected = -20,
+        ErrNoPairingDevicesDetected = -21,
 
         /// <summary>
         /// Catch-all code for failures that fit no other value.

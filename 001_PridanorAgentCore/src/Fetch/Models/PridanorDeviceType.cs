@@ -15,6 +15,15 @@ namespace Pridanor.Agent.Core.Fetch.Models
         D1 = 31,
         G6Falcon = 32,
         D1Plus = 33,
-        Flex = 34
+        Flex = 34,
+        // secure receivers (ClarityCommandExecutor drives them through the secure receiver API)
+        Clarity = 35,
+        G7Receiver = 36,
+        G7PlusReceiver = 37,
+        BlockchargerReceiver = 38,
+        ONE = 39,
+        Blast = 40,
+        BlastPlus = 41,
+        SharpEagle = 42
     }
 }

@@ -1,15 +1,13 @@
 using Pridanor.Agent.Core;
 using Pridanor.Agent.Core.Fetch;
 using Pridanor.Agent.Core.Fetch.Tasks;
-using Pridanor.Agent.Mac.Utils;
 using Pridanor.Common;
-using Pridanor.Common.Utils;
 using System;
 using System.IO;
 
 namespace Pridanor.Agent.Mac.Fetch.Tasks
 {
-    [FetchTask("freestyle", FetchTaskType.ExecuteOnFetchEvent)]
+    [FetchTask("freestyle", FetchTaskType.PreFetchRunOnRetry)]
     public class FreestyleKextutilRetryFetchTask : FetchTaskBase
     {
         private const string SUDO_COMMAND = "sudo";

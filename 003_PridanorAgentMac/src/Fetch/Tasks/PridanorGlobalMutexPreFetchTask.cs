@@ -3,11 +3,10 @@ using Pridanor.Agent.Core.Fetch.Tasks;
 using System;
 using System.IO;
 using System.Threading;
-using Pridanor.Common.Utils;
 
 namespace Pridanor.Agent.Mac.Fetch.Tasks
 {
-    [FetchTask("pridanor", FetchTaskType.ExecuteBeforeFetchEvent)]
+    [FetchTask("pridanor", FetchTaskType.PreFetchRunAlways)]
     public class PridanorGlobalMutexPreFetchTask : FetchTaskBase
     {
         private const string PRIDANOR_GLOBAL_RECEIVER_MUTEX_File = "PridanorUSBGlobalReceiver.lock";

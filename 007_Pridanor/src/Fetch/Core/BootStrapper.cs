@@ -1,6 +1,6 @@
 using Pridanor.Fetch.Core.Interfaces;
 using Pridanor.Fetch.Core.Models;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Pridanor.Fetch.Core
 {

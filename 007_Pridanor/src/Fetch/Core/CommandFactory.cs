@@ -1,7 +1,7 @@
 using System;
 using Pridanor.Fetch.Core.FetchTasks;
 using Pridanor.Fetch.Core.Interfaces;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Pridanor.Fetch.Core
 {
@@ -49,6 +49,14 @@ namespace Pridanor.Fetch.Core
                                 return new FetchEventTask(m_container, args);
                             case "/Export":
                                 return new FetchExportTask(m_container, args, "pridanor");
+                            case "/DeviceFamily":
+                                // The agent sends "/DeviceFamily X /ExportXML": the XML goes back to it
+                                // over the pipe, so no file name is given.
+                                if (i + 2 < args.Length && args[i + 2] == "/ExportXML")
+                                {
+                                    return new FetchExportTask(m_container, new string[0], args[i + 1]);
+                                }
+                                break;
                         }
                     }
                 }

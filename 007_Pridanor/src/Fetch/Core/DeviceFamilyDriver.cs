@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using Pridanor.Fetch.Core.Interfaces;
 using Pridanor.Fetch.Core.Models;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Pridanor.Fetch.Core
 {
@@ -138,7 +138,7 @@ namespace Pridanor.Fetch.Core
 
                 // PostFetch runs only when ReadDataFromDevice left the result in the Succeeded
                 // state.
-                if (_result.Status == FetchStatus.Succeeded)
+                if (_result.Status == FetchStatus.Success)
                 {
                     // Let any any special family (Pridanor, Medtronic) handling of the data
                     PostFetch();

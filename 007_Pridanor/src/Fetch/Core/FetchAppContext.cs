@@ -3,7 +3,8 @@ using Pridanor.Fetch.Core.FetchTasks;
 using Pridanor.Fetch.Core.Interfaces;
 using Pridanor.Fetch.Core.Models;
 using Pridanor.Receiver.Common;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
 using System;
 using System.Security.Principal;
 using System.Threading.Tasks;
@@ -36,7 +37,7 @@ namespace Pridanor.Fetch.Core
 
                 // The empty InjectionConstructor makes Unity use the parameterless constructor of
                 // ReceiverApi.
-                m_container.RegisterType<IReceiverApi, ReceiverApi>(new InjectionConstructor(new object[]{}));
+                m_container.RegisterType<IReceiverApi, Pridanor.Receiver.Common.ReceiverApi>(new InjectionConstructor(new object[]{}));
                 // Initialize/grab dependencies
                 m_agentCommunication = m_container.Resolve<IAgentCommunication>();
                 m_agentCommunication.Init(logger);

@@ -2,12 +2,10 @@ using System;
 using System.Collections.Specialized;
 using System.IO;
 using System.Net;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Text;
 using Pridanor.Fetch.Core.Interfaces;
 using Pridanor.Fetch.Core.Models;
-using Pridanor.Fetch.Core.Extensions;
-using Pridanor.Fetch.Core.Exceptions;
 using System.Net.Security;
 
 namespace Pridanor.Fetch.Core.Communications

@@ -1,8 +1,7 @@
 using Pridanor.Fetch.Core;
-using Pridanor.Fetch.Core.Device;
 using Pridanor.Fetch.Core.Devices;
 using Pridanor.Fetch.Core.Interfaces;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

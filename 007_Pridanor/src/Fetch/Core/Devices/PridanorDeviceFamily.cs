@@ -9,8 +9,9 @@ using Pridanor.Common;
 using Pridanor.Common.Data;
 using Pridanor.Fetch.Core.Models;
 using Pridanor.Receiver.Common;
-using Microsoft.Practices.Unity;
+using Unity;
 using Newtonsoft.Json;
+using PacketTools = Pridanor.Receiver.Secure.PacketTools;
 
 namespace Pridanor.Fetch.Core.Devices
 {
@@ -217,8 +218,8 @@ namespace Pridanor.Fetch.Core.Devices
                 deviceInfo.SerialNumber = api.ReadReceiverSerialNumber();
                 deviceInfo.Firmware = api.CachedFirmwareHeader.FirmwareVersion;
                 deviceInfo.TransmitterId = api.ReadTransmitterId();
-                deviceInfo.IsBlinded = api.ReadBlindMode() == BlindedModeType.On ? true : false;
-                deviceInfo.IsMgdl = api.ReadGlucoseUnits() == GlucoseUnitType.MilligramsPerDeciliter ? true : false;
+                deviceInfo.IsBlinded = api.ReadBlindMode() == BlindedModeType.Blinded ? true : false;
+                deviceInfo.IsMgdl = api.ReadGlucoseUnits() == GlucoseUnitType.mgPerDL ? true : false;
                 deviceInfo.RealTimeClock = api.ReadRTC();
                 deviceInfo.SystemTime = api.ReadSystemTime();
                 deviceInfo.DisplayTime = api.ReadDisplayTime();
@@ -298,7 +299,7 @@ namespace Pridanor.Fetch.Core.Devices
                 return FetchErrorCode.DeviceSerialDoesNotMatch;
             }
 
-            api.WriteBlindMode(BlindedModeType.On);
+            api.WriteBlindMode(BlindedModeType.Blinded);
             ResetReceiverTimeToInternetTime();
             return FetchErrorCode.NoError;
         }
@@ -464,7 +465,7 @@ namespace Pridanor.Fetch.Core.Devices
             var parameters = new byte[1];
             int index = 0;
             index += PacketTools.StoreBytes((byte)state, parameters, index);
-            api.WriteGenericCommandPacket(ReceiverCommands.WriteDiscoveryReaderState, parameters);
+            api.WriteGenericCommandPacket(ReceiverCommands.SetReaderStatus, parameters);
             Byte responseCommandByte = 1;
             byte[] responsePayload = api.ReadGenericCommandPacket(TimeSpan.FromMilliseconds(2000), out responseCommandByte);
             api.VerifyResponseCommandByte(responseCommandByte, responsePayload);
@@ -515,7 +516,7 @@ namespace Pridanor.Fetch.Core.Devices
 
         private DiscoveryReaderState GetDiscoveryReaderState()
         {
-            api.WriteGenericCommandPacket(ReceiverCommands.ReadDiscoveryReaderState);
+            api.WriteGenericCommandPacket(ReceiverCommands.GetReaderStatus);
             Byte responseCommandByte = 1;
             byte[] responsePayload = api.ReadGenericCommandPacket(TimeSpan.FromMilliseconds(2000), out responseCommandByte);
             api.VerifyResponseCommandByte(responseCommandByte, responsePayload);
@@ -532,7 +533,7 @@ namespace Pridanor.Fetch.Core.Devices
                 return FetchErrorCode.DeviceSerialDoesNotMatch;
             }
 
-            api.WriteBlindMode(BlindedModeType.Off);
+            api.WriteBlindMode(BlindedModeType.Unblinded);
             ResetReceiverTimeToInternetTime();
             return FetchErrorCode.NoError;
         }
@@ -634,7 +635,7 @@ namespace Pridanor.Fetch.Core.Devices
 
                         foreach (var dbPage in pageListOwnedByCaller)
                         {
-                            var dbPageBytes = dbPage.ConvertObjectToBytes();
+                            var dbPageBytes = DataTools.ConvertObjectToBytes(dbPage);
                             string base64String = Convert.ToBase64String(dbPageBytes);
                             prepareBuilder.Add(base64String);
                         }

@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Pridanor.Fetch.Core.Communications;
 using Pridanor.Fetch.Core.Interfaces;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Collections.Specialized;
 using System.Web;
 using System.Web.Util;

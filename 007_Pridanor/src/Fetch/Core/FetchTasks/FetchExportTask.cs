@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using Pridanor.Fetch.Core.Interfaces;
-using Microsoft.Practices.Unity;
+using Pridanor.Fetch.Core.Models;
+using Unity;
 
 namespace Pridanor.Fetch.Core.FetchTasks
 {
@@ -20,7 +22,8 @@ namespace Pridanor.Fetch.Core.FetchTasks
             m_deviceFamily = deviceFamily;
             if (args.Length >= 3)
             {
-                // Without a third argument the name stays null and the XML goes only to the log.
+                // Without a third argument the name stays null and the XML goes to the log and back to
+                // the agent.
                 m_exportFileName = args[2];
             }
         }
@@ -51,6 +54,15 @@ namespace Pridanor.Fetch.Core.FetchTasks
             if (String.IsNullOrEmpty(m_exportFileName))
             {
                 m_logger.WriteInfo(result.ToXml());
+                // The agent's fetch.exportXml gets the XML in the exit message, the way a piped fetch
+                // result goes back.
+                var resultMap = new Dictionary<string, object>() { { "payload", result.ToXml() } };
+                if (result.Status == FetchStatus.Failure)
+                {
+                    resultMap.Add("errorCode", result.ErrorCode);
+                    resultMap.Add("errorMessage", result.ErrorMessage);
+                }
+                m_container.Resolve<IAgentCommunication>().PostExitMessage(resultMap);
                 return;
             }
 

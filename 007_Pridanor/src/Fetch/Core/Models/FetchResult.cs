@@ -1,5 +1,5 @@
 using Pridanor.Fetch.Core.Interfaces;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -67,12 +67,12 @@ namespace Pridanor.Fetch.Core.Models
             get { return _errorMessage; }
             // Setting any message, even null, marks the result as failed. It keeps an existing
             // error code and uses NonspecificError if none is set.
-            set { _errorMessage = value; _status = FetchStatus.Failure; if (_errorCode == FetchErrorCode.None) _errorCode = FetchErrorCode.NonspecificError; }
+            set { _errorMessage = value; _status = FetchStatus.Failure; if (_errorCode == FetchErrorCode.NoError) _errorCode = FetchErrorCode.NonspecificError; }
         }
         public FetchStatus Status
         {
             get { return _status; }
-            set { _status = value; if (_status == FetchStatus.Failure && _errorCode == FetchErrorCode.None) _errorCode = FetchErrorCode.NonspecificError; }
+            set { _status = value; if (_status == FetchStatus.Failure && _errorCode == FetchErrorCode.NoError) _errorCode = FetchErrorCode.NonspecificError; }
         }
         public FetchErrorCode ErrorCode
         {
@@ -82,10 +82,10 @@ namespace Pridanor.Fetch.Core.Models
             }
             set
             {
-                // Setting the code also decides the status: None means Success and anything else
+                // Setting the code also decides the status: NoError means Success and anything else
                 // means Failure. ErrorMessage does not reset this afterwards.
                 _errorCode = value;
-                if (_errorCode == FetchErrorCode.None)
+                if (_errorCode == FetchErrorCode.NoError)
                 {
                     _status = FetchStatus.Success;
                 }
@@ -104,7 +104,7 @@ namespace Pridanor.Fetch.Core.Models
 
         public void FailWithMessage(string message, FetchErrorCode errorCode)
         {
-            // The code is set first, because setting ErrorMessage afterwards would turn a None
+            // The code is set first, because setting ErrorMessage afterwards would turn a NoError
             // code into NonspecificError.
             ErrorCode = errorCode;
             ErrorMessage = message;

@@ -1,0 +1,9 @@
+namespace Pridanor.Agent.Core.Utils
+{
+    /// <summary>
+    /// Installs an update of the agent itself.
+    /// </summary>
+    public interface IAgentInstaller : IProductInstaller
+    {
+    }
+}
