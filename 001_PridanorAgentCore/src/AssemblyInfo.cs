@@ -2,3 +2,4 @@ using System.Runtime.CompilerServices;
 
 [assembly: InternalsVisibleTo("Agent.Tests")]
 [assembly: InternalsVisibleTo("Device.Tests")]
+[assembly: InternalsVisibleTo("Fetch.Tests")]

@@ -22,7 +22,7 @@ namespace Pridanor.Receiver.Common
         private const string StateVariable = "PRIDANOR_READER_STATE";
         private const int PageDataLength = 500;
         private const int FlashPageLength = 512;
-        private const int RecordLength = 13;
+        private const int RecordLength = 15;
         private static readonly DateTime ReceiverBaseTime = new DateTime(2009, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
         // The records the simulated receiver holds: one page each of EGV and sensor data.
@@ -351,7 +351,8 @@ namespace Pridanor.Receiver.Common
 
         /// <summary>
         /// Page 0 of a partition: the page header (DatabasePageHeader layout, CRC-16 over the header) and
-        /// the records (system time u32, display time u32, value u16, reserved u8, CRC-16), padded with 0xFF.
+        /// the records (revision 1 EGV layout, ReceiverEGVRecord: system time u32, display time u32, value u16, trend u8,
+        /// noise u8, flags u8, CRC-16), padded with 0xFF.
         /// </summary>
         private static byte[] Page(ReceiverRecordType type, int displayOffset)
         {
@@ -361,7 +362,7 @@ namespace Pridanor.Receiver.Common
             for (int i = 0; i < RecordTimes.Length; i++)
             {
                 var record = Concat(BitConverter.GetBytes(RecordTimes[i]), BitConverter.GetBytes((uint)(RecordTimes[i] + displayOffset)),
-                    BitConverter.GetBytes(RecordValues[i]), new byte[1]);
+                    BitConverter.GetBytes(RecordValues[i]), new[] { (byte)TrendArrow.Flat, (byte)NoiseMode.Clean, (byte)0 });
                 Array.Copy(Concat(record, BitConverter.GetBytes(Crc16(record))), 0, data, i * RecordLength, RecordLength);
             }
             return Concat(header, BitConverter.GetBytes(Crc16(header)), data);

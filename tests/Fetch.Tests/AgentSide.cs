@@ -26,16 +26,30 @@ namespace Fetch.Tests
 
         private readonly BlockingCollection<JObject> events = new BlockingCollection<JObject>();
         private readonly Process xvfb;
+        private volatile bool disposed;
 
         public AgentSide()
         {
-            // Fetch runs a WinForms message loop, which needs an X display under Mono.
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
-            {
-                xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp") { UseShellExecute = false, RedirectStandardOutput = true });
-                Environment.SetEnvironmentVariable("DISPLAY", ":" + xvfb.StandardOutput.ReadLine());
-            }
+            xvfb = StartDisplay();
             new Thread(ListenForFetchEvents) { IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// Fetch runs a WinForms message loop, which needs an X display under Mono: an Xvfb when DISPLAY is unset.
+        /// </summary>
+        public static Process StartDisplay()
+        {
+            if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY"))) return null;
+            var xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp") { UseShellExecute = false, RedirectStandardOutput = true });
+            Environment.SetEnvironmentVariable("DISPLAY", ":" + xvfb.StandardOutput.ReadLine());
+            return xvfb;
+        }
+
+        public static void StopDisplay(Process xvfb)
+        {
+            if (xvfb == null) return;
+            if (!xvfb.HasExited) xvfb.Kill();
+            Environment.SetEnvironmentVariable("DISPLAY", null);
         }
 
         /// <summary>
@@ -124,15 +138,24 @@ namespace Fetch.Tests
             while (true)
             {
                 server.WaitForConnection();
+                if (disposed)
+                {
+                    server.Dispose();
+                    return;
+                }
                 var connected = server;
                 server = new NamedPipeServerStream(FetchEventPipe, PipeDirection.InOut, 10);
                 using (var sr = new StreamReader(connected)) events.Add(JObject.Parse(sr.ReadToEnd()));
             }
         }
 
+        // Lets the pipe go for the started agent's tests that follow: under Mono, the servers of one pipe name in a
+        // process share its connections.
         public void Dispose()
         {
-            if (xvfb != null && !xvfb.HasExited) xvfb.Kill();
+            disposed = true;
+            using (var pipe = new NamedPipeClientStream(FetchEventPipe)) pipe.Connect(5000);
+            StopDisplay(xvfb);
         }
     }
 

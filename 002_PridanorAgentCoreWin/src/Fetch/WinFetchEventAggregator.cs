@@ -204,7 +204,9 @@ namespace Pridanor.Agent.Core.Win.Fetch
 
         private void ReadFetchEventFromPipe(string pipe, NamedPipeServerStream serverStream)
         {
-            using (StreamReader sr = new StreamReader(serverStream))
+            // The pipe is closed by the caller once the next listener is up: under Mono, closing a pipe name's last
+            // instance drops the connections already waiting on it (Fetch's next messages).
+            using (StreamReader sr = new StreamReader(serverStream, System.Text.Encoding.UTF8, true, 1024, true))
             {
                 string jsonString = sr.ReadToEnd();
 
