@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Pridanor.Common;
 using Pridanor.ReceiverApi;
-using Pridanor.ReceiverCommercialApi;
 
 namespace Pridanor.Tools.DataManager
 {
@@ -66,7 +65,7 @@ namespace Pridanor.Tools.DataManager
 
     /// <summary>
     /// False unless exactly one receiver is attached. R2 reads "DisplayMode" while G4 reads
-    /// "BlindMode". Blinded means the value equals the name of BlindedModeType.BG.
+    /// "BlindMode". Blinded means the value equals the name of BlindedModeType.Blinded.
     /// </summary>
     public bool IsBlinded
     {
@@ -79,14 +78,14 @@ namespace Pridanor.Tools.DataManager
         {
           // Check R2
           if (AttachedR2Receiver != null)
-            result = AttachedR2Receiver.GetAttribute<string>("DisplayMode") == BlindedModeType.BG.ToString();
+            result = AttachedR2Receiver.GetAttribute<string>("DisplayMode") == BlindedModeType.Blinded.ToString();
 
           // Check G4
           if (AttachedG4Receivers != null && AttachedG4Receivers.Count == 1)
           {
             XObject receiverInformation = AttachedG4Receivers[0].Tag as XObject;
             if (receiverInformation != null)
-              result = receiverInformation.GetAttribute<string>("BlindMode") == BlindedModeType.BG.ToString();
+              result = receiverInformation.GetAttribute<string>("BlindMode") == BlindedModeType.Blinded.ToString();
           }
         }
 

@@ -11,10 +11,8 @@ using System.Windows.Media;
 using System.Windows.Threading;
 
 using Pridanor.Client.Common;
-using Pridanor.Client.Common.Data;
 using Pridanor.Common;
 using Pridanor.Common.Data;
-using Pridanor.Common.Presentation;
 
 namespace Pridanor.Tools.DataManager
 {
@@ -110,11 +108,11 @@ namespace Pridanor.Tools.DataManager
 
                 // These items are added before DoUpdateWindowWithRange, because that method
                 // selects the operators by index 0 or 1 in this order.
-                m_ctrlMinRangeOp.Items.Add(new KeyValuePair<string, MinRangeOperator>(">=", MinRangeOperator.GreaterThanOrEqualTo));
+                m_ctrlMinRangeOp.Items.Add(new KeyValuePair<string, MinRangeOperator>(">=", MinRangeOperator.GreaterThanOrEqual));
                 m_ctrlMinRangeOp.Items.Add(new KeyValuePair<string, MinRangeOperator>(">", MinRangeOperator.GreaterThan));
                 m_ctrlMinRangeOp.SelectedIndex = 0;
 
-                m_ctrlMaxRangeOp.Items.Add(new KeyValuePair<string, MaxRangeOperator>("<=", MaxRangeOperator.LessThanOrEqualTo));
+                m_ctrlMaxRangeOp.Items.Add(new KeyValuePair<string, MaxRangeOperator>("<=", MaxRangeOperator.LessThanOrEqual));
                 m_ctrlMaxRangeOp.Items.Add(new KeyValuePair<string, MaxRangeOperator>("<", MaxRangeOperator.LessThan));
                 // This default is overwritten by DoUpdateWindowWithRange(Range) below.
                 m_ctrlMaxRangeOp.SelectedIndex = 1;
@@ -458,8 +456,8 @@ namespace Pridanor.Tools.DataManager
             m_ctrlName.Text = range.Name;
             m_ctrlName.IsReadOnly = (this.IsNameEditable ? false : true);
 
-            m_ctrlMinRangeOp.SelectedIndex = (range.MinOperator == MinRangeOperator.GreaterThanOrEqualTo) ? 0 : 1;
-            m_ctrlMaxRangeOp.SelectedIndex = (range.MaxOperator == MaxRangeOperator.LessThanOrEqualTo) ? 0 : 1;
+            m_ctrlMinRangeOp.SelectedIndex = (range.MinOperator == MinRangeOperator.GreaterThanOrEqual) ? 0 : 1;
+            m_ctrlMaxRangeOp.SelectedIndex = (range.MaxOperator == MaxRangeOperator.LessThanOrEqual) ? 0 : 1;
 
             // The low list has no "not set" entry, so a NaN low bound lands on index 0, which is
             // the value 39.

@@ -220,7 +220,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ERROR, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
 
                 MessageBox.Show(ProgramContext.TryResourceLookup("Common_UnhandledExceptionPrefix", "Unhandled Exception: ") + ex.Message, this.Title);
                 FireMessage("DoSafeClose");
@@ -323,7 +323,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ERROR, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
                 MessageBox.Show(ProgramContext.TryResourceLookup("Common_UnhandledExceptionPrefix", "Unhandled Exception: ") + ex.Message, this.Title);
             }
         }
@@ -430,7 +430,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ERROR, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
                 FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -457,7 +457,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ERROR, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
                 FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -518,7 +518,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ERROR, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
                 FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -536,7 +536,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ERROR, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
                 FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -554,7 +554,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ERROR, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
                 FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -580,7 +580,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ERROR, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
                 FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -598,7 +598,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ERROR, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
                 FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -625,7 +625,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ERROR, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
                 FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -644,7 +644,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ERROR, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
                 FireMessage("DoShowUnhandledException", ex.Message);
             }
 
@@ -664,7 +664,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ERROR, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
                 FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -681,7 +681,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ERROR, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
                 FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -700,7 +700,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ERROR, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
                 FireMessage("DoShowUnhandledException", ex.Message);
             }
         }

@@ -534,7 +534,7 @@ namespace Pridanor.Tools.DataManager
                             List<string> dayOfTheWeekNames = new List<string>();
                             foreach (DaysOfWeek dayOfTheWeek in m_currentDaysOfTheWeek)
                             {
-                                dayOfTheWeekNames.Add(System.Globalization.DateTimeFormatInfo.CurrentInfo.GetAbbreviatedDayName(dayOfTheWeek));
+                                dayOfTheWeekNames.Add(System.Globalization.DateTimeFormatInfo.CurrentInfo.GetAbbreviatedDayName((DayOfWeek)dayOfTheWeek));
                             }
                             historgamDescriptor += string.Join(", ", dayOfTheWeekNames.ToArray());
                         }

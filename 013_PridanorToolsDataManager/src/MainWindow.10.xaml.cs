@@ -13,15 +13,11 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using System.Xml;
-using Pridanor.ClarityLauncher;
 using Pridanor.Client.Common;
 using Pridanor.Common;
 using Pridanor.Common.Data;
-using Pridanor.Common.Data.EGV;
 using Pridanor.FileTransfer;
 using Aspose.Words;
-using Aspose.Words.Drawing;
-using Aspose.Words.Fields;
 using Aspose.Words.MailMerging;
 using Aspose.Words.Reporting;
 using Forms = System.Windows.Forms;
@@ -136,7 +132,7 @@ namespace Pridanor.Tools.DataManager
                                 List<String> displayDoW = new List<string>();
                                 foreach (DaysOfWeek dow in m_currentDaysOfTheWeek)
                                 {
-                                    displayDoW.Add(DateTimeFormatInfo.CurrentInfo.GetAbbreviatedDayName(dow));
+                                    displayDoW.Add(DateTimeFormatInfo.CurrentInfo.GetAbbreviatedDayName((DayOfWeek)dow));
                                 }
                                 userMessageCriteria += String.Join(", ", displayDoW.ToArray());
                             }
@@ -376,7 +372,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (System.Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ApplicationEvents, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
                 FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -431,7 +427,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (System.Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ApplicationEvents, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
                 FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -462,7 +458,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (System.Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ApplicationEvents, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
                 FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -488,12 +484,12 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Pridanor.Common.PridaNorException ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ApplicationEvents, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
                 MessageWindow.Show(this, ex.Message, this.Title, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None);
             }
             catch (System.Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ApplicationEvents, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
                 FireMessage("DoShowUnhandledException", ex.Message);
             }
             finally

@@ -22,18 +22,6 @@ namespace Pridanor.Tools.DataManager
     /// </summary>
     public partial class MainWindow : Window
     {
-        #region Member fields
-
-        private const string TraceTitle = "Trace:MainWindow";
-
-        /// <summary>
-        /// Execution flag to prevent recursion on the (ComboBox, TabControl) SelectionChanged event
-        /// This should only be set once, on the OnLoaded event.
-        /// </summary>
-        private bool m_isLoaded = false;
-
-        #endregion Member fields
-
         /// <summary>
         /// Updates the hourly trend chart.
         /// </summary>
@@ -134,7 +122,7 @@ namespace Pridanor.Tools.DataManager
                                 List<string> listofMultipleDays = new List<string>();
                                 foreach (DaysOfWeek dayOfTheWeek in m_currentDaysOfTheWeek)
                                 {
-                                    listofMultipleDays.Add(DateTimeFormatInfo.CurrentInfo.GetAbbreviatedDayName(dayOfTheWeek));
+                                    listofMultipleDays.Add(DateTimeFormatInfo.CurrentInfo.GetAbbreviatedDayName((DayOfWeek)dayOfTheWeek));
                                 }
                                 stringForPrintOutput += string.Join(", ", listofMultipleDays.ToArray());
                             }
@@ -484,7 +472,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ApplicationGeneral, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
                 FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -515,7 +503,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ApplicationGeneral, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
                 FireMessage("DoShowUnhandledException", ex.Message);
             }
 
@@ -576,7 +564,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (System.Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ApplicationGeneral, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
                 FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -626,7 +614,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (System.Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ApplicationGeneral, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
                 FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -664,7 +652,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (System.Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ApplicationGeneral, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
                 FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -698,13 +686,13 @@ namespace Pridanor.Tools.DataManager
             }
             catch (PridaNorException ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ApplicationGeneral, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
 
                 MessageWindow.Show(this, ex.Message, Title, MessageBoxButton.OK, MessageBoxImage.Error);
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ApplicationGeneral, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
                 FireMessage("DoShowUnhandledException", ex.Message);
             }
             finally
@@ -715,24 +703,5 @@ namespace Pridanor.Tools.DataManager
         }
 
         #endregion Glucose Distribution
-
-
-
-        #region Member fields
-
-        internal WindowsFormsHost m_ctrlHourlyTrendModalDayControlHost;
-        internal Button m_ctrlDistributionPrintReport;
-        internal Button m_ctrlDistributionViewReport;
-        internal ComboBox m_ctrlDistributionViewSize;
-        internal ScrollBar m_ctrlDistributionDaysRangeSlider;
-        internal Popup m_ctrlDistributionPopupDate;
-        internal TextBlock m_ctrlDistributionPopupDateText;
-        internal UniformGrid m_ctrlTimeOfDayPieButtons;
-        private DispatcherTimer m_idleDragUpdateDistribution;
-        private List<DaysOfWeek> m_currentDaysOfTheWeek;
-        private List<TimeOfDayRange> m_currentTimesOfTheDay;
-        private MainWindow.HourlyTrendTabState m_hourlyTrendState;
-        private MainWindow.GlucoseDistributionTabState m_glucoseDistributionState;
-        #endregion Member fields
     }
 }

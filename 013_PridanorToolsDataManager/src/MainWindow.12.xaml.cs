@@ -18,7 +18,6 @@ using Pridanor.Client.Common;
 using Pridanor.Common;
 using Pridanor.Common.Data;
 using Pridanor.FileTransfer;
-using Pridanor.ReceiverCommercialApi;
 
 using WinForms = System.Windows.Forms;
 using DataSet = System.Data.DataSet;

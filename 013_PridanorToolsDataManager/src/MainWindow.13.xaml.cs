@@ -12,7 +12,6 @@ using System.Windows.Threading;
 using System.Xml;
 using Pridanor.Common;
 using Pridanor.Common.Data;
-using Pridanor.Tools.Common;
 using Pridanor.Client.Common;
 
 namespace Pridanor.Tools.DataManager
@@ -50,7 +49,7 @@ namespace Pridanor.Tools.DataManager
                             List<string> dayNames = new List<string>();
                             foreach (DaysOfWeek day in m_currentDaysOfTheWeek)
                             {
-                                dayNames.Add(DateTimeFormatInfo.CurrentInfo.GetAbbreviatedDayName(day));
+                                dayNames.Add(DateTimeFormatInfo.CurrentInfo.GetAbbreviatedDayName((DayOfWeek)day));
                             }
                             description += string.Join(", ", dayNames.ToArray());
                         }
@@ -198,6 +197,18 @@ namespace Pridanor.Tools.DataManager
         {
             m_dailyStatsState.TheChart = ChartBuilder.CreatePieChart(false, true);
             m_dailyStatsState.TheChart.Size = new System.Drawing.Size(100, 100);
+        }
+
+        /// <summary>
+        /// Works out each listed day's statistics over the patient's readings now (reading a day's
+        /// figures calculates them once), so the grid and the report show figures already made.
+        /// </summary>
+        private void UpdateSensorsStats(DailyStatsTabState viewState)
+        {
+            foreach (DailyStatistics stats in viewState.DailyStatistics)
+            {
+                int count = stats.Count;
+            }
         }
 
         private void DoUpdateA1cRecordsTab()

@@ -15,11 +15,9 @@ using win32 = Microsoft.Win32;
 using Pridanor.Client.Common;
 using Pridanor.Common;
 using Pridanor.Common.Data;
-using Pridanor.Common.Reports;
 using Pridanor.R2Receiver;
 using Pridanor.ReceiverApi;
 
-using rc = Pridanor.Common.Resources;
 
 namespace Pridanor.Tools.DataManager
 {
@@ -245,8 +243,8 @@ namespace Pridanor.Tools.DataManager
                                 Guid import_receiver_id = Guid.Empty;
                                 R2ReceiverTools.GetUniqueReceiverIdentifierFromDownloadFile(
                                     xml_document,
-                                    ref import_receiver_number,
-                                    ref import_receiver_id
+                                    out import_receiver_number,
+                                    out import_receiver_id
                                 );
                                 string import_serial_number = R2ReceiverTools.ConvertReceiverNumberToSerialNumberString(
                                     import_receiver_number
@@ -685,8 +683,8 @@ namespace Pridanor.Tools.DataManager
                 uint receiver_number = 0;
                 R2ReceiverTools.GetUniqueReceiverIdentifierFromDownloadFile(
                     xReceiverFileDoc,
-                    ref receiver_number,
-                    ref receiver_id
+                    out receiver_number,
+                    out receiver_id
                 );
                 serial_number = R2ReceiverTools.ConvertReceiverNumberToSerialNumberString(
                     receiver_number
@@ -1153,7 +1151,7 @@ namespace Pridanor.Tools.DataManager
                 // written even if the message step fails.
                 ProgramContext.Current.AddSessionLogEntrySync(
                     new LogEntry(
-                        LogEntryCategory.UnhandledException,
+                        LogEntryCategory.Exception,
                         excp.ToString()
                     )
                 );

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Pridanor.Tools.DataManager.Components;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Documents;

@@ -1,6 +1,8 @@
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Forms.Integration;
 using System.Windows.Input;
@@ -649,6 +651,7 @@ namespace Pridanor.Tools.DataManager
             // part of the grid.
             AddChartTableGrid(hourlyStatsPanel, out m_ctrlHourlyStatsChartRow, out m_ctrlHourlyStatsTableRow,
                 out m_ctrlHourlyStatsModalDayControlHost, out m_ctrlHourlyStatsDataGrid, out m_ctrlHourlyStatsDataGridView);
+            AddListColumns(m_ctrlHourlyStatsDataGrid, m_ctrlHourlyStatsDataGridView, HourColumns("@StatName", "@Total"));
 
             m_ctrlHourlyStatsTab.Content = hourlyStatsPanel;
             return m_ctrlHourlyStatsTab;
@@ -673,6 +676,7 @@ namespace Pridanor.Tools.DataManager
 
             AddChartTableGrid(hourlyTrendPanel, out m_ctrlHourlyTrendChartRow, out m_ctrlHourlyTrendTableRow,
                 out m_ctrlHourlyTrendModalDayControlHost, out m_ctrlHourlyTrendDataGrid, out m_ctrlHourlyTrendDataGridView);
+            AddListColumns(m_ctrlHourlyTrendDataGrid, m_ctrlHourlyTrendDataGridView, HourColumns("@StatName", "@Total"));
 
             m_ctrlHourlyTrendTab.Content = hourlyTrendPanel;
             return m_ctrlHourlyTrendTab;
@@ -806,6 +810,11 @@ namespace Pridanor.Tools.DataManager
             // The list is the last child of the panel and fills the rest of the tab.
             m_ctrlDailyStatsDataGrid = AddChild(dailyStatsPanel, new ListView());
             m_ctrlDailyStatsDataGrid.View = m_ctrlDailyStatsDataGridView;
+            AddImageColumn(m_ctrlDailyStatsDataGridView, "MediaImage").Width = 90;
+            AddListColumns(m_ctrlDailyStatsDataGrid, m_ctrlDailyStatsDataGridView, "DisplayableDate", "DisplayablePercentageTarget", "DisplayablePercentageLow",
+                "DisplayablePercentageHigh", "Count", "DisplayableMinValue", "DisplayableMean", "DisplayableMaxValue", "DisplayableStandardDeviation",
+                "DisplayableQuartile25", "DisplayableMedian", "DisplayableQuartile75", "DisplayableInterQuartileRange", "DisplayableEstimatedStandardDeviation",
+                "DisplayableStandardErrorOfMean", "DisplayableCoefficientOfVariation");
 
             m_ctrlDailyStatsTab.Content = dailyStatsPanel;
             return m_ctrlDailyStatsTab;
@@ -851,6 +860,13 @@ namespace Pridanor.Tools.DataManager
             StackPanel improvementPanel = new StackPanel();
             m_ctrlSuccessImprovementOtherStatsDataGrid = AddChild(improvementPanel, new ListView());
             m_ctrlSuccessImprovementRangeStatsDataGrid = AddChild(improvementPanel, new ListView());
+            foreach (ListView statsList in new[] { m_ctrlSuccessImprovementOtherStatsDataGrid, m_ctrlSuccessImprovementRangeStatsDataGrid })
+            {
+                GridView statsView = new GridView();
+                statsList.View = statsView;
+                AddListColumns(statsList, statsView, "@StatName", "@StatPeriod1", "@StatPeriod2", "@Delta");
+                AddImageColumn(statsView, "@Image");
+            }
             m_ctrlSuccessImprovmentOtherStatsTab.Content = improvementPanel;
             statsTabs.Items.Add(m_ctrlSuccessImprovmentOtherStatsTab);
 
@@ -860,6 +876,7 @@ namespace Pridanor.Tools.DataManager
             // TabItem holds one content object rather than a Children list.
             m_ctrlSuccessAverageGlucoseStatsDataGrid = new ListView();
             m_ctrlSuccessAverageGlucoseStatsDataGrid.View = m_ctrlSuccessAverageGlucoseStatsDataGridView;
+            AddListColumns(m_ctrlSuccessAverageGlucoseStatsDataGrid, m_ctrlSuccessAverageGlucoseStatsDataGridView, HourColumns("@StatName"));
             m_ctrlSuccessAverageGlucoseStatsTab.Content = m_ctrlSuccessAverageGlucoseStatsDataGrid;
             statsTabs.Items.Add(m_ctrlSuccessAverageGlucoseStatsTab);
 
@@ -891,6 +908,7 @@ namespace Pridanor.Tools.DataManager
 
             // The records grid is the last child and fills below the button bar.
             m_ctrlA1cRecordsDataGrid = AddChild(a1cPanel, new DataGrid());
+            AddGridColumns(m_ctrlA1cRecordsDataGrid, "Id", "TimeStamp", "Value");
             m_ctrlA1cRecordsDataGrid.SelectionChanged += m_ctrlA1cRecordsDataGrid_SelectionChanged;
             // A double-click is handled on the whole grid, so the handler can be called even when
             // the click is not on a row.
@@ -919,6 +937,13 @@ namespace Pridanor.Tools.DataManager
             m_ctrlPatientFileSendToSupport = AddButton(buttonBar, m_ctrlPatientFileSendToSupport_Click);
 
             m_ctrlPatientDataGrid = AddChild(m_ctrlPatientsPanel, new DataGrid());
+            AddGridColumns(m_ctrlPatientDataGrid, "Id", "SystemDisplayName", "PatientInformation.SerialNumber", "PatientInformation.FirstName",
+                "PatientInformation.LastName", "PatientInformation.MiddleName", "PatientInformation.Initials", "PatientInformation.DisplayName",
+                "PatientInformation.PatientNumber", "PatientInformation.PatientIdentifier", "PatientInformation.OtherIdentifier",
+                "PatientInformation.GenderString", "PatientInformation.DateOfBirth", "PatientInformation.DoctorsName", "PatientInformation.EMail",
+                "PatientInformation.PhoneNumber", "PatientInformation.PhoneExtension", "PatientInformation.SiteIdentifier",
+                "PatientInformation.StudyIdentifier", "DateCreated", "LastDownloadTimeStamp", "KeepPrivate", "PatientInformation.Comments");
+            ((Binding)((DataGridTextColumn)m_ctrlPatientDataGrid.Columns[11]).Binding).Converter = new PatientGenderConverter();
             m_ctrlPatientDataGrid.SelectionChanged += m_ctrlPatientDataGrid_SelectionChanged;
             m_ctrlPatientDataGrid.MouseDoubleClick += m_ctrlPatientDataGrid_MouseDoubleClick;
 
@@ -1215,6 +1240,50 @@ namespace Pridanor.Tools.DataManager
             // The grid is added last, so when it is the final child of the DockPanel it fills the
             // remaining space.
             parent.Children.Add(grid);
+        }
+
+        /// <summary>
+        /// Shows the list's DataContext as its rows, with one column per path: an XPath such as
+        /// "@Hour1" for the XML statistics rows, else a property path.
+        /// </summary>
+        private static void AddListColumns(ListView list, GridView view, params string[] paths)
+        {
+            list.SetBinding(ItemsControl.ItemsSourceProperty, new Binding());
+            foreach (string path in paths)
+            {
+                view.Columns.Add(new GridViewColumn { DisplayMemberBinding = CreateColumnBinding(path) });
+            }
+        }
+
+        private static GridViewColumn AddImageColumn(GridView view, string path)
+        {
+            FrameworkElementFactory image = new FrameworkElementFactory(typeof(Image));
+            image.SetBinding(Image.SourceProperty, CreateColumnBinding(path));
+            GridViewColumn column = new GridViewColumn { CellTemplate = new DataTemplate { VisualTree = image } };
+            view.Columns.Add(column);
+            return column;
+        }
+
+        private static void AddGridColumns(DataGrid grid, params string[] paths)
+        {
+            grid.AutoGenerateColumns = false;
+            foreach (string path in paths)
+            {
+                grid.Columns.Add(new DataGridTextColumn { Binding = CreateColumnBinding(path) });
+            }
+        }
+
+        private static Binding CreateColumnBinding(string path)
+        {
+            return path.StartsWith("@") ? new Binding { XPath = path } : new Binding(path);
+        }
+
+        /// <summary>
+        /// The given columns followed by the 24 hour columns "@Hour1" to "@Hour24".
+        /// </summary>
+        private static string[] HourColumns(params string[] first)
+        {
+            return first.Concat(Enumerable.Range(1, 24).Select(hour => "@Hour" + hour)).ToArray();
         }
 
         private static StackPanel AddExpander(Panel parent, out Expander expander)

@@ -13,16 +13,11 @@ using System.Windows.Forms.DataVisualization.Charting;
 using Pridanor.Common;
 using Pridanor.Common.Data;
 using Pridanor.Client.Common;
-using Pridanor.Reporting;
-using Pridanor.ReceiverR2Api;
 #if WINDOWS_VERSION_32
-using Pridanor.R2ReceiverApi;
 #else
-using Pridanor.ReceiverCommercialApi;
 #endif
 using Pridanor.FileTransfer;
 using Aspose.Words;
-using Aspose.Words.Drawing;
 using Aspose.Words.Reporting;
 using Microsoft.Win32;
 using System.Windows.Threading;
@@ -589,7 +584,8 @@ namespace Pridanor.Tools.DataManager
             None = 0,
             IncompatibleReceiver = 1,
             WaitingForReceiver = 2,
-            AttachedReady = 3
+            AttachedReady = 3,
+            DownloadingDataFromReceiver = 4
         }
         #endregion R2Status
     }

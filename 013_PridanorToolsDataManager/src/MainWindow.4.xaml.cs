@@ -12,8 +12,6 @@ using ASPOSE = Aspose.Words;
 using Pridanor.Client.Common;
 using Pridanor.Common;
 using Pridanor.Common.Data;
-using Pridanor.Tools.DataManager.Dialogs;
-using Pridanor.Tools.DataManager.UserControls;
 
 namespace Pridanor.Tools.DataManager
 {

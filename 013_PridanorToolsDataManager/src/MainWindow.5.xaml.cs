@@ -13,28 +13,6 @@ using System.Xml;
 using Microsoft.Win32;
 using Pridanor.Client.Common;
 using Pridanor.Common;
-using Pridanor.Common.Calculators;
-using Pridanor.Common.Dictionaries;
-using Pridanor.Common.Dml;
-using Pridanor.Common.DmlSpecial;
-using Pridanor.Common.EGV;
-using Pridanor.Common.EGV2;
-using Pridanor.Common.Factories;
-using Pridanor.Common.Glucose;
-using Pridanor.Common.Insulin;
-using Pridanor.Common.IRF;
-using Pridanor.Common.ReceiverContext;
-using Pridanor.Common.ReportObjectAccess;
-using Pridanor.Common.ReportObjectModel;
-using Pridanor.Common.Sorters;
-using Pridanor.Common.Strings;
-using Pridanor.Common.Tutorial;
-using Pridanor.R2ReceiverApi;
-using Pridanor.ReceiverCommercialApi;
-using Pridanor.Tools.DataManager.WindowAdapters;
-using Pridanor.Tools.DataManager.Wpf;
-using Pridanor.Tools.DataManager.Forms;
-using Pridanor.Tools.DataManager.Commercial;
 
 
 namespace Pridanor.Tools.DataManager

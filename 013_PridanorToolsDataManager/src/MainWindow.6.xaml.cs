@@ -17,23 +17,6 @@ namespace Pridanor.Tools.DataManager
 
     public partial class MainWindow : Window
     {
-        #region Constants
-
-        private const string TraceTitle = "Trace:MainWindow";
-
-        #endregion
-        #region Private Members
-
-        private bool m_isLoaded;
-        private Guid m_currentPatientId;
-        private System.ComponentModel.BackgroundWorker m_backgroundWorker;
-        private bool m_isCurrentDaysOfTheWeekMultipleSelect;
-        private bool m_didAcceptLicenseAgreement;
-        private bool m_isSuccessA1cDirty;
-        private Pridanor.R2Receiver.UsbComPort m_virtualR2Port;
-
-        #endregion
-
         #region Event Handlers
 
         private void m_ctrlActivateClinicalFeatures_Click(object sender, RoutedEventArgs e)
@@ -130,10 +113,10 @@ namespace Pridanor.Tools.DataManager
 
                                     //Update the receiver blind mode
                                     BlindedModeType blindedMode = receiverApi.ReadBlindMode();
-                                    // Any mode other than Enabled is treated as unblinded, so the
+                                    // Any mode other than Blinded is treated as unblinded, so the
                                     // user is offered blinding. Each prompt defaults to Cancel, so
                                     // the receiver changes only on an explicit OK.
-                                    if (blindedMode == BlindedModeType.Enabled)
+                                    if (blindedMode == BlindedModeType.Blinded)
                                     {
                                         MessageBoxResult result = MessageWindow.Show(this,
                                             ResourceKeyTypes.MainWindow_PromptOkToUnblind,
@@ -144,7 +127,7 @@ namespace Pridanor.Tools.DataManager
 
                                         if (result == MessageBoxResult.OK)
                                         {
-                                            receiverApi.WriteBlindMode(BlindedModeType.Disabled);
+                                            receiverApi.WriteBlindMode(BlindedModeType.Unblinded);
                                             isReceiverUpdated = true;
                                             AppCommon.Current.AddSessionLogEntry(String.Format("Blind Tool: Unblinded G4 receiver '{0}'", serialnumber));
                                             FireMessage("DoShowMessage", Program.ResourceLookup(ResourceKeyTypes.CommonMessage_ReceiverInUnblindedMode));
@@ -161,7 +144,7 @@ namespace Pridanor.Tools.DataManager
 
                                         if (result == MessageBoxResult.OK)
                                         {
-                                            receiverApi.WriteBlindMode(BlindedModeType.Enabled);
+                                            receiverApi.WriteBlindMode(BlindedModeType.Blinded);
                                             isReceiverUpdated = true;
                                             AppCommon.Current.AddSessionLogEntry(String.Format("Blind Tool: Blinded G4 receiver '{0}'", serialnumber));
                                             FireMessage("DoShowMessage", Program.ResourceLookup(ResourceKeyTypes.CommonMessage_ReceiverInBlindedMode));
@@ -204,7 +187,7 @@ namespace Pridanor.Tools.DataManager
                                         // which goes to the outer catch with the receiver
                                         // unchanged.
                                         BlindedModeType blindedMode = (BlindedModeType)Enum.Parse(typeof(BlindedModeType), record.DisplayMode);
-                                        if (blindedMode == BlindedModeType.Enabled)
+                                        if (blindedMode == BlindedModeType.Blinded)
                                         {
                                             MessageBoxResult result = MessageWindow.Show(this,
                                                 ResourceKeyTypes.MainWindow_PromptOkToUnblind,
@@ -873,19 +856,6 @@ namespace Pridanor.Tools.DataManager
                     ex.Message);
             }
         }
-
-        #endregion
-
-        #region Window State
-
-        private List<DaysOfWeek> m_currentDaysOfTheWeek;
-        private List<TimeOfDayRange> m_currentTimesOfTheDay;
-        private List<GlucoseRange> m_currentGlucoseRanges;
-        private AttachedReceiversContext m_currentReceiversContext;
-        private Guid m_currentReceiversContextId;
-        private bool m_currentReceiversContextReady;
-        private HourlyStatsTabState m_hourlyStatsState;
-        private HourlyTrendTabState m_hourlyTrendState;
 
         #endregion
     }

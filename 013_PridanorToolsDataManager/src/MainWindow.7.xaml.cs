@@ -17,9 +17,7 @@ using Pridanor.Common;
 using Pridanor.Common.Data;
 using System.Windows.Forms;
 using System.Windows.Controls;
-using Pridanor.Tools.ClarkeErrorGrid;
 using Pridanor.FileTransfer;
-using Pridanor.Tools.DataManager.AnimasImport;
 using Pridanor.Client.Common;
 using Color = System.Drawing.Color;
 namespace Pridanor.Tools.DataManager

@@ -18,27 +18,12 @@ using System.Xml;
 using Aspose.Words;
 using Aspose.Words.Reporting;
 using Pridanor.Common;
-using Pridanor.Common.Analytics;
 using Pridanor.Common.Data;
-using Pridanor.Common.Data.Calibration;
 using Pridanor.Client.Common;
 using Pridanor.FileTransfer;
-using Pridanor.FileTransfer.Encryption;
-using Pridanor.R2ReceiverApi;
-using Pridanor.R2ReceiverApi.Files;
-using Pridanor.R2ReceiverApi.Validation;
-using Pridanor.R2ReceiverApi.Messages.Responses;
-using Pridanor.ReceiverCommercialApi;
-using Pridanor.Tools.DataManager.Controls;
-using Pridanor.Tools.DataManager.Dialogs;
 using Pridanor.Tools.DataManager.Properties;
-using Pridanor.Tools.InternalLogViewer;
 using Path = System.IO.Path;
 using ProgressBar = System.Windows.Controls.ProgressBar;
-using Pridanor.Tools.DataManager.ViewModels;
-using Pridanor.Tools.DataManager.Views;
-using Pridanor.Tools.DataManager.Events;
-using Pridanor.Client.Common.CommercialApi;
 
 namespace Pridanor.Tools.DataManager
 {
@@ -104,7 +89,7 @@ namespace Pridanor.Tools.DataManager
                 // ranges below are skipped when maxValue stays at 401. This writes back into the
                 // passed GlucoseRange, so the caller's object is changed too.
                 targetRange.MaxValue = 401;
-                targetRange.MaxOperator = MaxRangeOperator.LessThanEqual;
+                targetRange.MaxOperator = MaxRangeOperator.LessThanOrEqual;
             }
 
             var ranges = new List<GlucoseRange>();
@@ -115,12 +100,12 @@ namespace Pridanor.Tools.DataManager
                 // Exclusive bounds become inclusive ones, shifted by one unit. Example: "> 70"
                 // turns into ">= 71", and "< 180" below turns into "<= 179". The step of 1 is the
                 // same whatever the display units are.
-                targetRange.MinOperator = MinRangeOperator.GreaterThanEqual;
+                targetRange.MinOperator = MinRangeOperator.GreaterThanOrEqual;
                 targetRange.MinValue += 1;
             }
             if (targetRange.MaxOperator == MaxRangeOperator.LessThan)
             {
-                targetRange.MaxOperator = MaxRangeOperator.LessThanEqual;
+                targetRange.MaxOperator = MaxRangeOperator.LessThanOrEqual;
                 targetRange.MaxValue -= 1;
             }
 
@@ -134,14 +119,14 @@ namespace Pridanor.Tools.DataManager
             {
                 // When the target starts at 55 or above, hypo is everything below 55. The lower
                 // bound is NaN, so the range has no minimum.
-                ranges.Add(new GlucoseRange(Program.ResourceLookup(ResourceKeyTypes.Common_Hypoglycemia), MinRangeOperator.GreaterThanEqual, double.NaN, MaxRangeOperator.LessThan, 55));
+                ranges.Add(new GlucoseRange(Program.ResourceLookup(ResourceKeyTypes.Common_Hypoglycemia), MinRangeOperator.GreaterThanOrEqual, double.NaN, MaxRangeOperator.LessThan, 55));
             }
             else if (minValue < 55 && minValue > 39)
             {
                 // When the target starts between 40 and 54, hypo ends where the target starts and
                 // no separate low range is added. When minValue is 39 or less, no hypo range is
                 // added at all.
-                ranges.Add(new GlucoseRange(Program.ResourceLookup(ResourceKeyTypes.Common_Hypoglycemia), MinRangeOperator.GreaterThanEqual, double.NaN, MaxRangeOperator.LessThan, minValue));
+                ranges.Add(new GlucoseRange(Program.ResourceLookup(ResourceKeyTypes.Common_Hypoglycemia), MinRangeOperator.GreaterThanOrEqual, double.NaN, MaxRangeOperator.LessThan, minValue));
             }
 
             // create low range if the min value is high enough, otherwise low range is merged into hypo range
@@ -149,7 +134,7 @@ namespace Pridanor.Tools.DataManager
             {
                 // The low range exists only when minValue is above 55. When minValue is exactly
                 // 55, hypo already ends at 55 and the target starts there.
-                ranges.Add(new GlucoseRange(Program.ResourceLookup(ResourceKeyTypes.Common_Low), MinRangeOperator.GreaterThanEqual, 55, MaxRangeOperator.LessThan, minValue));
+                ranges.Add(new GlucoseRange(Program.ResourceLookup(ResourceKeyTypes.Common_Low), MinRangeOperator.GreaterThanOrEqual, 55, MaxRangeOperator.LessThan, minValue));
             }
 
             // add target range to the calc
@@ -163,11 +148,11 @@ namespace Pridanor.Tools.DataManager
                 // hyper as (240, ∞).
                 ranges.Add(new GlucoseRange(
                                Program.ResourceLookup(ResourceKeyTypes.Common_High), MinRangeOperator.GreaterThan, maxValue,
-                               MaxRangeOperator.LessThanEqual, 240));
+                               MaxRangeOperator.LessThanOrEqual, 240));
 
                 ranges.Add(new GlucoseRange(
                                Program.ResourceLookup(ResourceKeyTypes.Common_Hyperglycemia), MinRangeOperator.GreaterThan, 240,
-                               MaxRangeOperator.LessThanEqual, double.NaN));
+                               MaxRangeOperator.LessThanOrEqual, double.NaN));
             }
             else if (maxValue < 401)
             {
@@ -175,7 +160,7 @@ namespace Pridanor.Tools.DataManager
                 // above the target max. When maxValue is 401, no range above the target is added.
                 ranges.Add(new GlucoseRange(
                                Program.ResourceLookup(ResourceKeyTypes.Common_Hyperglycemia), MinRangeOperator.GreaterThan, maxValue,
-                               MaxRangeOperator.LessThanEqual, double.NaN));
+                               MaxRangeOperator.LessThanOrEqual, double.NaN));
             }
 
             // Ranges run in order from lowest to highest glucose, and the target range is always

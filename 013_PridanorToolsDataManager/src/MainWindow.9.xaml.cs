@@ -17,7 +17,6 @@ using System.Drawing.Imaging;
 using System.Windows.Forms.DataVisualization.Charting;
 using Aspose.Words;
 using Pridanor.FileTransfer;
-using Pridanor.ReceiverCommercialApi;
 using Pridanor.Common;
 using Pridanor.Common.Data;
 using Pridanor.Client.Common;
@@ -106,12 +105,14 @@ namespace Pridanor.Tools.DataManager
                             {
                                 // Carbs
                                 case EventData.EventType.Carbs:
+                                case EventData.EventType.EventCarbs:
                                     DataPoint carbsEvent = new DataPoint(eventTime.ToOADate(), Program.CarbsEventPositionOnYAxis);
                                     carbsEvent.ToolTip = textForToolTip;
                                     seriesCarbs.Points.Add(carbsEvent);
                                     break;
                                 // Insulin
                                 case EventData.EventType.Insulin:
+                                case EventData.EventType.EventInsulin:
                                     DataPoint insulinEvent = new DataPoint(eventTime.ToOADate(), Program.InsulinEventPositionOnYAxis);
                                     insulinEvent.ToolTip = textForToolTip;
                                     seriesInsulin.Points.Add(insulinEvent);
@@ -121,6 +122,9 @@ namespace Pridanor.Tools.DataManager
                                 // Light and Medium are drawn on the exercise row with Exercise.
                                 case EventData.EventType.Light:
                                 case EventData.EventType.Medium:
+                                case EventData.EventType.EventExercise:
+                                case EventData.EventType.EventExerciseMedium:
+                                case EventData.EventType.EventExerciseHeavy:
                                     DataPoint exerciseEvent = new DataPoint(eventTime.ToOADate(), Program.ExerciseEventPositionOnYAxis);
                                     exerciseEvent.ToolTip = textForToolTip;
                                     seriesExercise.Points.Add(exerciseEvent);
@@ -132,6 +136,12 @@ namespace Pridanor.Tools.DataManager
                                 case EventData.EventType.Health:
                                 case EventData.EventType.Sick:
                                 case EventData.EventType.Ketones:
+                                case EventData.EventType.EventHealthIllness:
+                                case EventData.EventType.EventHealthStress:
+                                case EventData.EventType.EventHealthHighSymptoms:
+                                case EventData.EventType.EventHealthLowSymptoms:
+                                case EventData.EventType.EventHealthCycle:
+                                case EventData.EventType.EventHealthAlcohol:
                                     DataPoint otherEvent = new DataPoint(eventTime.ToOADate(), Program.HealthEventPositionOnYAxis);
                                     otherEvent.ToolTip = textForToolTip;
                                     seriesHealth.Points.Add(otherEvent);

@@ -194,15 +194,15 @@ namespace Pridanor.Tools.DataManager
                 }
                 else if (patient_id != importedPatients[0].Id)
                 {
-                    string patientAppDataFilePath = Program.CalculatePatientAppDataFilePath(importedPatients[0].Id);
-                    string patientContextFilePath = Program.CalculatePatientContextFilePath(importedPatients[0].Id);
-                    if (File.Exists(patientAppDataFilePath))
+                    string oldPatientAppDataFilePath = Program.CalculatePatientAppDataFilePath(importedPatients[0].Id);
+                    string oldPatientContextFilePath = Program.CalculatePatientContextFilePath(importedPatients[0].Id);
+                    if (File.Exists(oldPatientAppDataFilePath))
                     {
-                        File.Delete(patientAppDataFilePath);
+                        File.Delete(oldPatientAppDataFilePath);
                     }
-                    if (File.Exists(patientContextFilePath))
+                    if (File.Exists(oldPatientContextFilePath))
                     {
-                        File.Delete(patientContextFilePath);
+                        File.Delete(oldPatientContextFilePath);
                     }
                 }
             }
@@ -445,7 +445,7 @@ namespace Pridanor.Tools.DataManager
 
                     string blindMode = DownloadReceiverHelper.GetBlindMode(xDeviceFileDoc);
 
-                    XPatientAppData x_patient_app_data = Program.CreateXPatientAppData(parser, receiver_id, blindMode == BlindedModeType.On.ToString());
+                    XPatientAppData x_patient_app_data = Program.CreateXPatientAppData(parser, receiver_id, blindMode == BlindedModeType.Blinded.ToString());
                     x_patient_app_data.Id = patient_id;
                     Program.SavePatientAppData(x_patient_app_data);
                 }
@@ -497,7 +497,7 @@ namespace Pridanor.Tools.DataManager
             var xDownloadContext = new XObject(xDownloadDoc.DocumentElement);
             System.Guid receiver_id = System.Guid.Empty;
             string serial_number = string.Empty;
-            DownloadReceiverHelper.GetUniqueReceiverIdentifierFromDownloadFile(xDownloadDoc, ref serial_number, ref receiver_id);
+            DownloadReceiverHelper.GetUniqueReceiverIdentifierFromDownloadFile(xDownloadDoc, out serial_number, out receiver_id);
 
             string downloadType = DownloadReceiverHelper.GetDownloadType(xDownloadDoc);
 
@@ -575,7 +575,7 @@ namespace Pridanor.Tools.DataManager
                     parser.Parse(x_device_file_doc);
                     string blindMode = DownloadReceiverHelper.GetBlindMode(x_device_file_doc);
                     var downloadhistorylist = DownloadReceiverHelper.GetDownloadHistoryList(x_device_file_doc);
-                    XPatientAppData x_patient_app_data = Program.CreateXPatientAppData(parser, receiver_id, blindMode == BlindedModeType.On.ToString());
+                    XPatientAppData x_patient_app_data = Program.CreateXPatientAppData(parser, receiver_id, blindMode == BlindedModeType.Blinded.ToString());
                     XPatientContext x_patient_context = null;
                     // A new patient gets the id generated for the app data; an existing patient
                     // lends its id to the app data instead, keeping the two files paired.

@@ -8,8 +8,6 @@ using System.Windows.Input;
 using Pridanor;
 using Pridanor.Common;
 using Pridanor.Common.Data;
-using Pridanor.Common.Data.Values;
-using Pridanor.ErdReaderCommon;
 using Pridanor.FileTransfer;
 using Pridanor.Client.Common;
 using System.Windows.Media.Effects;
@@ -21,39 +19,6 @@ namespace Pridanor.Tools.DataManager
 {
     public partial class MainWindow : Window
     {
-        private const string TraceTitle = "Trace:MainWindow";
-
-        private bool m_isLoaded;//the cached value indicating whether the window was last loaded
-
-        //  Pattern tab
-        internal System.Windows.Controls.TextBox m_ctrlPatternDisplayedSettings;
-        internal System.Windows.Controls.ComboBox m_ctrlPatternViewSize;
-        internal System.Windows.Controls.Primitives.ScrollBar m_ctrlPatternDaysRangeSlider;
-        internal System.Windows.Controls.Primitives.Popup m_ctrlPatternPopupDate;
-        internal System.Windows.Controls.TextBlock m_ctrlPatternPopupDateText;
-        internal System.Windows.Controls.TextBlock m_ctrlPatternNighttimeLowsWorst;
-        internal System.Windows.Controls.TextBlock m_ctrlPatternNighttimeLowsCount;
-        internal System.Windows.Controls.TextBlock m_ctrlPatternDaytimeLowsWorst;
-        internal System.Windows.Controls.TextBlock m_ctrlPatternDaytimeLowsCount;
-        internal System.Windows.Controls.TextBlock m_ctrlPatternNighttimeHighsWorst;
-        internal System.Windows.Controls.TextBlock m_ctrlPatternNighttimeHighsCount;
-        internal System.Windows.Controls.TextBlock m_ctrlPatternDaytimeHighsWorst;
-        internal System.Windows.Controls.TextBlock m_ctrlPatternDaytimeHighsCount;
-        internal System.Windows.Controls.TextBlock m_ctrlPatternAverageGlucoseValue;
-        internal System.Windows.Controls.TextBlock m_ctrlPatternDaysWithGlucose;
-        internal System.Windows.Controls.TextBlock m_ctrlPatternMetersPerDay;
-        internal System.Windows.Controls.TextBlock m_ctrlPatternStandardDeviation;
-        internal System.Windows.Controls.Image m_ctrlPatternTargetPieChart;
-        internal System.Windows.Controls.TextBlock m_ctrlPatternPercentInHigh;
-        internal System.Windows.Controls.TextBlock m_ctrlPatternPercentInTarget;
-        internal System.Windows.Controls.TextBlock m_ctrlPatternPercentInLow;
-        internal System.Windows.Controls.TextBlock m_ctrlPatternTargetRange;
-        internal System.Windows.Controls.TextBlock m_ctrlPatternNighttimeRange;
-        internal System.Windows.Forms.Integration.WindowsFormsHost m_ctrlPatternControlHost;
-
-        private System.Windows.Threading.DispatcherTimer m_idleDragUpdatePattern;
-        private PatternTabState m_patternState;
-
         /// <summary>
         /// Empties the suggestions cell of a report table so the row shows a blank paragraph. The
         /// cell sits 14 rows below the given row in the first table of the given section, so the
@@ -119,7 +84,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.EBMCriticalError, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
                 FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -152,7 +117,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.EBMCriticalError, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
                 FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -338,7 +303,7 @@ namespace Pridanor.Tools.DataManager
                     unitString = Program.ResourceLookup(ResourceKeyTypes.Common_MillimolesPerLiter);
                 }
 
-                SummaryStatistics stat = viewState.SummaryStats;
+                DailyStatistics stat = viewState.SummaryStats;
 
                 // make sure we aren't currently in "blinded" mode
                 if (patientContext != null && !Program.IsPatientContextCurrentlyBlinded(patientContext.IsBlinded))

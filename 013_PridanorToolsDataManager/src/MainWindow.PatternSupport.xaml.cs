@@ -11,7 +11,6 @@ namespace Pridanor.Tools.DataManager
     using Pridanor.Client.Common;
     using Pridanor.Common;
     using Pridanor.Common.Data;
-    using Pridanor.Tools.Common;
     using Aspose.Words;
     using System.Linq;
     using System.Drawing;
@@ -71,7 +70,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Fatal, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
                 FireMessage("DoShowUnhandledException", (object)ex.Message);
             }
         }
@@ -116,12 +115,12 @@ namespace Pridanor.Tools.DataManager
             }
             catch (PridaNorException pridaNorEx)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Fatal, pridaNorEx.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, pridaNorEx.ToString()));
                 MessageWindow.Show(this, pridaNorEx.Message, Title, MessageBoxButton.OK, MessageBoxImage.Error);
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Fatal, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
                 FireMessage("DoShowUnhandledException", (object)ex.Message);
             }
             finally

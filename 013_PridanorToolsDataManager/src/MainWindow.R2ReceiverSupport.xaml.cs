@@ -15,8 +15,6 @@ namespace Pridanor.Tools.DataManager
     using Pridanor.Common;
     using Pridanor.Common.Data;
     using Pridanor.R2Receiver;
-    using Pridanor.ReceiverCommercialApi;
-    using Pridanor.Tools.Common;
     using Aspose.Words;
     using System.Windows.Threading;
     using System.Xml;

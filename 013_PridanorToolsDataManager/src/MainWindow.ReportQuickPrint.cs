@@ -8,12 +8,9 @@ using System.Windows.Controls;
 using System.Reflection;
 using Pridanor.Common;
 using Pridanor.Common.Data;
-using Pridanor.Serialization;
 using System.ServiceModel;
-using Pridanor.Math;
 using System.Drawing;
 using System.Windows.Forms.DataVisualization.Charting;
-using Pridanor.Math.ComparativeTextGenerator;
 
 namespace Pridanor.Tools.DataManager
 {

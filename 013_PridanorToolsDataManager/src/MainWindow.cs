@@ -19,7 +19,7 @@ using System.Windows.Threading;
 using System.Windows.Interop;
 namespace Pridanor.Tools.DataManager
 {
-    public partial class MainWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector
+    public partial class MainWindow : System.Windows.Window
     {
         //-------------------------------------------------------------------------------------
         #region Window Event Handlers

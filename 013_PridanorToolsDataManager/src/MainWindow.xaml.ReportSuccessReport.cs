@@ -12,7 +12,6 @@ namespace Pridanor.Tools.DataManager
 
     using Pridanor.Common;
     using Pridanor.Common.Data;
-    using Pridanor.Common.Data.Receiver;
     using Pridanor.Tools.DataManager.Properties;
 
     using Aspose.Words;

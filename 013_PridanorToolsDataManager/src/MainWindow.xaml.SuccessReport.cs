@@ -13,7 +13,6 @@ namespace Pridanor.Tools.DataManager
 
     using Pridanor.Common;
     using Pridanor.Common.Data;
-    using Pridanor.Common.Data.Receiver;
 
     public partial class MainWindow : Window
     {

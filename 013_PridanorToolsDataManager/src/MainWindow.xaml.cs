@@ -14,16 +14,12 @@ using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Shell;
 
-using Pridanor.Base;
 using Pridanor.Common;
 using Pridanor.Common.Data;
-using Pridanor.Common.Analysis;
-using Pridanor.LogViewer;
 using Pridanor.ReceiverApi;
 using Pridanor.Client.Common;
 using Pridanor.FileTransfer;
 
-using Pridanor.GeneralReportTool;
 
 using System.ServiceModel;
 
@@ -130,7 +126,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception xx)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ExceptionThrown, xx.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception, xx.ToString()));
                 MessageBox.Show(this, ProgramContext.TryResourceLookup("Common_UnhandledExceptionPrefix", "Unhandled Exception: ") + xx.Message, this.Title);
             }
         }
@@ -148,7 +144,7 @@ namespace Pridanor.Tools.DataManager
             this.FontSize = Program.ApplicationFontSize;
 
             // -- Initial trace logging for the log file
-            ProgramContext.Current.AddSessionLogEntry(this.TraceTitle);
+            ProgramContext.Current.AddSessionLogEntry(TraceTitle);
 
             PostMessage += OnPostedMessage;  // -- Use this instead of FireMessage for main app
         }
@@ -162,7 +158,7 @@ namespace Pridanor.Tools.DataManager
             try
             {
                 // -- Initial trace logging for the log file
-                ProgramContext.Current.AddSessionLogEntry(this.TraceTitle);
+                ProgramContext.Current.AddSessionLogEntry(TraceTitle);
 
                 // GPU hardware capabilitiy test
                 int nBuildAndTier = System.Windows.Media.RenderCapability.Tier >> 16;  // -- Test for GPU hardware capabilities
@@ -357,7 +353,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception xx)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ExceptionThrown, xx.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception, xx.ToString()));
                 MessageBox.Show(this, ProgramContext.TryResourceLookup("Common_UnhandledExceptionPrefix", "Unhandled Exception: ") + xx.Message, this.Title);
                 FireMessage("DoSafeClose");
             }
@@ -369,7 +365,7 @@ namespace Pridanor.Tools.DataManager
         /// </summary>
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            ProgramContext.Current.AddSessionLogEntry(this.TraceTitle);
+            ProgramContext.Current.AddSessionLogEntry(TraceTitle);
 
             // Tell our DataSource not to send us anymore events
             m_isLoaded = false;
@@ -507,7 +503,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception e)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ExceptionThrown, e.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception, e.ToString()));
                 MessageBox.Show(this, ProgramContext.TryResourceLookup("Common_UnhandledExceptionPrefix", "Unhandled Exception: ") + e.Message, this.Title);
             }
         }
@@ -664,7 +660,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception xx)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ExceptionThrown, xx.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception, xx.ToString()));
                 FireMessage("DoShowUnhandledException", xx.Message);
             }
         }
@@ -693,7 +689,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception xx)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ExceptionThrown, xx.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception, xx.ToString()));
                 FireMessage("DoShowUnhandledException", xx.Message);
             }
         }

@@ -18,7 +18,6 @@ using System.Collections.ObjectModel;
 using System.Xml;
 using Pridanor.Client.Common;
 using System.Globalization;
-using Pridanor.Test;
 
 namespace Pridanor.Tools.DataManager
 {
@@ -524,7 +523,7 @@ namespace Pridanor.Tools.DataManager
                 // Any failure, including the refused-folder exceptions above, is logged with its
                 // full text and shown to the user. Files already written for earlier patients are
                 // kept.
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ProgramError, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
                 FireMessage("DoShowUnhandledException", ex.Message);
             }
             finally
@@ -746,7 +745,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ProgramError, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
                 FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -827,7 +826,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ProgramError, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
 
                 FireMessage("DoShowUnhandledException", ex.Message);
             }

@@ -3,7 +3,6 @@ namespace Pridanor.Tools.DataManager
     using Aspose.Words;
     using Pridanor.Common;
     using Pridanor.Common.Data;
-    using Pridanor.GUI;
     using System;
     using System.Collections.Generic;
     using System.Data;
@@ -13,7 +12,7 @@ namespace Pridanor.Tools.DataManager
     using System.Windows.Controls;
     using System.Windows.Forms.DataVisualization.Charting;
     
-    public partial class MainWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector
+    public partial class MainWindow : System.Windows.Window
     {
         /// <summary>
         /// Copies the view settings into a separate state with a new strip chart, so the printed

@@ -2,8 +2,6 @@ namespace Pridanor.Tools.DataManager
 {
     using Pridanor.Common;
     using Pridanor.Common.Data;
-    using Pridanor.GUI;
-    using Pridanor.Setting;
     using System;
     using System.Collections.Generic;
     using System.Linq;
@@ -11,7 +9,7 @@ namespace Pridanor.Tools.DataManager
     using System.Windows.Forms.DataVisualization.Charting;
     using System.Xml;
 
-    public partial class MainWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector
+    public partial class MainWindow : System.Windows.Window
     {
         /// <summary>
         /// Builds the summary table as XML: one Stat node per period-1 statistic, with both period

@@ -108,7 +108,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception_App, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception, ex.ToString()));
                 MessageBox.Show(ProgramContext.TryResourceLookup("Common_UnhandledExceptionPrefix", "Unhandled Exception: ") + ex.Message, this.Title);
                 // DoSafeClose is posted, not called, so the window closes after Loaded finishes.
                 // If the failure happened before m_isLoaded was set, FireMessage drops the post
@@ -225,7 +225,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception_App, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception, ex.ToString()));
                 MessageBox.Show(ProgramContext.TryResourceLookup("Common_UnhandledExceptionPrefix", "Unhandled Exception: ") + ex.Message, this.Title);
             }
         }
@@ -311,7 +311,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception_App, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception, ex.ToString()));
                 this.FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -343,7 +343,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception_App, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception, ex.ToString()));
                 this.FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -370,7 +370,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception_App, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception, ex.ToString()));
                 this.FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -750,7 +750,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception_App, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception, ex.ToString()));
                 this.FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -774,7 +774,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception_App, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception, ex.ToString()));
                 this.FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -791,7 +791,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception_App, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception, ex.ToString()));
                 this.FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -808,7 +808,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception_App, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception, ex.ToString()));
                 this.FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -825,7 +825,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception_App, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception, ex.ToString()));
                 this.FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -842,7 +842,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception_App, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception, ex.ToString()));
                 this.FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -859,7 +859,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception_App, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception, ex.ToString()));
                 this.FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -876,7 +876,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception_App, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception, ex.ToString()));
                 this.FireMessage("DoShowUnhandledException", ex.Message);
             }
         }
@@ -908,7 +908,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (Exception ex)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception_App, ex.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception, ex.ToString()));
                 this.FireMessage("DoShowUnhandledException", ex.Message);
             }
         }

@@ -114,6 +114,12 @@ namespace Pridanor.Tools.DataManager
                 MessageBoxButton.OK, MessageBoxImage.None, MessageBoxResult.None);
         }
 
+        public static MessageBoxResult Show(Window owner, String message,
+            String title, MessageBoxButton button, MessageBoxImage image)
+        {
+            return Show(owner, message, title, button, image, MessageBoxResult.None);
+        }
+
         /// <summary>
         /// A resource-key message overrides the string overload's text in DoApplyLanguage, since
         /// the key is checked first. Here the string properties stay null.

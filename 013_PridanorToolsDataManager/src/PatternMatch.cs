@@ -50,7 +50,7 @@ namespace Pridanor.Tools.DataManager
                 if (end >= TimeSpan.FromDays(1))
                     end = TimeOfDayRange.Midnight;
 
-                return new TimeOfDayRange("Match", MinRangeOperator.GreaterThanOrEqualTo, StartTime, MaxRangeOperator.LessThanOrEqualTo, end);
+                return new TimeOfDayRange("Match", MinRangeOperator.GreaterThanOrEqual, StartTime, MaxRangeOperator.LessThanOrEqual, end);
             }
         }
         public string Description

@@ -33,6 +33,12 @@ namespace Pridanor.Tools.DataManager
         internal const string PrintVerb = "Print";
         internal const string OpenVerb = "Open";
 
+        [STAThread]
+        static void Main()
+        {
+            new System.Windows.Application().Run(new MainWindow());
+        }
+
         static DX.ResourcesManager<ResourceKeyTypes> m_resourcesManager = null;
 
         static string m_strOnlineHelpUrl = string.Empty;
@@ -713,9 +719,9 @@ namespace Pridanor.Tools.DataManager
                 {
                     // Glucose Range - All      (e.g. 39 < BG < 401, showing  ALL BGs)
                     string name = ResourceLookup(ResourceKeyTypes.Common_All);
-                    DBData.MinRangeOperator minOp = DBData.MinRangeOperator.Greater;
+                    DBData.MinRangeOperator minOp = DBData.MinRangeOperator.GreaterThan;
                     double minValue = 39.0; // minimum value
-                    DBData.MaxRangeOperator maxOp = DBData.MaxRangeOperator.Less;
+                    DBData.MaxRangeOperator maxOp = DBData.MaxRangeOperator.LessThan;
                     double maxValue = 401.0; // maximum value
                     m_glucoseRangeAll = new DBData.GlucoseRange(name, minOp, minValue, maxOp, maxValue);
                 }
@@ -2215,6 +2221,57 @@ namespace Pridanor.Tools.DataManager
             return xAppData;
         }
 
+        /// <summary>
+        /// A receiver's user event becomes the event kind GetEventDescription describes (the sub type
+        /// picks the exercise intensity or the health kind) and its value: grams of carbs, hundredths
+        /// of insulin units or minutes of exercise. An unknown kind or sub type becomes Other.
+        /// </summary>
+        static internal void MapEventRecordToEventData(RcvrAPI.EventRecord record, out int eventValue, out DBData.EventData.EventType eventType)
+        {
+            MapEventRecordToEventData(record.EventType, record.EventSubType, record.EventValue, out eventValue, out eventType);
+        }
+
+        static internal void MapEventRecordToEventData(R2RAPI.EventRecord record, out int eventValue, out DBData.EventData.EventType eventType)
+        {
+            MapEventRecordToEventData(record.EventType, record.EventSubType, record.EventValue, out eventValue, out eventType);
+        }
+
+        static void MapEventRecordToEventData(Pridanor.Receiver.Common.UserEvent kind, byte subType, uint value, out int eventValue, out DBData.EventData.EventType eventType)
+        {
+            eventValue = Convert.ToInt32(value);
+            eventType = DBData.EventData.EventType.Other;
+
+            switch (kind)
+            {
+                case Pridanor.Receiver.Common.UserEvent.Carbs:
+                    eventType = DBData.EventData.EventType.EventCarbs;
+                    break;
+                case Pridanor.Receiver.Common.UserEvent.Insulin:
+                    eventType = DBData.EventData.EventType.EventInsulin;
+                    break;
+                case Pridanor.Receiver.Common.UserEvent.Exercise:
+                    switch ((Pridanor.Receiver.Common.Exercise)subType)
+                    {
+                        case Pridanor.Receiver.Common.Exercise.Null:
+                        case Pridanor.Receiver.Common.Exercise.Light: eventType = DBData.EventData.EventType.EventExercise; break;
+                        case Pridanor.Receiver.Common.Exercise.Medium: eventType = DBData.EventData.EventType.EventExerciseMedium; break;
+                        case Pridanor.Receiver.Common.Exercise.Heavy: eventType = DBData.EventData.EventType.EventExerciseHeavy; break;
+                    }
+                    break;
+                case Pridanor.Receiver.Common.UserEvent.Health:
+                    switch ((Pridanor.Receiver.Common.Health)subType)
+                    {
+                        case Pridanor.Receiver.Common.Health.Illness: eventType = DBData.EventData.EventType.EventHealthIllness; break;
+                        case Pridanor.Receiver.Common.Health.Stress: eventType = DBData.EventData.EventType.EventHealthStress; break;
+                        case Pridanor.Receiver.Common.Health.HighSymptoms: eventType = DBData.EventData.EventType.EventHealthHighSymptoms; break;
+                        case Pridanor.Receiver.Common.Health.LowSymptoms: eventType = DBData.EventData.EventType.EventHealthLowSymptoms; break;
+                        case Pridanor.Receiver.Common.Health.Cycle: eventType = DBData.EventData.EventType.EventHealthCycle; break;
+                        case Pridanor.Receiver.Common.Health.Alcohol: eventType = DBData.EventData.EventType.EventHealthAlcohol; break;
+                    }
+                    break;
+            }
+        }
+
         static internal string GetEventDescription(DBData.EventData record)
         {
             // Event types not listed below display as the localized "Unknown".
@@ -2668,7 +2725,7 @@ namespace Pridanor.Tools.DataManager
                     maxValue = 130.0;   //  exception
                 }
 
-                gr = new DBData.GlucoseRange(ResourceLookup(ResourceKeyTypes.Common_Target), DBData.MinRangeOperator.Greater, minValue, DBData.MaxRangeOperator.Less, maxValue);
+                gr = new DBData.GlucoseRange(ResourceLookup(ResourceKeyTypes.Common_Target), DBData.MinRangeOperator.GreaterThan, minValue, DBData.MaxRangeOperator.LessThan, maxValue);
             }
             return gr;
         }
@@ -3169,13 +3226,13 @@ namespace Pridanor.Tools.DataManager
             DBData.GlucoseRange grDefault = new DBData.GlucoseRange(ResourceLookup(ResourceKeyTypes.Common_Default), defaultTargetRange.MinOperator, defaultTargetRange.MinValue, defaultTargetRange.MaxOperator, defaultTargetRange.MaxValue);
             grDefault.Id = new Guid("{00000011-0000-0000-0000-000000000000}");
 
-            DBData.GlucoseRange grFasting = new DBData.GlucoseRange(ResourceLookup(ResourceKeyTypes.Common_Fasting), DBData.MinRangeOperator.Greater, 80.0, DBData.MaxRangeOperator.Less, 100.0);
+            DBData.GlucoseRange grFasting = new DBData.GlucoseRange(ResourceLookup(ResourceKeyTypes.Common_Fasting), DBData.MinRangeOperator.GreaterThan, 80.0, DBData.MaxRangeOperator.LessThan, 100.0);
             grFasting.Id = new Guid("{00000012-0000-0000-0000-000000000000}");
 
-            DBData.GlucoseRange grPreMeal = new DBData.GlucoseRange(ResourceLookup(ResourceKeyTypes.Common_PreMeal), DBData.MinRangeOperator.Greater, 70.0, DBData.MaxRangeOperator.Less, 130.0);
+            DBData.GlucoseRange grPreMeal = new DBData.GlucoseRange(ResourceLookup(ResourceKeyTypes.Common_PreMeal), DBData.MinRangeOperator.GreaterThan, 70.0, DBData.MaxRangeOperator.LessThan, 130.0);
             grPreMeal.Id = new Guid("{00000013-0000-0000-0000-000000000000}");
 
-            DBData.GlucoseRange grPostMeal = new DBData.GlucoseRange(ResourceLookup(ResourceKeyTypes.Common_PostMeal), DBData.MinRangeOperator.Greater, 131.0, DBData.MaxRangeOperator.Less, 200.0);
+            DBData.GlucoseRange grPostMeal = new DBData.GlucoseRange(ResourceLookup(ResourceKeyTypes.Common_PostMeal), DBData.MinRangeOperator.GreaterThan, 131.0, DBData.MaxRangeOperator.LessThan, 200.0);
             grPostMeal.Id = new Guid("{00000014-0000-0000-0000-000000000000}");
 
             List<DBData.GlucoseRange> list = new List<DBData.GlucoseRange>();

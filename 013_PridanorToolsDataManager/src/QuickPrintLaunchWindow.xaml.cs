@@ -113,7 +113,7 @@ namespace Pridanor.Tools.DataManager
       }
       catch (Exception ex)
       {
-        ProgramContext.Current.AddSessionLogEntrySync(new Common.LogEntry(Common.LogEntryCategory.ProgramError, ex.ToString()));
+        ProgramContext.Current.AddSessionLogEntrySync(new Common.LogEntry(Common.LogEntryCategory.Error, ex.ToString()));
         MessageBox.Show(ProgramContext.TryResourceLookup("Common_UnhandledExceptionPrefix", "Unhandled Exception: ") + ex.Message, this.Title);
         FireMessage("DoSafeClose");
       }
@@ -207,7 +207,7 @@ namespace Pridanor.Tools.DataManager
       }
       catch (Exception ex)
       {
-        ProgramContext.Current.AddSessionLogEntrySync(new Common.LogEntry(Common.LogEntryCategory.ProgramError, ex.ToString()));
+        ProgramContext.Current.AddSessionLogEntrySync(new Common.LogEntry(Common.LogEntryCategory.Error, ex.ToString()));
         MessageBox.Show(ProgramContext.TryResourceLookup("Common_UnhandledExceptionPrefix", "Unhandled Exception: ") + ex.Message, this.Title);
       }
     }
@@ -257,7 +257,7 @@ namespace Pridanor.Tools.DataManager
       }
       catch (Exception ex)
       {
-        ProgramContext.Current.AddSessionLogEntrySync(new Common.LogEntry(Common.LogEntryCategory.ProgramError, ex.ToString()));
+        ProgramContext.Current.AddSessionLogEntrySync(new Common.LogEntry(Common.LogEntryCategory.Error, ex.ToString()));
         FireMessage("DoShowUnhandledException", ex.Message);
       }
     }
@@ -275,7 +275,7 @@ namespace Pridanor.Tools.DataManager
       }
       catch (Exception ex)
       {
-        ProgramContext.Current.AddSessionLogEntrySync(new Common.LogEntry(Common.LogEntryCategory.ProgramError, ex.ToString()));
+        ProgramContext.Current.AddSessionLogEntrySync(new Common.LogEntry(Common.LogEntryCategory.Error, ex.ToString()));
         FireMessage("DoShowUnhandledException", ex.Message);
       }
     }
@@ -340,7 +340,7 @@ namespace Pridanor.Tools.DataManager
       }
       catch (Exception ex)
       {
-        ProgramContext.Current.AddSessionLogEntrySync(new Common.LogEntry(Common.LogEntryCategory.ProgramError, ex.ToString()));
+        ProgramContext.Current.AddSessionLogEntrySync(new Common.LogEntry(Common.LogEntryCategory.Error, ex.ToString()));
         FireMessage("DoShowUnhandledException", ex.Message);
       }
     }
@@ -357,7 +357,7 @@ namespace Pridanor.Tools.DataManager
       }
       catch (Exception ex)
       {
-        ProgramContext.Current.AddSessionLogEntrySync(new Common.LogEntry(Common.LogEntryCategory.ProgramError, ex.ToString()));
+        ProgramContext.Current.AddSessionLogEntrySync(new Common.LogEntry(Common.LogEntryCategory.Error, ex.ToString()));
         FireMessage("DoShowUnhandledException", ex.Message);
       }
     }
@@ -374,7 +374,7 @@ namespace Pridanor.Tools.DataManager
       }
       catch (Exception ex)
       {
-        ProgramContext.Current.AddSessionLogEntrySync(new Common.LogEntry(Common.LogEntryCategory.ProgramError, ex.ToString()));
+        ProgramContext.Current.AddSessionLogEntrySync(new Common.LogEntry(Common.LogEntryCategory.Error, ex.ToString()));
         FireMessage("DoShowUnhandledException", ex.Message);
       }
     }

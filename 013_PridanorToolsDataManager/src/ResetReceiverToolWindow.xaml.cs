@@ -884,7 +884,7 @@ namespace Pridanor.Tools.DataManager
                     // Store prior data in reset log ... this data should be logged in the session log in case of problems with the reset.
                     string serialNumber = string.Empty;
                     string transmitterId = string.Empty;
-                    BlindedModeType blindedMode = BlindedModeType.Disabled;
+                    BlindedModeType blindedMode = BlindedModeType.Unblinded;
                     Guid receiverId = Guid.Empty;
                     Guid pcParamId = Guid.Empty;
                     serialNumber = receiverApi.ReadReceiverSerialNumber();
@@ -972,7 +972,7 @@ namespace Pridanor.Tools.DataManager
                     backgroundWorker.ReportProgress(5);
 
                     //  ** Write PC parameters to turn off recalibration.
-                    XPCParameterRecord pcPramRecord = new XPCParameterRecord(xResetLog.Element.OwnerDocument);
+                    XPCParameterRecord pcPramRecord = new XPCParameterRecord(xResetLog.Element.OwnerDocument.CreateElement("Parameters"));
                     // A new ReceiverId gives the reset receiver a fresh identity, while the
                     // firmware image id is carried over from before.
                     pcPramRecord.ReceiverId = Guid.NewGuid();

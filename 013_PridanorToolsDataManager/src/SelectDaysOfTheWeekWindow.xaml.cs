@@ -473,6 +473,31 @@ namespace Pridanor.Tools.DataManager
             this.m_ctrlMultipleSelectOptionsList.ItemsSource = sevenDayList;
         }
 
+        private List<DaysOfTheWeekOption> DoCreateSingleSelectListOfOptions()
+        {
+            // The presets: the whole week (an empty list, which the callers read as every day),
+            // weekdays and weekends, each day list in DaysOfWeek order.
+            List<DaysOfTheWeekOption> list = new List<DaysOfTheWeekOption>();
+            list.Add(new DaysOfTheWeekOption()
+            {
+                Name = "AllWeek",
+                DisplayName = Program.ResourceLookup(ResourceKeyTypes.Common_AllWeek)
+            });
+            list.Add(new DaysOfTheWeekOption()
+            {
+                Name = "Weekdays",
+                DisplayName = Program.ResourceLookup(ResourceKeyTypes.Common_Weekdays),
+                DaysOfWeek = new List<DaysOfWeek>() { DaysOfWeek.Monday, DaysOfWeek.Tuesday, DaysOfWeek.Wednesday, DaysOfWeek.Thursday, DaysOfWeek.Friday }
+            });
+            list.Add(new DaysOfTheWeekOption()
+            {
+                Name = "Weekends",
+                DisplayName = Program.ResourceLookup(ResourceKeyTypes.Common_Weekends),
+                DaysOfWeek = new List<DaysOfWeek>() { DaysOfWeek.Sunday, DaysOfWeek.Saturday }
+            });
+            return list;
+        }
+
         private List<DaysOfTheWeekOption> DoCreateMultipleSelectListOfOptions()
         {
             List<DaysOfTheWeekOption> list = new List<DaysOfTheWeekOption>();

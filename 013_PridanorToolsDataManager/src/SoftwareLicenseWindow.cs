@@ -81,7 +81,7 @@ namespace Pridanor.Tools.DataManager
 			}
 			catch (Exception ex)
 			{
-				ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ProgramError, ex.ToString()));
+				ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
 				FireMessage("DoShowUnhandledException", ex.Message);
 			}
 		}
@@ -111,7 +111,7 @@ namespace Pridanor.Tools.DataManager
 			}
 			catch (Exception ex)
 			{
-				ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ProgramError, ex.ToString()));
+				ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
 				FireMessage("DoShowUnhandledException", ex.Message);
 			}
 		}
@@ -176,7 +176,7 @@ namespace Pridanor.Tools.DataManager
 			}
 			catch (Exception ex)
 			{
-				ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ProgramError, ex.ToString()));
+				ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
 				MessageBox.Show(ProgramContext.TryResourceLookup("Common_UnhandledExceptionPrefix", "Unhandled Exception: ") + ex.Message, this.Title);
 				FireMessage("DoSafeClose");
 			}
@@ -266,7 +266,7 @@ namespace Pridanor.Tools.DataManager
 			}
 			catch (Exception ex)
 			{
-				ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.ProgramError, ex.ToString()));
+				ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, ex.ToString()));
 				MessageBox.Show(ProgramContext.TryResourceLookup("Common_UnhandledExceptionPrefix", "Unhandled Exception: ") + ex.Message, this.Title);
 			}
 		}

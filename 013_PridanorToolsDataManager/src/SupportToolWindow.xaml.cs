@@ -436,9 +436,9 @@ namespace Pridanor.Tools.DataManager
                     ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, traceMessage));
 
                     ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Error, faultEx.ToString()));
-                    // A DuplicateRecord fault code gets its own localized message. Any other fault
+                    // An ObjectAlreadyExists fault code gets its own localized message. Any other fault
                     // shows the server's text.
-                    if (!string.IsNullOrEmpty(faultCode) && faultCode == ExceptionType.DuplicateRecord.ToString())
+                    if (!string.IsNullOrEmpty(faultCode) && faultCode == ExceptionType.ObjectAlreadyExists.ToString())
                     {
                         MessageWindow.Show(this,
                             Program.ResourceLookup(ResourceKeyTypes.Exception_SupportRecordAlreadyExists),

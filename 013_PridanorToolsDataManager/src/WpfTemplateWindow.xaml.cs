@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel;
 using System.Globalization;
 using System.Windows;
@@ -81,7 +82,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (System.Exception x)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.AppErrorAndException, x.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception, x.ToString()));
                 System.Windows.MessageBox.Show(ProgramContext.TryResourceLookup("Common_UnhandledExceptionPrefix", "Unhandled Exception: ") + x.Message, this.Title);
                 // The window may be half set up here, so closing goes through the queue rather
                 // than happening inside Loaded.
@@ -188,7 +189,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (System.Exception x)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.AppErrorAndException, x.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception, x.ToString()));
                 System.Windows.MessageBox.Show(ProgramContext.TryResourceLookup("Common_UnhandledExceptionPrefix", "Unhandled Exception: ") + x.Message, this.Title);
             }
         }
@@ -242,7 +243,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (System.Exception x)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.AppErrorAndException, x.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception, x.ToString()));
                 FireMessage("DoShowUnhandledException", x.Message);
             }
         }
@@ -263,7 +264,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (System.Exception x)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.AppErrorAndException, x.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception, x.ToString()));
                 FireMessage("DoShowUnhandledException", x.Message);
             }
         }
@@ -312,7 +313,7 @@ namespace Pridanor.Tools.DataManager
             }
             catch (System.Exception x)
             {
-                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.AppErrorAndException, x.ToString()));
+                ProgramContext.Current.AddSessionLogEntrySync(new LogEntry(LogEntryCategory.Exception, x.ToString()));
                 FireMessage("DoShowUnhandledException", x.Message);
             }
         }

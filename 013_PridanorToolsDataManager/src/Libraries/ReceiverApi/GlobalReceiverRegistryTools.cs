@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Xml;
 using Microsoft.Win32;
 
 namespace Pridanor.ReceiverApi
@@ -25,6 +26,19 @@ namespace Pridanor.ReceiverApi
         {
             int result = string.CompareOrdinal(SerialNumber, other.SerialNumber);
             return result != 0 ? result : string.CompareOrdinal(Path, other.Path);
+        }
+
+        /// <summary>
+        /// The receiver's registry entry as an element of the given document (the reset log keeps it).
+        /// </summary>
+        public XmlElement ToXml(XmlDocument document)
+        {
+            XmlElement element = document.CreateElement("DeviceRegistryInfo");
+            element.SetAttribute("SerialNumber", SerialNumber);
+            element.SetAttribute("Path", Path);
+            element.SetAttribute("PortName", PortName);
+            element.SetAttribute("PortNumber", PortNumber.ToString(CultureInfo.InvariantCulture));
+            return element;
         }
     }
 
