@@ -77,6 +77,11 @@ namespace Install.Tests
                 pridanor.Flush();
             }
 
+            // The shared uploader settings the agent reads from the all-users folder, as the README installs them.
+            var shared = Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pridanor", "Web Uploader"));
+            if (!File.Exists(Path.Combine(shared.FullName, "Pridanor.Uploader.config")))
+                File.Copy(Path.Combine(Bin, "Pridanor.Uploader.config"), Path.Combine(shared.FullName, "Pridanor.Uploader.config"));
+
             // The deployer's part: the public key the test signs its tokens with.
             var config = XDocument.Load(Path.Combine(Bin, "Pridanor.Agent.Uploader.exe.config"));
             config.Root.Element("DomainAuthenticationSection").Element("PublicKeys").ReplaceNodes(new XElement("PublicKey",
