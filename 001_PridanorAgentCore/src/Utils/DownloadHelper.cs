@@ -17,6 +17,8 @@ namespace Pridanor.Agent.Core.Utils
         public EventHandler<FileDownloadCompletedEventArgs> FileDownloadCompleted;
 
         private Timer downloadTimeoutTimer;
+        // WebClient raises progress and completion on pool threads, which reset and cancel the timer at once.
+        private readonly object downloadTimeoutLock = new object();
 
         private WebClient client;
 
@@ -193,25 +195,31 @@ namespace Pridanor.Agent.Core.Utils
         {
             // Want to reset the download timer after every write being made, that way
             // only "FileDownloadTimeout" seconds must pass between writes before we abort
-            if (downloadTimeoutTimer == null)
+            lock (downloadTimeoutLock)
             {
-                downloadTimeoutTimer = new System.Timers.Timer(1000 * 60) { AutoReset = true };
-                downloadTimeoutTimer.Elapsed += DownloadTimedOut;
-                downloadTimeoutTimer.Start();
-            }
-            else
-            {
-                downloadTimeoutTimer.Stop();
-                downloadTimeoutTimer.Start();
+                if (downloadTimeoutTimer == null)
+                {
+                    downloadTimeoutTimer = new System.Timers.Timer(1000 * 60) { AutoReset = true };
+                    downloadTimeoutTimer.Elapsed += DownloadTimedOut;
+                    downloadTimeoutTimer.Start();
+                }
+                else
+                {
+                    downloadTimeoutTimer.Stop();
+                    downloadTimeoutTimer.Start();
+                }
             }
         }
 
         private void CancelDownloadTimeout()
         {
-            if (downloadTimeoutTimer != null)
+            lock (downloadTimeoutLock)
             {
-                downloadTimeoutTimer.Stop();
-                downloadTimeoutTimer = null;
+                if (downloadTimeoutTimer != null)
+                {
+                    downloadTimeoutTimer.Stop();
+                    downloadTimeoutTimer = null;
+                }
             }
         }
 
