@@ -118,6 +118,24 @@ namespace Fetch.Tests
             }
         }
 
+        // Fetch's exit event comes before its process ends, when the session's aggregator and translator are cleaned up:
+        // the client's next job, sent on that exit event, keeps them.
+        [Fact]
+        public void RunTwice_OnOneConnection_BothEnd()
+        {
+            using (var upload = new UploadServer())
+            using (var client = Client())
+            {
+                Assert.Equal("done", (string)client.Run("fetch.run", FetchRunArgs(upload))["status"]);
+
+                var done = client.Run("fetch.run", FetchRunArgs(upload));
+
+                Assert.Equal("done", (string)done["status"]);
+                Assert.Equal("exit", (string)done["data"]["event"]);
+                Assert.Equal(2, upload.Posts.Count);
+            }
+        }
+
         [Fact]
         public void ListDevices_AnswersWithTheAttachedReceiver()
         {

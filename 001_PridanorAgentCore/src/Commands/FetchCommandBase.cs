@@ -2,6 +2,7 @@ using Pridanor.Agent.Core.Fetch;
 using Pridanor.Agent.Core.Fetch.Tasks;
 using Pridanor.Agent.Core.Models;
 using System;
+using System.Collections.Generic;
 
 namespace Pridanor.Agent.Core.Commands
 {
@@ -20,6 +21,12 @@ namespace Pridanor.Agent.Core.Commands
             this.aggregatorManager = aggregatorManager;
             this.translatorManager = translatorManager;
             this.fetchHelper = fetchHelper;
+        }
+
+        public override void Init(in ISessionContext context, Dictionary<string, object> parameters = null)
+        {
+            base.Init(context, parameters);
+            lock (aggregatorManager.Lock) aggregatorManager.LastFetchCommands[SessionId] = this;
         }
 
         protected override CommandResult RunInternal(in ISessionContext context)
@@ -57,10 +64,18 @@ namespace Pridanor.Agent.Core.Commands
         public virtual string FetchCommandLine { get { throw new NotImplementedException(); } }
         public bool CanLaunchFetchWhenAlreadyRunning { get { return false; } }
 
+        // Fetch sends its exit event before its process ends: a later fetch of the session may have taken the
+        // session's aggregator and translator in between, and keeps them.
         private void FetchCompleted(object sender, EventArgs e)
         {
-            translatorManager.CleanUpSession(SessionId);
-            aggregatorManager.CleanUpSession(SessionId);
+            lock (aggregatorManager.Lock)
+            {
+                object lastFetchCommand;
+                if (!aggregatorManager.LastFetchCommands.TryGetValue(SessionId, out lastFetchCommand) || lastFetchCommand != this) return;
+                aggregatorManager.LastFetchCommands.Remove(SessionId);
+                translatorManager.CleanUpSession(SessionId);
+                aggregatorManager.CleanUpSession(SessionId);
+            }
         }
     }
 

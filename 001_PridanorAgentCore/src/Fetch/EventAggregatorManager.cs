@@ -1,4 +1,5 @@
 using Pridanor.Agent.Core.Models;
+using System.Collections.Generic;
 using Unity;
 using Unity.Resolution;
 
@@ -10,6 +11,11 @@ namespace Pridanor.Agent.Core.Fetch
     public class EventAggregatorManager : SessionResourceCollection<IFetchEventAggregator>
     {
         private IUnityContainer container;
+
+        /// <summary>
+        /// The fetch command of each session that took its aggregator last, read and written under Lock.
+        /// </summary>
+        public Dictionary<string, object> LastFetchCommands { get; } = new Dictionary<string, object>();
 
         public EventAggregatorManager(IUnityContainer container)
         {
