@@ -16,6 +16,7 @@ namespace Pridanor.Tools.DataManager
 
         //Main menu
         internal MenuItem m_ctrlQuickPrintLauncher;
+        internal MenuItem m_ctrlExitApplication;
         internal MenuItem m_ctrlResetReceiver;
         internal MenuItem m_ctrlActivateClinicalFeatures;
         internal MenuItem m_ctrlBlindTool;
@@ -325,15 +326,15 @@ namespace Pridanor.Tools.DataManager
             thisWindow = this;
 
             //Command bindings
-            CommandBinding printBinding = new CommandBinding(ApplicationCommands.Print);
-            printBinding.Executed += CommandBinding_Executed;
-            printBinding.CanExecute += CommandBinding_CanExecute;
-            CommandBindings.Add(printBinding);
+            CommandBinding closeBinding = new CommandBinding(ApplicationCommands.Close);
+            closeBinding.Executed += CommandBinding_Executed;
+            closeBinding.CanExecute += CommandBinding_CanExecute;
+            CommandBindings.Add(closeBinding);
 
-            CommandBinding helpBinding = new CommandBinding(ApplicationCommands.Help);
-            helpBinding.Executed += CommandBinding_Executed;
-            helpBinding.CanExecute += CommandBinding_CanExecute;
-            CommandBindings.Add(helpBinding);
+            CommandBinding quickPrintBinding = new CommandBinding(QuickPrintCommand);
+            quickPrintBinding.Executed += CommandBinding_Executed;
+            quickPrintBinding.CanExecute += CommandBinding_CanExecute;
+            CommandBindings.Add(quickPrintBinding);
 
             DockPanel root = new DockPanel();
 
@@ -355,8 +356,8 @@ namespace Pridanor.Tools.DataManager
         }
 
         /// <summary>
-        /// Builds the File, Tools and Help menus. Menu items get no header text here, so their
-        /// captions must be set elsewhere before the menu is readable.
+        /// Builds the File, Tools and Help menus. The items' captions are set with the window's
+        /// other captions, in DoApplyLanguageMainMenu.
         /// </summary>
         private Menu CreateMainMenu()
         {
@@ -366,11 +367,11 @@ namespace Pridanor.Tools.DataManager
             fileMenu.Header = "_File";
             mainMenu.Items.Add(fileMenu);
 
-            // The quick print launcher is created with no click handler, because AddMenuItem skips
-            // wiring when the handler is null. Any action for it has to be attached elsewhere, or
-            // clicking it does nothing.
+            // The quick print launcher runs the window's QuickPrintCommand (Ctrl+Q), whose binding
+            // calls DoLaunchQuickPrintWindow.
             m_ctrlQuickPrintLauncher = AddMenuItem(fileMenu, null);
-            AddMenuItem(fileMenu, DoHandleClick_ExitApplication);
+            m_ctrlQuickPrintLauncher.Command = QuickPrintCommand;
+            m_ctrlExitApplication = AddMenuItem(fileMenu, DoHandleClick_ExitApplication);
 
             MenuItem toolsMenu = new MenuItem();
             toolsMenu.Header = "_Tools";
@@ -382,6 +383,7 @@ namespace Pridanor.Tools.DataManager
             m_ctrlActivateClinicalFeatures = AddMenuItem(toolsMenu, m_ctrlActivateClinicalFeatures_Click);
             m_ctrlBlindTool = AddMenuItem(toolsMenu, m_ctrlBlindTool_Click);
             m_ctrlShowHideBlindedData = AddMenuItem(toolsMenu, m_ctrlShowHideBlindedData_Click);
+            m_ctrlShowHideBlindedData.IsCheckable = true;
             m_ctrlUpgradeDM3Database = AddMenuItem(toolsMenu, m_ctrlUpgradeDM3Database_Click);
             m_ctrlCheckR2Driver = AddMenuItem(toolsMenu, m_ctrlCheckR2Driver_Click);
             m_ctrlCheckG4Driver = AddMenuItem(toolsMenu, m_ctrlCheckG4Driver_Click);
@@ -415,6 +417,7 @@ namespace Pridanor.Tools.DataManager
             // The patient selector and its indicator border come after the filter buttons, so they
             // sit to the right of them.
             m_ctrlMainSelectedPatient = AddChild(toolbar, new ComboBox());
+            m_ctrlMainSelectedPatient.DisplayMemberPath = "SystemDisplayName";
             m_ctrlMainSelectedPatient.SelectionChanged += m_ctrlMainSelectedPatient_SelectionChanged;
             m_ctrlMainSelectedPatientIndicator = AddChild(toolbar, new Border());
 
@@ -528,6 +531,7 @@ namespace Pridanor.Tools.DataManager
             m_ctrlPatternViewReport = AddButton(PrintButtonsPanelPattern, m_ctrlPatternViewReport_Click);
             m_ctrlPatternDisplayedSettings = AddChild(reportBar, new TextBox());
             m_ctrlPatternViewSize = AddChild(reportBar, new ComboBox());
+            m_ctrlPatternViewSize.SetBinding(ItemsControl.ItemsSourceProperty, new Binding());
             m_ctrlPatternViewSize.SelectionChanged += m_ctrlPatternViewSize_SelectionChanged;
 
             // The slider and its popup are added at this point, so the slider lies between the
@@ -642,6 +646,7 @@ namespace Pridanor.Tools.DataManager
             m_ctrlHourlyStatsViewReport = AddButton(PrintButtonsPanelHourlyStats, m_ctrlHourlyStatsViewReport_Click);
             m_ctrlHourlyStatsDisplayedSettings = AddChild(reportBar, new TextBox());
             m_ctrlHourlyStatsViewSize = AddChild(reportBar, new ComboBox());
+            m_ctrlHourlyStatsViewSize.SetBinding(ItemsControl.ItemsSourceProperty, new Binding());
             m_ctrlHourlyStatsViewSize.SelectionChanged += m_ctrlHourlyStatsViewSize_SelectionChanged;
 
             m_ctrlHourlyStatsDaysRangeSlider = AddDaysRangeSlider(hourlyStatsPanel, out m_ctrlHourlyStatsPopupDate, out m_ctrlHourlyStatsPopupDateText);
@@ -669,6 +674,7 @@ namespace Pridanor.Tools.DataManager
             m_ctrlHourlyTrendViewReport = AddButton(PrintButtonsPanelHourlyTrend, m_ctrlHourlyTrendViewReport_Click);
             m_ctrlHourlyTrendDisplayedSettings = AddChild(reportBar, new TextBox());
             m_ctrlHourlyTrendViewSize = AddChild(reportBar, new ComboBox());
+            m_ctrlHourlyTrendViewSize.SetBinding(ItemsControl.ItemsSourceProperty, new Binding());
             m_ctrlHourlyTrendViewSize.SelectionChanged += m_ctrlHourlyTrendViewSize_SelectionChanged;
 
             m_ctrlHourlyTrendDaysRangeSlider = AddDaysRangeSlider(hourlyTrendPanel, out m_ctrlHourlyTrendPopupDate, out m_ctrlHourlyTrendPopupDateText);
@@ -698,6 +704,7 @@ namespace Pridanor.Tools.DataManager
             m_ctrlDistributionViewReport = AddButton(PrintButtonsPanelDistribution, m_ctrlDistributionViewReport_Click);
             m_ctrlDistributionDisplayedSettings = AddChild(reportBar, new TextBox());
             m_ctrlDistributionViewSize = AddChild(reportBar, new ComboBox());
+            m_ctrlDistributionViewSize.SetBinding(ItemsControl.ItemsSourceProperty, new Binding());
             m_ctrlDistributionViewSize.SelectionChanged += m_ctrlDistributionViewSize_SelectionChanged;
 
             m_ctrlDistributionDaysRangeSlider = AddDaysRangeSlider(distributionPanel, out m_ctrlDistributionPopupDate, out m_ctrlDistributionPopupDateText);
@@ -764,6 +771,7 @@ namespace Pridanor.Tools.DataManager
 
             m_ctrlGlucoseTrendDisplayedSettings = AddChild(reportBar, new TextBox());
             m_ctrlGlucoseTrendViewSize = AddChild(reportBar, new ComboBox());
+            m_ctrlGlucoseTrendViewSize.SetBinding(ItemsControl.ItemsSourceProperty, new Binding());
             m_ctrlGlucoseTrendViewSize.SelectionChanged += m_ctrlGlucoseTrendViewSize_SelectionChanged;
 
             m_ctrlGlucoseTrendDaysRangeSlider = AddDaysRangeSlider(glucoseTrendPanel, out m_ctrlGlucoseTrendPopupDate, out m_ctrlGlucoseTrendPopupDateText);
@@ -799,6 +807,7 @@ namespace Pridanor.Tools.DataManager
 
             m_ctrlDailyStatsDisplayedSettings = AddChild(reportBar, new TextBox());
             m_ctrlDailyStatsViewSize = AddChild(reportBar, new ComboBox());
+            m_ctrlDailyStatsViewSize.SetBinding(ItemsControl.ItemsSourceProperty, new Binding());
             m_ctrlDailyStatsViewSize.SelectionChanged += m_ctrlDailyStatsViewSize_SelectionChanged;
 
             m_ctrlDailyStatsDaysRangeSlider = AddDaysRangeSlider(dailyStatsPanel, out m_ctrlDailyStatsPopupDate, out m_ctrlDailyStatsPopupDateText);
@@ -835,6 +844,9 @@ namespace Pridanor.Tools.DataManager
             m_ctrlSuccessReportViewReport = AddButton(reportBar, m_ctrlSuccessReportViewReport_Click);
 
             m_ctrlSuccessReportPeriodOption = AddChild(reportBar, new ComboBox());
+            // The items are pairs of caption and period; the handler reads the period.
+            m_ctrlSuccessReportPeriodOption.DisplayMemberPath = "Key";
+            m_ctrlSuccessReportPeriodOption.SelectedValuePath = "Value";
             // The period option can change what the two date pickers mean. Their labels are kept
             // in fields so they can be retitled.
             m_ctrlSuccessReportPeriodOption.SelectionChanged += m_ctrlSuccessReportPeriodOption_SelectionChanged;
@@ -1000,13 +1012,21 @@ namespace Pridanor.Tools.DataManager
             // All default-chart options share one handler, which has to tell from the sender which
             // chart was chosen. Moving any of them to another panel would split the radio group.
             m_ctrlDefaultChartNone = AddRadioButton(section, DefaultChartOption_Checked);
+            m_ctrlDefaultChartNone.Tag = "None";
             m_ctrlDefaultChartPatternReport = AddRadioButton(section, DefaultChartOption_Checked);
+            m_ctrlDefaultChartPatternReport.Tag = "PatternReport";
             m_ctrlDefaultChartHourlyStats = AddRadioButton(section, DefaultChartOption_Checked);
+            m_ctrlDefaultChartHourlyStats.Tag = "HourlyStats";
             m_ctrlDefaultChartHourlyTrend = AddRadioButton(section, DefaultChartOption_Checked);
+            m_ctrlDefaultChartHourlyTrend.Tag = "HourlyTrend";
             m_ctrlDefaultChartGlucoseDistribution = AddRadioButton(section, DefaultChartOption_Checked);
+            m_ctrlDefaultChartGlucoseDistribution.Tag = "GlucoseDistribution";
             m_ctrlDefaultChartGlucoseTrend = AddRadioButton(section, DefaultChartOption_Checked);
+            m_ctrlDefaultChartGlucoseTrend.Tag = "GlucoseTrend";
             m_ctrlDefaultChartDailStats = AddRadioButton(section, DefaultChartOption_Checked);
+            m_ctrlDefaultChartDailStats.Tag = "DailStats";
             m_ctrlDefaultChartSuccessReport = AddRadioButton(section, DefaultChartOption_Checked);
+            m_ctrlDefaultChartSuccessReport.Tag = "SuccessReport";
 
             //Quick print
             section = AddExpander(m_ctrlOptionsPanel, out m_ctrlOptionsExpanderQuickPrint);
@@ -1014,8 +1034,11 @@ namespace Pridanor.Tools.DataManager
             // All three quick print buttons use one handler, which has to tell from the sender
             // which slot is being configured.
             m_ctrlOptionQuickPrint1Configure = AddButton(section, m_ctrlQuickPrintConfigure_Click);
+            m_ctrlOptionQuickPrint1Configure.Tag = 1;
             m_ctrlOptionQuickPrint2Configure = AddButton(section, m_ctrlQuickPrintConfigure_Click);
+            m_ctrlOptionQuickPrint2Configure.Tag = 2;
             m_ctrlOptionQuickPrint3Configure = AddButton(section, m_ctrlQuickPrintConfigure_Click);
+            m_ctrlOptionQuickPrint3Configure.Tag = 3;
 
             //Health care
             section = AddExpander(m_ctrlOptionsPanel, out m_ctrlOptionsExpanderHealthCare);
@@ -1038,26 +1061,37 @@ namespace Pridanor.Tools.DataManager
             section = AddExpander(m_ctrlOptionsPanel, out m_ctrlOptionsExpanderPatientDisplay);
             m_ctrlChoosePatientFieldsLabel = AddChild(section, new TextBlock());
             // The five field pickers and four separators alternate in one row. This gives the
-            // display pattern field, separator, field, and so on, ending with field 5.
+            // display pattern field, separator, field, and so on, ending with field 5. The pickers
+            // show each field's caption and are selected by its name.
             row = AddRow(section);
             m_ctrlPatientFields1 = AddChild(row, new ComboBox());
+            m_ctrlPatientFields1.DisplayMemberPath = "Value";
+            m_ctrlPatientFields1.SelectedValuePath = "Key";
             m_ctrlPatientFields1.SelectionChanged += m_ctrlPatientFields1_SelectionChanged;
             m_ctrlPatientSeparator1 = AddChild(row, new TextBox());
             // Separator edits are handled on each TextChanged, which fires once per keystroke.
             m_ctrlPatientSeparator1.TextChanged += m_ctrlPatientSeparator1_TextChanged;
             m_ctrlPatientFields2 = AddChild(row, new ComboBox());
+            m_ctrlPatientFields2.DisplayMemberPath = "Value";
+            m_ctrlPatientFields2.SelectedValuePath = "Key";
             m_ctrlPatientFields2.SelectionChanged += m_ctrlPatientFields2_SelectionChanged;
             m_ctrlPatientSeparator2 = AddChild(row, new TextBox());
             m_ctrlPatientSeparator2.TextChanged += m_ctrlPatientSeparator2_TextChanged;
             m_ctrlPatientFields3 = AddChild(row, new ComboBox());
+            m_ctrlPatientFields3.DisplayMemberPath = "Value";
+            m_ctrlPatientFields3.SelectedValuePath = "Key";
             m_ctrlPatientFields3.SelectionChanged += m_ctrlPatientFields3_SelectionChanged;
             m_ctrlPatientSeparator3 = AddChild(row, new TextBox());
             m_ctrlPatientSeparator3.TextChanged += m_ctrlPatientSeparator3_TextChanged;
             m_ctrlPatientFields4 = AddChild(row, new ComboBox());
+            m_ctrlPatientFields4.DisplayMemberPath = "Value";
+            m_ctrlPatientFields4.SelectedValuePath = "Key";
             m_ctrlPatientFields4.SelectionChanged += m_ctrlPatientFields4_SelectionChanged;
             m_ctrlPatientSeparator4 = AddChild(row, new TextBox());
             m_ctrlPatientSeparator4.TextChanged += m_ctrlPatientSeparator4_TextChanged;
             m_ctrlPatientFields5 = AddChild(row, new ComboBox());
+            m_ctrlPatientFields5.DisplayMemberPath = "Value";
+            m_ctrlPatientFields5.SelectedValuePath = "Key";
             m_ctrlPatientFields5.SelectionChanged += m_ctrlPatientFields5_SelectionChanged;
             row = AddRow(section);
             // Save, Cancel and Defaults apply to the patient display fields above them.
@@ -1089,6 +1123,12 @@ namespace Pridanor.Tools.DataManager
             StackPanel culturePanel = new StackPanel();
             m_ctrlDefaultCultureLabel = AddChild(culturePanel, new Label());
             m_ctrlUserSelectedDefaultCulture = AddChild(culturePanel, new ComboBox());
+            // Each supported culture is an item whose Tag is the culture's name, as the selection
+            // handlers read it.
+            foreach (var culture in Program.SupportedCultures)
+            {
+                m_ctrlUserSelectedDefaultCulture.Items.Add(new ComboBoxItem { Content = culture.NativeName, Tag = culture.Name });
+            }
             m_ctrlUserSelectedDefaultCulture.SelectionChanged += UserSelectedDefaultCulture_SelectionChanged;
             m_ctrlDefaultCultureSection.Child = culturePanel;
 
@@ -1096,8 +1136,11 @@ namespace Pridanor.Tools.DataManager
             // These three radio buttons share the section panel with the other appearance
             // controls. No other radio buttons are in that panel, so they form one group.
             m_ctrlApplicationTabAppearanceImageAndText = AddRadioButton(section, ApplicationTabAppearance_Checked);
+            m_ctrlApplicationTabAppearanceImageAndText.Tag = "ImageAndText";
             m_ctrlApplicationTabAppearanceImageOnly = AddRadioButton(section, ApplicationTabAppearance_Checked);
+            m_ctrlApplicationTabAppearanceImageOnly.Tag = "ImageOnly";
             m_ctrlApplicationTabAppearanceTextOnly = AddRadioButton(section, ApplicationTabAppearance_Checked);
+            m_ctrlApplicationTabAppearanceTextOnly.Tag = "TextOnly";
 
             //Manage options
             section = AddExpander(m_ctrlOptionsPanel, out m_ctrlOptionsExpanderManageOptions);

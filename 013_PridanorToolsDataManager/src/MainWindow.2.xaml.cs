@@ -17,6 +17,22 @@ namespace Pridanor.Tools.DataManager
     {
         #region Functions supporting DoApply Language
 
+        private void DoApplyLanguageMainMenu()
+        {
+            m_ctrlQuickPrintLauncher.Header = Program.ResourceLookup(ResourceKeyTypes.MainWindow_MenuFile_QuickPrint);
+            m_ctrlExitApplication.Header = Program.ResourceLookup(ResourceKeyTypes.MainWindow_MenuFile_Exit);
+            m_ctrlResetReceiver.Header = Program.ResourceLookup(ResourceKeyTypes.MainWindow_MenuTools_ResetReceiverDatabase);
+            m_ctrlActivateClinicalFeatures.Header = Program.ResourceLookup(ResourceKeyTypes.MainWindow_MenuTools_ActivateClinicalFeatures);
+            m_ctrlBlindTool.Header = Program.ResourceLookup(ResourceKeyTypes.MainWindow_MenuTools_BlindUnblindReceiver);
+            m_ctrlShowHideBlindedData.Header = Program.ResourceLookup(ResourceKeyTypes.MainWindow_MenuTools_DisplayBlindedData);
+            m_ctrlUpgradeDM3Database.Header = Program.ResourceLookup(ResourceKeyTypes.MainWindow_MenuTools_ImportDM3PatientDatabase);
+            m_ctrlCheckR2Driver.Header = Program.ResourceLookup(ResourceKeyTypes.MainWindow_MenuTools_CheckR2Driver);
+            m_ctrlCheckG4Driver.Header = Program.ResourceLookup(ResourceKeyTypes.MainWindow_MenuTools_CheckG4Driver);
+            m_ctrlHelpAbout.Header = Program.ResourceLookup(ResourceKeyTypes.MainWindow_MenuHelp_About);
+            m_ctrlOnlineHelp.Header = Program.ResourceLookup(ResourceKeyTypes.MainWindow_MenuHelp_OnlineHelp);
+            m_ctrlShowLicenseAgreement.Header = Program.ResourceLookup(ResourceKeyTypes.MainWindow_MenuHelp_SoftwareLicenseAgreement);
+        }
+
         private void DoApplyLanguageSuccessReportTab()
         {
             m_ctrlSuccessReportTabText.Text = Program.ResourceLookup(ResourceKeyTypes.Common_SuccessReport);

@@ -739,6 +739,8 @@ namespace Pridanor.Tools.DataManager
             m_ctrlDaysOfTheWeekFilter.Content = Program.ResourceLookup(ResourceKeyTypes.Common_DaysOfTheWeek);
             m_ctrlTargetGlucoseRange.Content = Program.ResourceLookup(ResourceKeyTypes.Common_TargetGlucoseRange);
 
+            DoApplyLanguageMainMenu();
+
             // Apply to all the tabs
             DoApplyLanguageHomeTab();
             DoApplyLanguageSuccessReportTab();
