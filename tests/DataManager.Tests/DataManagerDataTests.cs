@@ -1,12 +1,18 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
+using System.Net;
+using System.Net.Sockets;
+using System.ServiceModel;
+using System.ServiceModel.Configuration;
 using System.Xml;
 using Pridanor.Common;
 using Pridanor.Common.Data;
 using Pridanor.FileTransfer;
+using Pridanor.Stubs;
+using Pridanor.Tools.DataManager.StudioWebServicesProxy;
 using Xunit;
 
 namespace DataManager.Tests
@@ -203,50 +209,30 @@ namespace DataManager.Tests
         }
 
         /// <summary>
-        /// A server end of the transfer: keeps the chunks and checks them against the final hash.
+        /// A proxy client with the endpoint and binding of the Data Manager's app.config, on the given port.
         /// </summary>
-        private class RecordingFileTransferService : IFileTransferService
+        private static StudioWebServiceProxyClient DoCreateSupportClient(int port)
         {
-            public MemoryStream Received = new MemoryStream();
-            public string FileName;
-            public bool IsEnded;
-            public bool IsAborted;
-            public bool FailOnSend;
+            ExeConfigurationFileMap map = new ExeConfigurationFileMap() { ExeConfigFilename = typeof(StudioWebServiceProxyClient).Assembly.Location + ".config" };
+            ServiceModelSectionGroup serviceModel = ServiceModelSectionGroup.GetSectionGroup(ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None));
+            ChannelEndpointElement endpoint = serviceModel.Client.Endpoints.Cast<ChannelEndpointElement>().Single(e => e.Name == "StudioWebServiceProxy");
+            BasicHttpBinding binding = new BasicHttpBinding();
+            serviceModel.Bindings.BasicHttpBinding.Bindings[endpoint.BindingConfiguration].ApplyConfiguration(binding);
+            return new StudioWebServiceProxyClient(binding, new EndpointAddress(new UriBuilder(endpoint.Address) { Port = port }.Uri));
+        }
 
-            public XFileTransfer BeginFileTransferToServer(XOnlineContext context, XFileTransfer xFileTransfer)
-            {
-                FileName = xFileTransfer.FileName;
-                return new XFileTransfer() { Id = xFileTransfer.Id, ChunkSize = 1000 };
-            }
+        /// <summary>
+        /// The proxy as IFileTransferService, as SupportToolWindow.FileTransferServiceWrapper adapts it (that nested
+        /// class can't load without WPF).
+        /// </summary>
+        private class ProxyFileTransferService : IFileTransferService
+        {
+            public StudioWebServiceProxyClient WebService;
 
-            public XFileTransfer SendFileToServer(XOnlineContext context, XFileTransfer xFileTransfer)
-            {
-                if (FailOnSend)
-                {
-                    throw new IOException("connection lost");
-                }
-                Assert.Equal(Received.Length, xFileTransfer.Offset);
-                byte[] data = xFileTransfer.Data;
-                Received.Write(data, 0, data.Length);
-                return xFileTransfer;
-            }
-
-            public XFileTransfer EndFileTransferToServer(XOnlineContext context, XFileTransfer xFileTransfer)
-            {
-                using (SHA256 sha = SHA256.Create())
-                {
-                    Assert.Equal(Convert.ToBase64String(sha.ComputeHash(Received.ToArray())), xFileTransfer.Hash);
-                }
-                IsEnded = true;
-                return xFileTransfer;
-            }
-
-            public XFileTransfer AbortFileTransferToServer(XOnlineContext context, XFileTransfer xFileTransfer)
-            {
-                IsAborted = true;
-                return xFileTransfer;
-            }
-
+            public XFileTransfer BeginFileTransferToServer(XOnlineContext context, XFileTransfer xFileTransfer) { return WebService.BeginFileTransferToServer(new Context(context), xFileTransfer); }
+            public XFileTransfer SendFileToServer(XOnlineContext context, XFileTransfer xFileTransfer) { return WebService.SendFileToServer(new Context(context), xFileTransfer); }
+            public XFileTransfer EndFileTransferToServer(XOnlineContext context, XFileTransfer xFileTransfer) { return WebService.EndFileTransferToServer(new Context(context), xFileTransfer); }
+            public XFileTransfer AbortFileTransferToServer(XOnlineContext context, XFileTransfer xFileTransfer) { return WebService.AbortFileTransferToServer(new Context(context), xFileTransfer); }
             public XFileTransfer BeginFileTransferToClient(XOnlineContext context, XFileTransfer xFileTransfer) { throw new NotSupportedException(); }
             public XFileTransfer SendFileToClient(XOnlineContext context, XFileTransfer xFileTransfer) { throw new NotSupportedException(); }
             public XFileTransfer EndFileTransferToClient(XOnlineContext context, XFileTransfer xFileTransfer) { throw new NotSupportedException(); }
@@ -254,36 +240,54 @@ namespace DataManager.Tests
         }
 
         [Fact]
-        public void TransferWorkerSendsTheFileThroughTheService()
+        public void SupportFileIsSentThroughTheProxyToTheSupportService()
         {
-            string filePath = Path.GetTempFileName();
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
             try
             {
-                byte[] contents = Enumerable.Range(0, 2500).Select(i => (byte)(i * 7)).ToArray();
-                File.WriteAllBytes(filePath, contents);
-                XFileInfo xFile = DataTools.GetXFileInfo(filePath);
+                using (SupportService service = new SupportService("http://127.0.0.1:" + port + "/StudioWebService", Path.Combine(folder, "support")))
+                {
+                    // As Program.SupportServerLogin, MainWindow's send to support and the SupportToolWindow do.
+                    StudioWebServiceProxyClient client = DoCreateSupportClient(port);
+                    Context context = client.Login(CommonValues.SystemIdForGlobal, Guid.Empty, CommonValues.ProductIdForGlobalPridaNorStudio, "<support-password>");
+                    Assert.True(client.CheckSession(context));
+                    Assert.True(client.IsAuthorizedToSendToSupport(context, "SM12345678"));
+                    Assert.StartsWith(@"{\rtf1", client.GetSupportAgreement(context, "en-US"));
+                    client.AcknowledgeSupportAgreement(context);
 
-                RecordingFileTransferService service = new RecordingFileTransferService();
-                TransferWorker worker = new TransferWorker(new Context(), Guid.NewGuid(), xFile, TransferDirection.Out);
-                List<TransferProgressEventArgs> progress = new List<TransferProgressEventArgs>();
-                worker.TransferProgress += (sender, e) => progress.Add(e);
+                    string filePath = Path.Combine(folder, "patient.DMSupport");
+                    byte[] contents = Enumerable.Range(0, 100000).Select(i => (byte)(i * 7)).ToArray();
+                    File.WriteAllBytes(filePath, contents);
+                    XFileInfo xFile = DataTools.GetXFileInfo(filePath);
+                    Guid transferId = client.PrepareSupportFileTransferToServer(context, xFile, "SM12345678");
 
-                worker.Send(service);
+                    ProxyFileTransferService wrapper = new ProxyFileTransferService() { WebService = client };
+                    TransferWorker worker = new TransferWorker(context, transferId, xFile, TransferDirection.Out);
+                    List<TransferProgressEventArgs> progress = new List<TransferProgressEventArgs>();
+                    worker.TransferProgress += (sender, e) => progress.Add(e);
 
-                Assert.Equal(contents, service.Received.ToArray());
-                Assert.Equal(Path.GetFileName(filePath), service.FileName);
-                Assert.True(service.IsEnded);
-                Assert.Equal(TransferState.Complete, progress.Last().State);
-                Assert.Equal(100, progress.Last().Percentage);
+                    worker.Send(wrapper);
 
-                RecordingFileTransferService failing = new RecordingFileTransferService() { FailOnSend = true };
-                Assert.Throws<IOException>(() => new TransferWorker(new Context(), Guid.NewGuid(), xFile, TransferDirection.Out).Send(failing));
-                Assert.True(failing.IsAborted);
-                Assert.False(failing.IsEnded);
+                    Assert.Equal(contents, File.ReadAllBytes(Path.Combine(service.Folder, transferId.ToString("N"), "patient.DMSupport")));
+                    Assert.Equal(TransferState.Complete, progress.Last().State);
+                    Assert.NotEqual(Guid.Empty, client.CreateSupportRecord(context, transferId, xFile));
+
+                    // After logout the service refuses the session: the worker aborts and throws the fault on.
+                    client.Logout(context);
+                    Assert.False(client.CheckSession(context));
+                    FaultException fault = Assert.ThrowsAny<FaultException>(() => worker.Send(wrapper));
+                    Assert.Equal("Invalid SessionId", fault.Message);
+                    Assert.Equal(TransferState.Aborted, progress.Last().State);
+                }
             }
             finally
             {
-                File.Delete(filePath);
+                Directory.Delete(folder, true);
             }
         }
     }
