@@ -367,5 +367,14 @@ namespace Pridanor.Common.Data
             get { return GetAttribute<DateTimeOffset>("TimeStamp"); }
             set { SetAttribute("TimeStamp", value); }
         }
+
+        /// <summary>
+        /// TimeStamp as a date, as the A1c edit window's date picker binds it.
+        /// </summary>
+        public DateTime Date
+        {
+            get { return this.TimeStamp.DateTime; }
+            set { this.TimeStamp = value; }
+        }
     }
 }
