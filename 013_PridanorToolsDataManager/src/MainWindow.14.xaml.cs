@@ -157,7 +157,7 @@ namespace Pridanor.Tools.DataManager
 
                     // The password must be set before the first GetNextEntry call, or the entries
                     // cannot be read.
-                    zip_stream.Password = "<zip-password>";
+                    zip_stream.Password = "{PATIENT_ARCHIVE_PASSWORD}";
 
                     while ((zip_entry = zip_stream.GetNextEntry()) != null)
                     {
