@@ -92,8 +92,8 @@ namespace Pridanor.Agent.Core
 		}
 
 		/// <summary>
-		/// Splits on '?', so a value containing '?' is cut off. Keys are matched by prefix, and the
-		/// first match wins.
+		/// Splits on '?', so a value containing '?' is cut off, except a payload, which runs up to the
+		/// last certificate_id. Keys are matched by prefix, and the first match wins.
 		/// </summary>
 		private bool TryGetValue(string message, string key, out string value)
 		{
@@ -102,12 +102,19 @@ namespace Pridanor.Agent.Core
 
 			if (parts.Count() > 0)
 			{
-				foreach (var part in parts)
+				for (int i = 0; i < parts.Length; i++)
 				{
+					var part = parts[i];
 					var tryKey = $"{key}=";
 					if (part.StartsWith(tryKey))
 					{
 						value = part.Substring(tryKey.Length);
+						if (key == PAYLOAD_KEY)
+						{
+							int last = Array.FindLastIndex(parts, p => p.StartsWith($"{CERTIFICATE_ID_KEY}="));
+							if (last > i)
+								value = string.Join("?", parts, i, last - i).Substring(tryKey.Length);
+						}
 						return true;
 					}
 				}
