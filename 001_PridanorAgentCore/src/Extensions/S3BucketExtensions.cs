@@ -37,7 +37,7 @@ namespace Pridanor.Agent.Core.Extensions
 
             foreach (string aa in bucketName.Split('.'))
             {
-                if (aa.Length == 0 || !char.IsLower(aa[0]))
+                if (aa.Length == 0 || !(char.IsLower(aa[0]) || char.IsDigit(aa[0])))
                 {
                     return false;
                 }
