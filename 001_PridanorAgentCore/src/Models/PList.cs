@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
@@ -164,7 +165,7 @@ namespace Pridanor.Agent.Core.Models
                 // Only int and decimal are produced, so Save() writes them back under the same
                 // element names.
                 case "integer": return int.Parse(val.Value);
-                case "real":    return decimal.Parse(val.Value);
+                case "real":    return decimal.Parse(val.Value, CultureInfo.InvariantCulture);
                 // Plist booleans are empty <true/> and <false/> elements, so the element name is
                 // the value.
                 case "true":    return true;
@@ -206,7 +207,7 @@ namespace Pridanor.Agent.Core.Models
                     break;
                 case "Decimal":
                     valueElement = xDoc.CreateElement("real");
-                    valueElement.InnerText = keyValuePair.Value.ToString();
+                    valueElement.InnerText = ((decimal)keyValuePair.Value).ToString(CultureInfo.InvariantCulture);
                     break;
                 case "Boolean":
                     // Boolean.ToString gives "True" or "False", so lowercasing yields the plist
@@ -218,13 +219,13 @@ namespace Pridanor.Agent.Core.Models
                     BuildDictionaryElement(xDoc, valueElement, keyValuePair.Value as Dictionary<string,object>);
                     break;
                 case "List":
-                    // The element type of an array comes from the list's generic argument, so a
-                    // List<object> holding strings still throws.
+                    // The element type of an array comes from the list's generic argument, or from
+                    // each item's runtime type when that argument is object.
                     var genType = keyValuePair.Value.GetType().GetGenericArguments().First();
                     valueElement = xDoc.CreateElement("array");
                     foreach (var val in (IEnumerable)keyValuePair.Value)
                     {
-                        BuildArrayElement(xDoc, valueElement, val, genType);
+                        BuildArrayElement(xDoc, valueElement, val, genType == typeof(object) ? val.GetType() : genType);
                     }
                     break;
                 default:
@@ -265,7 +266,7 @@ namespace Pridanor.Agent.Core.Models
                     break;
                 case "Decimal":
                     element = xDoc.CreateElement("real");
-                    element.InnerText = value.ToString();
+                    element.InnerText = ((decimal)value).ToString(CultureInfo.InvariantCulture);
                     break;
                 case "Boolean":
                     element = xDoc.CreateElement(value.ToString().ToLower());
