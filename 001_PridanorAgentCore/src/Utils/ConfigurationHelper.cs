@@ -13,6 +13,7 @@ namespace Pridanor.Agent.Core.Utils
 			// Read keywords from config file
 			Configuration configuration = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
 			configuration.AppSettings.File = filePath;
+			configuration.Save(ConfigurationSaveMode.Modified);
 			string config = Path.GetFullPath(filePath);
 
 			ConfigurationManager.RefreshSection("appSettings");
