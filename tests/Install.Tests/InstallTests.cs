@@ -28,9 +28,9 @@ namespace Install.Tests
         }
 
         /// <summary>
-        /// The install reports the update service sent to the telemetry stand-in.
+        /// The install reports the update service sent to the telemetry stand-in, each parameter apart in the query.
         /// </summary>
-        int Telemetry() => fixture.Server.Requests.Count(r => r.Uri.Host == InstallFixture.Telemetry && Uri.UnescapeDataString(r.Uri.Query).Contains("os=win"));
+        int Telemetry() => fixture.Server.Requests.Count(r => r.Uri.Host == InstallFixture.Telemetry && r.Uri.Query.TrimStart('?').Split('&').Contains("os=win"));
 
         /// <summary>
         /// The signature check's refusals of the installer, in the event log of the service and the updater.

@@ -33,11 +33,10 @@ namespace Pridanor.Agent.Core.Utils
                 // Remove comes before Add because Dictionary.Add throws on a duplicate key.
                 parameters.Remove("time");
                 parameters.Add("time", DateTime.UtcNow.ToString("yyy-MM-dd HH:mm:ss.fff"));
-                // The whole joined string is encoded, separators included, so "os=win&event=x" is
-                // sent as "os%3Dwin%26event%3Dx".
-                message = WebUtility.UrlEncode(
-                    string.Join("&", parameters.Select(KeyValuePair => string.Format("{0}={1}", KeyValuePair.Key, KeyValuePair.Value)))
-                );
+                // Each key and value is encoded on its own, so the "=" and "&" separators stay literal.
+                message = 
+                    string.Join("&", parameters.Select(KeyValuePair => string.Format("{0}={1}", WebUtility.UrlEncode(KeyValuePair.Key), WebUtility.UrlEncode(Convert.ToString(KeyValuePair.Value)))))
+                ;
                 var uri = $"{endpoint}?{message}";
                 // One static client is shared by every call.
                 var response = await httpClient.GetAsync(uri);
