@@ -121,7 +121,7 @@ namespace Pridanor.Agent.Core.Utils
                 }
 
                 string domainToCheck = new UriBuilder(domain).Host;
-                return Array.Exists(publicKeyConfig.DomainList.Split(new[] { ", ", "," }, StringSplitOptions.RemoveEmptyEntries), val => domainToCheck.EndsWith(val));
+                return Array.Exists(publicKeyConfig.DomainList.Split(new[] { ", ", "," }, StringSplitOptions.RemoveEmptyEntries), val => domainToCheck == val || domainToCheck.EndsWith(val.StartsWith(".") ? val : "." + val));
             }
             catch (Exception ex)
             {
