@@ -114,7 +114,7 @@ namespace Pridanor.Agent.Core.Utils
 
 		public static string GetTimeString()
 		{
-			return DateTime.Now.ToString("yyyyMMddhhmmss");
+			return DateTime.Now.ToString("yyyyMMddHHmmss");
 		}
 
 		public static string EnsureLocalDirectoryExists(string directory)
