@@ -51,15 +51,16 @@ namespace Pridanor.Agent.Mac
 
             if (getOutput)
             {
-                // Peek returns -1 at the end of the stream, ending the read.
-                while (scriptProcess.StandardOutput.Peek() > -1)
+                // ReadLine returns null at the end of the stream, ending the read.
+                string line;
+                while ((line = scriptProcess.StandardOutput.ReadLine()) != null)
                 {
-                    builder.AppendLine(scriptProcess.StandardOutput.ReadLine());
+                    builder.AppendLine(line);
                 }
 
-                while (scriptProcess.StandardError.Peek() > -1)
+                while ((line = scriptProcess.StandardError.ReadLine()) != null)
                 {
-                    builder.AppendLine(scriptProcess.StandardError.ReadLine());
+                    builder.AppendLine(line);
                 }
             }
             output = builder.ToString();
