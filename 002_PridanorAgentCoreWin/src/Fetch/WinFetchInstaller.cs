@@ -67,6 +67,9 @@ namespace Pridanor.Agent.Core.Win.Fetch
 
         private void StartInstall(ISessionContext context, Uri installUri)
         {
+            this.downloadHelper.FileDownloadProgressUpdated -= DownloadProgress;
+            this.downloadHelper.FileDownloadFailed -= DownloadFailed;
+            this.downloadHelper.FileDownloadCompleted -= DownloadCompleted;
             this.downloadHelper.FileDownloadProgressUpdated += DownloadProgress;
             this.downloadHelper.FileDownloadFailed += DownloadFailed;
             this.downloadHelper.FileDownloadCompleted += DownloadCompleted;

@@ -52,6 +52,9 @@ namespace Pridanor.Agent.Mac.Fetch
         }
         private void StartInstall(ISessionContext context, Uri installUri)
         {
+            downloadHelper.FileDownloadProgressUpdated -= DownloadProgress;
+            downloadHelper.FileDownloadFailed -= DownloadFailed;
+            downloadHelper.FileDownloadCompleted -= DownloadCompleted;
             downloadHelper.FileDownloadProgressUpdated += DownloadProgress;
             downloadHelper.FileDownloadFailed += DownloadFailed;
             downloadHelper.FileDownloadCompleted += DownloadCompleted;
