@@ -38,6 +38,9 @@ namespace Pridanor.Agent.Core.Win
             if (uri.AbsolutePath.IsNullOrWhiteSpace() || uri.AbsolutePath == "/")
                 throw new ArgumentException("path not specified", "uri");
 
+            this.downloadHelper.FileDownloadProgressUpdated -= DownloadProgress;
+            this.downloadHelper.FileDownloadFailed -= DownloadFailed;
+            this.downloadHelper.FileDownloadCompleted -= DownloadCompleted;
             this.downloadHelper.FileDownloadProgressUpdated += DownloadProgress;
             this.downloadHelper.FileDownloadFailed += DownloadFailed;
             this.downloadHelper.FileDownloadCompleted += DownloadCompleted;

@@ -46,8 +46,11 @@ namespace Pridanor.Agent.Mac
 
         private void StartDownload(ISessionContext context, Uri uri)
         {
-            // Handlers are added on every call, so reusing one instance for several downloads runs
-            // each handler several times.
+            // Handlers are detached before being attached, so reusing one instance for several
+            // downloads runs each handler once.
+            downloadHelper.FileDownloadProgressUpdated -= DownloadProgress;
+            downloadHelper.FileDownloadCompleted -= DownloadCompleted;
+            downloadHelper.FileDownloadFailed -= DownloadFailed;
             downloadHelper.FileDownloadProgressUpdated += DownloadProgress;
             downloadHelper.FileDownloadCompleted += DownloadCompleted;
             downloadHelper.FileDownloadFailed += DownloadFailed;
