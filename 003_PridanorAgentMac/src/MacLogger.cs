@@ -34,7 +34,7 @@ namespace Pridanor.Agent.Mac
             {
                 try
                 {
-                    // Any failure, such as a missing file, is swallowed and the console keeps its
+                    // Any failure, such as a missing folder, is swallowed and the console keeps its
                     // previous target.
                     Console.SetOut(GetStreamWriter(STANDARD_UPLOADER_OUT_LOG));
                     Console.SetError(GetStreamWriter(STANDARD_UPLOADER_ERR_LOG));
@@ -45,9 +45,8 @@ namespace Pridanor.Agent.Mac
 
         private StreamWriter GetStreamWriter(string path)
         {
-            // FileMode.Open needs the file to exist and writes from offset 0, overwriting what is
-            // there rather than appending.
-            var fs = new FileStream(path, FileMode.Open);
+            // FileMode.Append creates the file if needed and writes after any existing content.
+            var fs = new FileStream(path, FileMode.Append);
             StreamWriter writer = new StreamWriter(fs);
 
             // Make sure nothing's stuck in a buffer somewhere:
@@ -126,6 +125,7 @@ namespace Pridanor.Agent.Mac
             // The entry spans three lines starting with "Time: ", which the reader uses to split
             // entries.
             Console.WriteLine(entry.ToString());
+            OnItemLogged(message, entryType);
         }
 
         /// <summary>
