@@ -116,12 +116,11 @@ namespace Pridanor.Agent.Mac
             builder.AppendLine();
             builder.AppendLine("Environment Variables");
             builder.AppendLine("---------------------");
-            // Every environment variable is written to the log in key=value form.
+            // Every environment variable name is written to the log; values are not logged.
             foreach (DictionaryEntry envVar in Environment.GetEnvironmentVariables())
             {
                 var key = (string)envVar.Key;
-                var value = (string)envVar.Value;
-                builder.AppendLine(string.Format("{0}={1}", key, value));
+                builder.AppendLine(key);
             }
 
             logger.WriteInfo(builder.ToString());
