@@ -143,6 +143,7 @@ namespace Pridanor.Agent.Mac.Uploader
                 m_aboutWindow = new NSWindow(frame, windowStyle, NSBackingStore.Buffered, false);
                 m_aboutWindow.Title = appName;
                 m_aboutWindow.TitleVisibility = NSWindowTitleVisibility.Visible;
+                m_aboutWindow.WillClose += (s, args) => NSApplication.SharedApplication.StopModal();
                 var vc = NSStoryboard.FromName("Main", null).InstantiateControllerWithIdentifier("Console") as ViewController;
                 vc.onCloseAbout += (caller, e) =>
                 {

@@ -89,6 +89,13 @@ namespace AppKit
             return -1000;
         }
 
+        /// <summary>
+        /// Ends the modal session, which RunModalForWindow here has already ended.
+        /// </summary>
+        public void StopModal()
+        {
+        }
+
         internal static string ReadLine()
         {
             return input.ReadLine();
@@ -257,6 +264,7 @@ namespace AppKit
         public string Title { get; set; }
         public NSWindowTitleVisibility TitleVisibility { get; set; }
         public bool IsVisible { get; private set; }
+        public event EventHandler WillClose;
 
         /// <summary>
         /// Loads the controller's view on setting, as AppKit does.
@@ -278,6 +286,8 @@ namespace AppKit
                 return;
             if (contentViewController != null)
                 contentViewController.ViewWillDisappear();
+            if (WillClose != null)
+                WillClose(this, EventArgs.Empty);
             IsVisible = false;
         }
 
