@@ -79,6 +79,8 @@ namespace Pridanor.Agent.Mac.Uploader
             // F_SETLK does not wait. It fails at once when another process holds the lock.
             if (Syscall.fcntl(m_LockFileDescriptor, FcntlCommand.F_SETLK, ref lockArgs) < 0)
             {
+                Syscall.close(m_LockFileDescriptor);
+                m_LockFileDescriptor = int.MinValue;
                 return false;
             }
             return true;
