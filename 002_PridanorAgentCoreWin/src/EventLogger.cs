@@ -2,6 +2,7 @@ using Pridanor.Agent.Core.Models;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -67,7 +68,7 @@ namespace Pridanor.Agent.Core.Win
                         logs.Add(new Dictionary<string, object>
                         {
                             { "id", i },
-                            { "time_written_utc", entries[i].TimeWritten.ToUniversalTime().ToString("yyyy-MM-ddTHH\\:mm\\:ssZ") },
+                            { "time_written_utc", entries[i].TimeWritten.ToUniversalTime().ToString("yyyy-MM-ddTHH\\:mm\\:ssZ", DateTimeFormatInfo.InvariantInfo) },
                             { "level", entries[i].EntryType.ToString() },
                             { "message", entries[i].Message }
                         });

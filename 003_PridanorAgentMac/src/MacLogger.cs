@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -117,7 +118,7 @@ namespace Pridanor.Agent.Mac
             // Time is UTC to the second in ISO form, e.g. 2020-01-02T03:04:05Z.
             var entry = new LogEntry()
             {
-                Time = DateTime.UtcNow.ToString("yyyy-MM-ddTHH\\:mm\\:ssZ"),
+                Time = DateTime.UtcNow.ToString("yyyy-MM-ddTHH\\:mm\\:ssZ", DateTimeFormatInfo.InvariantInfo),
                 Level = entryType.ToString(),
                 Message = message
             };

@@ -1,6 +1,7 @@
 using Pridanor.Fetch.Core.Interfaces;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 
 namespace Pridanor.Fetch.Win
@@ -53,7 +54,7 @@ namespace Pridanor.Fetch.Win
                 _logs.Add(new Dictionary<string, object>
                 {
                     { "id", _logs.Count },
-                    { "time_written_utc", now.ToString("yyyy-MM-ddTHH\\:mm\\:ssZ") },
+                    { "time_written_utc", now.ToString("yyyy-MM-ddTHH\\:mm\\:ssZ", DateTimeFormatInfo.InvariantInfo) },
                     { "level", level },
                     { "message", message }
                 });

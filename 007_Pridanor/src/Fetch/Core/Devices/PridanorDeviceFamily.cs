@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -773,7 +774,7 @@ namespace Pridanor.Fetch.Core.Devices
             DateTime sanitized = new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, dateTime.Hour, dateTime.Minute, dateTime.Second, DateTimeKind.Utc);
             // The result looks like 2020-01-31T14:05:09Z. The colons are escaped so that a
             // culture-specific time separator cannot replace them.
-            _result.AddStructuredData(key, sanitized.ToString(@"yyyy-MM-ddTHH\:mm\:ssZ"));
+            _result.AddStructuredData(key, sanitized.ToString(@"yyyy-MM-ddTHH\:mm\:ssZ", DateTimeFormatInfo.InvariantInfo));
         }
 
         private void AddTimeSpanAsSeconds(String key, TimeSpan timeSpan)
