@@ -194,12 +194,16 @@ namespace Pridanor.Fetch.Core.Models
                 {
                     safeBuilder.Append(c);
                 }
-                else
+                else if (c < 0x100)
                 {
                     // Only two hex digits are written, c/16 and c%16. This holds for c < 256, for
-                    // example tab gives "\x09". For larger code points the first digit goes past
-                    // 'F'.
+                    // example tab gives "\x09". Larger code points are written as "\u" and four
+                    // hex digits.
                     safeBuilder.Append(new char[] { '\\', 'x', (char)((c / 0x10) < 10 ? ('0' + c / 0x10) : ('A' + c / 0x10 - 0x0a)), (char)((c % 0x10) < 10 ? ('0' + c % 0x10) : ('A' + c % 0x10 - 0x0a)) });
+                }
+                else
+                {
+                    safeBuilder.Append("\\u").Append(((int)c).ToString("X4"));
                 }
             }
 
