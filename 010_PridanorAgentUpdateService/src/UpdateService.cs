@@ -88,8 +88,12 @@ namespace Pridanor.Agent.UpdateService
             }
             catch (Exception ex)
             {
-                // Failures go only to the console, which has no window when running as a service.
+                // Failures also go to the event log, since the console has no window when running as a service.
                 Console.WriteLine("Failed to start updater service: " + ex.Message);
+                if (logger != null)
+                {
+                    logger.WriteError("Failed to start updater service", ex);
+                }
             }
         }
 
@@ -107,6 +111,10 @@ namespace Pridanor.Agent.UpdateService
             catch (Exception ex)
             {
                 Console.WriteLine("Failed to stop updater service: " + ex.Message);
+                if (logger != null)
+                {
+                    logger.WriteError("Failed to stop updater service", ex);
+                }
             }
         }
     }
