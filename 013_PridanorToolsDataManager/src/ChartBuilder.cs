@@ -308,9 +308,9 @@ namespace Pridanor.Tools.DataManager
             chartArea.Position.Height = 18;
             chartArea.Position.Width = 98;
             chartArea.Position.X = chart.ChartAreas["Trend"].Position.X;
-            // Places this area 19.5% below the top of "Trend". For example, a Trend Y of 7 gives
-            // an Events Y of 26.5.
-            chartArea.Position.Y = chart.ChartAreas["Trend"].Position.Y + 18F + 1.5F;
+            // Places this area 1.5% below the bottom of "Trend". For example, a Trend Y of 7 and
+            // height of 55 give an Events Y of 63.5.
+            chartArea.Position.Y = chart.ChartAreas["Trend"].Position.Y + chart.ChartAreas["Trend"].Position.Height + 1.5F;
             chartArea.AxisX.Interval = 6;
             chartArea.AxisX.IntervalAutoMode = System.Windows.Forms.DataVisualization.Charting.IntervalAutoMode.VariableCount;
             chartArea.AxisX.IntervalType = System.Windows.Forms.DataVisualization.Charting.DateTimeIntervalType.Hours;
@@ -648,7 +648,7 @@ namespace Pridanor.Tools.DataManager
             // The Events area copies the X position from "Trend". Vertical alignment then keeps
             // the two plots' X axes matched.
             chartArea.Position.X = chart.ChartAreas["Trend"].Position.X;
-            chartArea.Position.Y = chart.ChartAreas["Trend"].Position.Y + 18F + 1.5F;
+            chartArea.Position.Y = chart.ChartAreas["Trend"].Position.Y + chart.ChartAreas["Trend"].Position.Height + 1.5F;
             chartArea.AxisX.Interval = 2;
             chartArea.AxisX.IntervalAutoMode = System.Windows.Forms.DataVisualization.Charting.IntervalAutoMode.VariableCount;
             chartArea.AxisX.IntervalType = System.Windows.Forms.DataVisualization.Charting.DateTimeIntervalType.Hours;
@@ -1627,8 +1627,8 @@ namespace Pridanor.Tools.DataManager
         }
 
         /// <summary>
-        /// The two areas are looked up by name, and Titles[0] is the first title added, "Period1",
-        /// not the "Default" one.
+        /// The two areas and the "Default" title are looked up by name, since Titles[0] is the first
+        /// title added, "Period1".
         /// </summary>
         public static void ApplyDisplayChangesToSuccessDualPieChart(Chart chart)
         {
@@ -1636,7 +1636,7 @@ namespace Pridanor.Tools.DataManager
             {
                 chart.ChartAreas["glucoserange1"].AxisY.LabelStyle.Format = Program.IsDisplayMMolUnits ? "N1" : Program.FormatColumn;
                 chart.ChartAreas["glucoserange2"].AxisY.LabelStyle.Format = Program.IsDisplayMMolUnits ? "N1" : Program.FormatColumn;
-                chart.Titles[0].Text = Program.ResourceLookup(ResourceKeyTypes.Common_GlucoseRange);
+                chart.Titles["Default"].Text = Program.ResourceLookup(ResourceKeyTypes.Common_GlucoseRange);
             }
         }
 
