@@ -424,9 +424,9 @@ namespace Pridanor.Tools.DataManager
                 {
                     // With only AllowDecimalPoint, the parse rejects signs, group separators and
                     // leading or trailing blanks, so " 5.5" or "-5" fails through the catch below
-                    // with the exception's message. The Trim after it does not help the parse. No
-                    // provider is passed, so the thread's current culture decides the separator.
-                    a1cValue = Double.Parse(value as String, System.Globalization.NumberStyles.AllowDecimalPoint);
+                    // with the exception's message. The Trim after it does not help the parse. The
+                    // culture passed to the rule decides the separator.
+                    a1cValue = Double.Parse(value as String, System.Globalization.NumberStyles.AllowDecimalPoint, cultureInfo);
                     a1cStringValue = a1cStringValue.Trim();
                 }
 
@@ -434,7 +434,7 @@ namespace Pridanor.Tools.DataManager
                 // most one decimal digit. "12.5" and "5." pass, while "5.25" fails. Text without a
                 // separator, such as "123", skips this check and is left to the range check. A
                 // null value ends in the catch.
-                if (a1cStringValue.Contains(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator) && !System.Text.RegularExpressions.Regex.IsMatch(a1cStringValue, @"^\d{1,2}(\" + System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator + @"\d{0,1})?$"))
+                if (a1cStringValue.Contains(System.Globalization.NumberFormatInfo.GetInstance(cultureInfo).NumberDecimalSeparator) && !System.Text.RegularExpressions.Regex.IsMatch(a1cStringValue, @"^\d{1,2}(\" + System.Globalization.NumberFormatInfo.GetInstance(cultureInfo).NumberDecimalSeparator + @"\d{0,1})?$"))
                 {
                     return new ValidationResult(false, Program.ResourceLookup(ResourceKeyTypes.EditA1cRecordWindow_ValidateOnlyDigitsDecimalOnePlace));
                 }
