@@ -541,7 +541,7 @@ namespace Pridanor.Tools.DataManager
 
             //Worst lows and highs
             Border worstBorder = new Border();
-            // MouseLeave is on the whole border, while MouseEnter is on each row's details text.
+            // MouseLeave is on the whole border, while MouseEnter is on each row's worst-value text.
             // Details appear when the pointer enters one row, and are dismissed only when it
             // leaves the block.
             worstBorder.MouseLeave += m_ctrlPatternWorst_MouseLeave;
@@ -554,31 +554,30 @@ namespace Pridanor.Tools.DataManager
             m_ctrlPatternNighttimeLowsLabel = AddChild(row, new TextBlock());
             m_ctrlPatternNighttimeLowsWorst = AddChild(row, new TextBlock());
             m_ctrlPatternNighttimeLowsCount = AddChild(row, new TextBlock());
-            // The details text block is not kept in a field. It is reached only through its
-            // MouseEnter handler.
+            // The details text block is not kept in a field. It has no handler of its own.
             TextBlock nighttimeLowsDetails = AddChild(row, new TextBlock());
-            nighttimeLowsDetails.MouseEnter += m_ctrlPatternNighttimeLowsWorst_MouseEnter;
+            m_ctrlPatternNighttimeLowsWorst.MouseEnter += m_ctrlPatternNighttimeLowsWorst_MouseEnter;
 
             row = AddRow(worstPanel);
             m_ctrlPatternDaytimeLowsLabel = AddChild(row, new TextBlock());
             m_ctrlPatternDaytimeLowsWorst = AddChild(row, new TextBlock());
             m_ctrlPatternDaytimeLowsCount = AddChild(row, new TextBlock());
             TextBlock daytimeLowsDetails = AddChild(row, new TextBlock());
-            daytimeLowsDetails.MouseEnter += m_ctrlPatternDaytimeLowsWorst_MouseEnter;
+            m_ctrlPatternDaytimeLowsWorst.MouseEnter += m_ctrlPatternDaytimeLowsWorst_MouseEnter;
 
             row = AddRow(worstPanel);
             m_ctrlPatternNighttimeHighsLabel = AddChild(row, new TextBlock());
             m_ctrlPatternNighttimeHighsWorst = AddChild(row, new TextBlock());
             m_ctrlPatternNighttimeHighsCount = AddChild(row, new TextBlock());
             TextBlock nighttimeHighsDetails = AddChild(row, new TextBlock());
-            nighttimeHighsDetails.MouseEnter += m_ctrlPatternNighttimeHighsWorst_MouseEnter;
+            m_ctrlPatternNighttimeHighsWorst.MouseEnter += m_ctrlPatternNighttimeHighsWorst_MouseEnter;
 
             row = AddRow(worstPanel);
             m_ctrlPatternDaytimeHighsLabel = AddChild(row, new TextBlock());
             m_ctrlPatternDaytimeHighsWorst = AddChild(row, new TextBlock());
             m_ctrlPatternDaytimeHighsCount = AddChild(row, new TextBlock());
             TextBlock daytimeHighsDetails = AddChild(row, new TextBlock());
-            daytimeHighsDetails.MouseEnter += m_ctrlPatternDaytimeHighsWorst_MouseEnter;
+            m_ctrlPatternDaytimeHighsWorst.MouseEnter += m_ctrlPatternDaytimeHighsWorst_MouseEnter;
 
             //Summary statistics
             StackPanel summaryPanel = new StackPanel();
