@@ -326,9 +326,12 @@ namespace Pridanor.Tools.DataManager
                     if (m_drawingBitmap == null && m_pieChart != null)
                     {
                         List<double> wedgeRatios = new List<double>();
-                        wedgeRatios.Add(Calculator.GlucoseRangeStats[0].Stats.PercentageOfTotal);
-                        wedgeRatios.Add(Calculator.GlucoseRangeStats[1].Stats.PercentageOfTotal);
-                        wedgeRatios.Add(Calculator.GlucoseRangeStats[2].Stats.PercentageOfTotal);
+                        if (Calculator.GlucoseRangeStats.Count == 3)
+                        {
+                            wedgeRatios.Add(Calculator.GlucoseRangeStats[0].Stats.PercentageOfTotal);
+                            wedgeRatios.Add(Calculator.GlucoseRangeStats[1].Stats.PercentageOfTotal);
+                            wedgeRatios.Add(Calculator.GlucoseRangeStats[2].Stats.PercentageOfTotal);
+                        }
                         ChartBuilder.SetWedgesOnPieChart(m_pieChart, string.Empty, wedgeRatios);
                         m_drawingBitmap = ClientTools.ConvertChartToBitmap(m_pieChart);
                     }
