@@ -36,11 +36,11 @@ namespace Pridanor.Tools.DataManager
             {
                 m_virtualR2Port = API.FindPortWithReceiver(m_lastKnownR2ReceiverPort);
                 // A port found without owning its mutex is held by another process, so the check
-                // stops here and the port stays assigned, which skips the search on the next
-                // check.
+                // stops here and the port is dropped, so the next check searches again.
                 if ((m_virtualR2Port != null) && (!m_virtualR2Port.IsMutexCreator))
                 {
                     MessageWindow.Show(this, Program.ResourceLookup(ResourceKeyTypes.ReceiverMessage_R2ComPortAlreadyInUse));
+                    m_virtualR2Port = null;
                     return;
                 }
             }
@@ -173,6 +173,7 @@ namespace Pridanor.Tools.DataManager
             }
 
             XmlDocument xReceiver = null;
+            bool logsErased = false;
             XObject xAttachedReceiverInfo = e.Argument as XObject;
 
             // Downloading a receiver is broken into two main concepts:
@@ -249,11 +250,12 @@ namespace Pridanor.Tools.DataManager
                             {
                                 ProgramContext.Current.AddSessionLogEntry("Erasing R2 event log.");
                                 receiverAPI.EraseEventLog();
+                                logsErased = true;
                             }
 
-                            // A cancel between the two erases leaves the error log intact; it is
-                            // erased on a later pass.
-                            if (worker.CancellationPending)
+                            // A cancel before any erase leaves the error log intact; it is erased on
+                            // a later pass. Once the event log is erased, the pass goes on.
+                            if (worker.CancellationPending && !logsErased)
                             {
                                 e.Cancel = true;
                                 return;
@@ -263,6 +265,7 @@ namespace Pridanor.Tools.DataManager
                             {
                                 ProgramContext.Current.AddSessionLogEntry("Erasing R2 error log.");
                                 receiverAPI.EraseErrorLog();
+                                logsErased = true;
                             }
                         }
                     }
@@ -273,9 +276,9 @@ namespace Pridanor.Tools.DataManager
                 }
             }
 
-            // A cancel after erasing still discards the download result, even though the receiver
-            // logs are already cleared.
-            if (worker.CancellationPending)
+            // A cancel after erasing keeps the download result, since the receiver logs are
+            // already cleared.
+            if (worker.CancellationPending && !logsErased)
             {
                 e.Cancel = true;
                 return;
