@@ -218,8 +218,9 @@ namespace Pridanor.Tools.DataManager
                 {
                     if (range.Name.Equals(Program.ResourceLookup(ResourceKeyTypes.Common_Target)))
                     {
-                        double diff1 = period1Value - range.MinValue;
-                        double diff2 = period2Value - range.MinValue;
+                        double targetMin = Program.IsDisplayMMolUnits ? CommonTools.ConvertMG_DL_To_MMOL_L((uint)range.MinValue, 2) : range.MinValue;
+                        double diff1 = period1Value - targetMin;
+                        double diff2 = period2Value - targetMin;
                         // Example with a lower bound of 70: 60 to 75 gives diff1 -10 and diff2 5,
                         // an improvement; 100 to 90 gives 30 and 20, also an improvement.
                         if (diff1 < 0 && diff2 >= 0)
