@@ -561,10 +561,10 @@ namespace Pridanor.Tools.DataManager
             {
                 ProgramContext.Current.AddSessionLogEntry(TraceTitle);
 
-                // Tag carries the bound option. A sender that is not a control tagged with an
-                // option is ignored.
+                // Tag carries the bound option. A sender that is not a loaded control tagged with
+                // an option is ignored, so the initial check applied by binding is not a choice.
                 Control radio = sender as Control;
-                if ((radio != null) && (radio.Tag is DaysOfTheWeekOption))
+                if ((radio != null) && radio.IsLoaded && (radio.Tag is DaysOfTheWeekOption))
                 {
                     DaysOfTheWeekOption item = radio.Tag as DaysOfTheWeekOption;
 
