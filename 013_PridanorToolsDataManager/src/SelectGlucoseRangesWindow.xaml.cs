@@ -522,10 +522,14 @@ namespace Pridanor.Tools.DataManager
                         SelectedGlucoseRanges.Clear();
                     }
 
-                    m_isDirty = true;
                     // In single mode, picking a radio button confirms the dialog at once through
-                    // the Save command. No separate OK step is needed.
-                    ApplicationCommands.Save.Execute(null, this);
+                    // the Save command. No separate OK step is needed. A check seeded from
+                    // IsSelected by the OneTime binding does not confirm the dialog.
+                    if (option.IsSelected == false)
+                    {
+                        m_isDirty = true;
+                        ApplicationCommands.Save.Execute(null, this);
+                    }
                 }
             }
             catch (Exception ex)
@@ -628,6 +632,15 @@ namespace Pridanor.Tools.DataManager
                 {
                     this.IsGlucoseRangesModified = true;
                     SaveSourceGlucoseRanges(manageGlucoseRangeDlg.ItemList);
+
+                    // Replace the selected ranges with their saved versions and drop deleted ones.
+                    List<GlucoseRange> savedRanges = FetchSourceGlucoseRanges();
+                    List<GlucoseRange> currentSelection = SelectedGlucoseRanges
+                        .Select(selectedRange => savedRanges.FirstOrDefault(item => item.Id == selectedRange.Id))
+                        .Where(item => item != null)
+                        .ToList();
+                    SelectedGlucoseRanges.Clear();
+                    SelectedGlucoseRanges.AddRange(currentSelection);
 
                     // Rebuilding replaces both ItemsSource lists. Marks are restored only from
                     // SelectedGlucoseRanges, matched by Id.
