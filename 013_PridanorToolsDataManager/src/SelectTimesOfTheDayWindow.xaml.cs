@@ -384,6 +384,8 @@ namespace Pridanor.Tools.DataManager
                 if(this.m_isLoaded)
                 { 
                     this.SelectedTimesOfDay.Clear();
+                    var options = this.m_ctrlMultipleSelectOptionsList.ItemsSource as List<TimeOfDayOption>;
+                    this.m_ctrlMultipleSelectOptionsList.ItemsSource = options.ConvertAll<TimeOfDayOption>(delegate(TimeOfDayOption item) { return new TimeOfDayOption(item.TimeOfDay); });
                 }
             }
             catch (Exception ex)
@@ -413,7 +415,8 @@ namespace Pridanor.Tools.DataManager
             {
                 ProgramContext.Current.AddSessionLogEntry(TraceTitle);
                 var control = sender as Control;
-                if (control != null && control.Tag is TimeOfDayOption)
+                // A radio the binding checks before it is loaded is not a choice.
+                if (control != null && control.IsLoaded && control.Tag is TimeOfDayOption)
                 {
                     var option = control.Tag as TimeOfDayOption;
                     // The all-day entry is marked by Guid.Empty and is never stored. An empty
@@ -516,7 +519,16 @@ namespace Pridanor.Tools.DataManager
                     // dialog is then closed without saving.
                     this.IsTimesOfTheDayModified = true;
                     Program.SetPatientTimesOfTheDay(patientContext.PatientId, manageWindow.ItemList);
-                    this.DoUpdateOptionsLists();
+                    this.m_isLoaded = false;
+                    try
+                    {
+                        this.DoUpdateOptionsLists();
+                        this.UpdateLayout();
+                    }
+                    finally
+                    {
+                        this.m_isLoaded = true;
+                    }
                     ProgramContext.Current.AddSessionLogEntry("PatientTimesOfTheDay updated!");
                 }
             }
