@@ -253,12 +253,16 @@ namespace Pridanor.Tools.DataManager
             try
             {
                 // Before Loaded or after Closing, CanExecute stays false, so Close is disabled.
-                // Save is never enabled here.
+                // Save is enabled only while there are unsaved changes.
                 if (m_isLoaded)
                 {
                     if (e.Command == ApplicationCommands.Close)
                     {
                         e.CanExecute = true;
+                    }
+                    else if (e.Command == ApplicationCommands.Save)
+                    {
+                        e.CanExecute = m_isDirty;
                     }
                 }
             }
