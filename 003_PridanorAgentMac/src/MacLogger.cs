@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -34,7 +35,7 @@ namespace Pridanor.Agent.Mac
             {
                 try
                 {
-                    // Any failure, such as a missing file, is swallowed and the console keeps its
+                    // Any failure, such as a missing folder, is swallowed and the console keeps its
                     // previous target.
                     Console.SetOut(GetStreamWriter(STANDARD_UPLOADER_OUT_LOG));
                     Console.SetError(GetStreamWriter(STANDARD_UPLOADER_ERR_LOG));
@@ -45,9 +46,8 @@ namespace Pridanor.Agent.Mac
 
         private StreamWriter GetStreamWriter(string path)
         {
-            // FileMode.Open needs the file to exist and writes from offset 0, overwriting what is
-            // there rather than appending.
-            var fs = new FileStream(path, FileMode.Open);
+            // FileMode.Append creates the file if needed and writes after any existing content.
+            var fs = new FileStream(path, FileMode.Append);
             StreamWriter writer = new StreamWriter(fs);
 
             // Make sure nothing's stuck in a buffer somewhere:
@@ -118,7 +118,7 @@ namespace Pridanor.Agent.Mac
             // Time is UTC to the second in ISO form, e.g. 2020-01-02T03:04:05Z.
             var entry = new LogEntry()
             {
-                Time = DateTime.UtcNow.ToString("yyyy-MM-ddTHH\\:mm\\:ssZ"),
+                Time = DateTime.UtcNow.ToString("yyyy-MM-ddTHH\\:mm\\:ssZ", DateTimeFormatInfo.InvariantInfo),
                 Level = entryType.ToString(),
                 Message = message
             };
@@ -126,6 +126,7 @@ namespace Pridanor.Agent.Mac
             // The entry spans three lines starting with "Time: ", which the reader uses to split
             // entries.
             Console.WriteLine(entry.ToString());
+            OnItemLogged(message, entryType);
         }
 
         /// <summary>
