@@ -28,7 +28,7 @@ namespace Pridanor.Agent.Core
             catch (Exception ex)
             {
                 logger.WriteError("failed to obtain service port", ex);
-                return new InstallFailedEventArgs(-5, "The installer could not be executed.");
+                return new InstallFailedEventArgs(InstallHelper.INSTALL_COULD_NOT_EXECUTE_INSTALLER_CODE, "The installer could not be executed.");
             }
 
             bool success = false;
@@ -57,7 +57,7 @@ namespace Pridanor.Agent.Core
             catch (Exception ex)
             {
                 logger.WriteError("failed to send install to service", ex);
-                return new InstallFailedEventArgs(-5, "The installer could not be executed.");
+                return new InstallFailedEventArgs(InstallHelper.INSTALL_COULD_NOT_EXECUTE_INSTALLER_CODE, "The installer could not be executed.");
             }
             finally
             {

@@ -62,17 +62,17 @@ namespace Pridanor.Agent.Mac
         {
             // should propagated this event still if there was an updater
             if (isSelfUpdate && InstallCompleted != null)
-                InstallCompleted(this, new InstallCompletedEventArgs(1, "The installer is running.  Please re-authenticate the domain."));
+                InstallCompleted(this, new InstallCompletedEventArgs(InstallHelper.INSTALL_SUCCEEDED_CODE, "The installer is running.  Please re-authenticate the domain."));
 
             var isInstalled = AttemptInstallOnPackage(pkgFilePath, downloadDomain, downloadTime, isSelfUpdate);
             if (isInstalled)
             {
-                InstallCompleted?.Invoke(this, new InstallCompletedEventArgs(1, "Install Succeeded!"));
+                InstallCompleted?.Invoke(this, new InstallCompletedEventArgs(InstallHelper.INSTALL_SUCCEEDED_CODE, "Install Succeeded!"));
             }
             else
             {
                 // Codes used here: -5 for an install that did not run, -2 for a failed download.
-                InstallFailed?.Invoke(this, new InstallFailedEventArgs(-5, "The installer could not be executed."));
+                InstallFailed?.Invoke(this, new InstallFailedEventArgs(InstallHelper.INSTALL_COULD_NOT_EXECUTE_INSTALLER_CODE, "The installer could not be executed."));
             }
         }
 
@@ -111,7 +111,7 @@ namespace Pridanor.Agent.Mac
         private void DownloadFailed(object sender,  FileDownloadFailedEventArgs args )
         {
             if (InstallFailed != null)
-                InstallFailed(this, new InstallFailedEventArgs(-2, "The installer could not be downloaded. Please check your Internet connection."));
+                InstallFailed(this, new InstallFailedEventArgs(InstallHelper.INSTALL_DOWNLOAD_FAILED_CODE, "The installer could not be downloaded. Please check your Internet connection."));
         }
 
         private void DownloadCompleted(object sender, FileDownloadCompletedEventArgs args)

@@ -32,7 +32,7 @@ namespace Pridanor.Agent.Mac
                 return task.Result;
             } catch (Exception e) {
                 Logger.WriteError("update failed with exception", e);
-                return new InstallFailedEventArgs(-5, "The installer could not be executed.");
+                return new InstallFailedEventArgs(InstallHelper.INSTALL_COULD_NOT_EXECUTE_INSTALLER_CODE, "The installer could not be executed.");
             }
         }
 
@@ -42,19 +42,19 @@ namespace Pridanor.Agent.Mac
                 {
                     try {
                     if (PackageHelper.Install(path, Logger)) {
-                        return new InstallCompletedEventArgs(1, "Install Succeeded!");
+                        return new InstallCompletedEventArgs(InstallHelper.INSTALL_SUCCEEDED_CODE, "Install Succeeded!");
                     } else {
-                        return new InstallFailedEventArgs(-5, "The installer could not be executed.");
+                        return new InstallFailedEventArgs(InstallHelper.INSTALL_COULD_NOT_EXECUTE_INSTALLER_CODE, "The installer could not be executed.");
                     }
                     } catch (Exception e) {
                         Logger.WriteError("update failed with exception", e);
-                        return new InstallFailedEventArgs(-5, "The installer could not be executed.");
+                        return new InstallFailedEventArgs(InstallHelper.INSTALL_COULD_NOT_EXECUTE_INSTALLER_CODE, "The installer could not be executed.");
                     }
                 });
                 return task;
             } catch (Exception e) {
                 Logger.WriteError("update failed with exception", e);
-                return new InstallFailedEventArgs(-5, "The installer could not be executed.");
+                return new InstallFailedEventArgs(InstallHelper.INSTALL_COULD_NOT_EXECUTE_INSTALLER_CODE, "The installer could not be executed.");
             }
         }
 

@@ -45,7 +45,7 @@ namespace Pridanor.Agent.Mac.Fetch
             {
                 logger.WriteInfo(string.Format("Fetch is already installed at {0}", fetchHelper.InstallLocation));
                 if (InstallCompleted != null)
-                    InstallCompleted(this, new InstallCompletedEventArgs(1, "Install Succeeded!"));
+                    InstallCompleted(this, new InstallCompletedEventArgs(InstallHelper.INSTALL_SUCCEEDED_CODE, "Install Succeeded!"));
                 return;
             }
             StartInstall(context, uri);
@@ -68,11 +68,11 @@ namespace Pridanor.Agent.Mac.Fetch
             logger.WriteInfo($"Installing: {args.FilePath}");
             var attemptSucceeded = AttemptInstallOnPackage(args.FilePath, args.Uri, args.DownloadTime);
             if (attemptSucceeded == false)  {
-                InstallFailed?.Invoke(this, new InstallFailedEventArgs(-5, "The installer could not be executed."));
+                InstallFailed?.Invoke(this, new InstallFailedEventArgs(InstallHelper.INSTALL_COULD_NOT_EXECUTE_INSTALLER_CODE, "The installer could not be executed."));
                 return;
             }
                 
-            InstallCompleted?.Invoke(this, new InstallCompletedEventArgs(1, "Install Succeeded!"));
+            InstallCompleted?.Invoke(this, new InstallCompletedEventArgs(InstallHelper.INSTALL_SUCCEEDED_CODE, "Install Succeeded!"));
         }
 
         private bool AttemptInstallOnPackage(string packagePath, string downloadDomain, DateTime downloadTime) {
@@ -94,7 +94,7 @@ namespace Pridanor.Agent.Mac.Fetch
         }
         private void DownloadFailed(object sender, FileDownloadFailedEventArgs args)
         {
-            if (InstallFailed != null) InstallFailed(this, new InstallFailedEventArgs(-2, "The installer could not be downloaded. Please check your Internet connection."));
+            if (InstallFailed != null) InstallFailed(this, new InstallFailedEventArgs(InstallHelper.INSTALL_DOWNLOAD_FAILED_CODE, "The installer could not be downloaded. Please check your Internet connection."));
         }
 
         private void DownloadProgress(object sender, FileDownloadProgressUpdatedEventArgs args)
