@@ -62,7 +62,7 @@ namespace Pridanor.Agent.Core.Win
         {
             try
             {
-                Dictionary<string, object> parameters = (Dictionary<string, object>)DataPostHelper.GetWinParameters(path, null);
+                Dictionary<string, object> parameters = DataPostHelper.GetWinParameters(path, null);
                 DataPostHelper.SendMessage(parameters, domain, this.logger);
             }
             catch (Exception e)

@@ -555,28 +555,28 @@ namespace Pridanor.Tools.DataManager
             m_ctrlPatternNighttimeLowsWorst = AddChild(row, new TextBlock());
             m_ctrlPatternNighttimeLowsCount = AddChild(row, new TextBlock());
             // The details text block is not kept in a field. It has no handler of its own.
-            TextBlock nighttimeLowsDetails = AddChild(row, new TextBlock());
+            AddChild(row, new TextBlock());
             m_ctrlPatternNighttimeLowsWorst.MouseEnter += m_ctrlPatternNighttimeLowsWorst_MouseEnter;
 
             row = AddRow(worstPanel);
             m_ctrlPatternDaytimeLowsLabel = AddChild(row, new TextBlock());
             m_ctrlPatternDaytimeLowsWorst = AddChild(row, new TextBlock());
             m_ctrlPatternDaytimeLowsCount = AddChild(row, new TextBlock());
-            TextBlock daytimeLowsDetails = AddChild(row, new TextBlock());
+            AddChild(row, new TextBlock());
             m_ctrlPatternDaytimeLowsWorst.MouseEnter += m_ctrlPatternDaytimeLowsWorst_MouseEnter;
 
             row = AddRow(worstPanel);
             m_ctrlPatternNighttimeHighsLabel = AddChild(row, new TextBlock());
             m_ctrlPatternNighttimeHighsWorst = AddChild(row, new TextBlock());
             m_ctrlPatternNighttimeHighsCount = AddChild(row, new TextBlock());
-            TextBlock nighttimeHighsDetails = AddChild(row, new TextBlock());
+            AddChild(row, new TextBlock());
             m_ctrlPatternNighttimeHighsWorst.MouseEnter += m_ctrlPatternNighttimeHighsWorst_MouseEnter;
 
             row = AddRow(worstPanel);
             m_ctrlPatternDaytimeHighsLabel = AddChild(row, new TextBlock());
             m_ctrlPatternDaytimeHighsWorst = AddChild(row, new TextBlock());
             m_ctrlPatternDaytimeHighsCount = AddChild(row, new TextBlock());
-            TextBlock daytimeHighsDetails = AddChild(row, new TextBlock());
+            AddChild(row, new TextBlock());
             m_ctrlPatternDaytimeHighsWorst.MouseEnter += m_ctrlPatternDaytimeHighsWorst_MouseEnter;
 
             //Summary statistics

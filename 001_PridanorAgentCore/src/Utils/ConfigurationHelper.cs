@@ -14,7 +14,6 @@ namespace Pridanor.Agent.Core.Utils
 			Configuration configuration = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
 			configuration.AppSettings.File = filePath;
 			configuration.Save(ConfigurationSaveMode.Modified);
-			string config = Path.GetFullPath(filePath);
 
 			ConfigurationManager.RefreshSection("appSettings");
 			return int.Parse(ConfigurationManager.AppSettings[key]);
