@@ -83,34 +83,34 @@ namespace Pridanor.Tools.DataManager
                 if (viewState.TargetLowHighRanges.Count > 0)
                 {
                     // Use the OOR stripLine to indicate the target plus LGS and HGH ranges
-                    GlucoseRange lowRange = viewState.TargetLowHighRanges[0];
-                    // Index 0 is the low range, 1 the target and 2 the high; a list with fewer
+                    GlucoseRange targetRange = viewState.TargetLowHighRanges[0];
+                    // Index 0 is the target range, 1 the low and 2 the high; a list with fewer
                     // than three entries throws here.
-                    GlucoseRange targetRange = viewState.TargetLowHighRanges[1];
+                    GlucoseRange lowRange = viewState.TargetLowHighRanges[1];
                     GlucoseRange highRange = viewState.TargetLowHighRanges[2];
 
                     // The high band is skipped when the range is missing or has no lower bound.
                     if (highRange != null && !double.IsNaN(highRange.MinValueInclusive))
                     {
-                        StripLine physiologicalLowStripLine = new StripLine();
-                        physiologicalLowStripLine.IntervalOffset = Program.IsDisplayMMolUnits ? CommonTools.ConvertMG_DL_To_MMOL_L((uint)highRange.MinValueInclusive, 2) : highRange.MinValueInclusive;
+                        StripLine highStripLine = new StripLine();
+                        highStripLine.IntervalOffset = Program.IsDisplayMMolUnits ? CommonTools.ConvertMG_DL_To_MMOL_L((uint)highRange.MinValueInclusive, 2) : highRange.MinValueInclusive;
                         // An open-ended high range is drawn up to 401 mg/dL.
-                        physiologicalLowStripLine.StripWidth = (double.IsNaN(highRange.MaxValueInclusive) ? 401.0 : highRange.MaxValueInclusive) - highRange.MinValueInclusive;
+                        highStripLine.StripWidth = (double.IsNaN(highRange.MaxValueInclusive) ? 401.0 : highRange.MaxValueInclusive) - highRange.MinValueInclusive;
                         if (Program.IsDisplayMMolUnits)
                         {
                             // The width is converted on its own because the conversion takes whole
                             // mg/dL; the fraction of the width is rounded before conversion.
-                            physiologicalLowStripLine.StripWidth = CommonTools.ConvertMG_DL_To_MMOL_L(System.Convert.ToUInt32(physiologicalLowStripLine.StripWidth), 2);
+                            highStripLine.StripWidth = CommonTools.ConvertMG_DL_To_MMOL_L(System.Convert.ToUInt32(highStripLine.StripWidth), 2);
                         }
-                        physiologicalLowStripLine.BackColor = Color.FromArgb(150, Color.Gold);
-                        physiologicalLowStripLine.BackGradientStyle = GradientStyle.TopBottom;
-                        physiologicalLowStripLine.BackSecondaryColor = Color.White;
-                        viewState.TheChart.ChartAreas["Default"].AxisY.StripLines.Add(physiologicalLowStripLine);
+                        highStripLine.BackColor = Color.FromArgb(150, Color.Gold);
+                        highStripLine.BackGradientStyle = GradientStyle.TopBottom;
+                        highStripLine.BackSecondaryColor = Color.White;
+                        viewState.TheChart.ChartAreas["Default"].AxisY.StripLines.Add(highStripLine);
                     }
 
                     StripLine targetStripLine = new StripLine();
-                    targetStripLine.IntervalOffset = Program.IsDisplayMMolUnits ? CommonTools.ConvertMG_DL_To_MMOL_L((uint)lowRange.MinValueInclusive, 2) : lowRange.MinValueInclusive;
-                    targetStripLine.StripWidth = lowRange.MaxValueInclusive - lowRange.MinValueInclusive;
+                    targetStripLine.IntervalOffset = Program.IsDisplayMMolUnits ? CommonTools.ConvertMG_DL_To_MMOL_L((uint)targetRange.MinValueInclusive, 2) : targetRange.MinValueInclusive;
+                    targetStripLine.StripWidth = targetRange.MaxValueInclusive - targetRange.MinValueInclusive;
                     if (Program.IsDisplayMMolUnits)
                     {
                         targetStripLine.StripWidth = CommonTools.ConvertMG_DL_To_MMOL_L(System.Convert.ToUInt32(targetStripLine.StripWidth), 2);
@@ -121,14 +121,14 @@ namespace Pridanor.Tools.DataManager
                     viewState.TheChart.ChartAreas["Default"].AxisY.StripLines.Add(targetStripLine);
 
                     // The band is skipped when the range is missing or has no upper bound.
-                    if (targetRange != null && !double.IsNaN(targetRange.MaxValueInclusive))
+                    if (lowRange != null && !double.IsNaN(lowRange.MaxValueInclusive))
                     {
                         StripLine pathologicalStripLine = new StripLine();
                         // An open lower bound starts the band at 39 mg/dL, and the width below
                         // uses that same start.
-                        double cappedStart = double.IsNaN(targetRange.MinValueInclusive) ? 39 : targetRange.MinValueInclusive;
+                        double cappedStart = double.IsNaN(lowRange.MinValueInclusive) ? 39 : lowRange.MinValueInclusive;
                         pathologicalStripLine.IntervalOffset = Program.IsDisplayMMolUnits ? CommonTools.ConvertMG_DL_To_MMOL_L((uint)cappedStart, 2) : cappedStart;
-                        pathologicalStripLine.StripWidth = targetRange.MaxValueInclusive - (double.IsNaN(targetRange.MinValueInclusive) ? 39 : targetRange.MinValueInclusive);
+                        pathologicalStripLine.StripWidth = lowRange.MaxValueInclusive - (double.IsNaN(lowRange.MinValueInclusive) ? 39 : lowRange.MinValueInclusive);
                         if (Program.IsDisplayMMolUnits)
                         {
                             pathologicalStripLine.StripWidth = CommonTools.ConvertMG_DL_To_MMOL_L(System.Convert.ToUInt32(pathologicalStripLine.StripWidth), 2);
