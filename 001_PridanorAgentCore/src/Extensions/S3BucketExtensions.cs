@@ -35,9 +35,9 @@ namespace Pridanor.Agent.Core.Extensions
                 return false;
             }
 
-            foreach (string aa in bucketName.Split('.'))
+            foreach (string label in bucketName.Split('.'))
             {
-                if (aa.Length == 0 || !(char.IsLower(aa[0]) || char.IsDigit(aa[0])))
+                if (label.Length == 0 || !(char.IsLower(label[0]) || char.IsDigit(label[0])))
                 {
                     return false;
                 }
