@@ -71,7 +71,6 @@ namespace Pridanor.Agent.Mac
             }
             else
             {
-                // Codes used here: -5 for an install that did not run, -2 for a failed download.
                 InstallFailed?.Invoke(this, new InstallFailedEventArgs(InstallHelper.INSTALL_COULD_NOT_EXECUTE_INSTALLER_CODE, "The installer could not be executed."));
             }
         }

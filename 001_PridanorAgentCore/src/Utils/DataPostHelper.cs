@@ -34,9 +34,7 @@ namespace Pridanor.Agent.Core.Utils
                 parameters.Remove("time");
                 parameters.Add("time", DateTime.UtcNow.ToString("yyy-MM-dd HH:mm:ss.fff"));
                 // Each key and value is encoded on its own, so the "=" and "&" separators stay literal.
-                message = 
-                    string.Join("&", parameters.Select(KeyValuePair => string.Format("{0}={1}", WebUtility.UrlEncode(KeyValuePair.Key), WebUtility.UrlEncode(Convert.ToString(KeyValuePair.Value)))))
-                ;
+                message = string.Join("&", parameters.Select(KeyValuePair => string.Format("{0}={1}", WebUtility.UrlEncode(KeyValuePair.Key), WebUtility.UrlEncode(Convert.ToString(KeyValuePair.Value)))));
                 var uri = $"{endpoint}?{message}";
                 // One static client is shared by every call.
                 var response = await httpClient.GetAsync(uri);
