@@ -597,7 +597,7 @@ namespace Pridanor.Agent.Core.Firmware.Update
             {
                 throw new ApplicationException(this.m_parseErrorString);
             }
-            if (parts[1] != "PROGRAM_START")
+            if (!parts[1].EndsWith("_START"))
             {
                 throw new ApplicationException(this.m_parseErrorString);
             }

@@ -459,7 +459,9 @@ namespace Pridanor.Agent.Core.Firmware.Update
                         if(updateTinyBooter) {
                             backgroundWorker.Action = ReceiverAction.UpdatingTinyBooter;
                             backgroundWorker.ReportProgress(DoCalculateElapsedTimeAsPercentage(required_time, timer), string.Format(format: "TinyBooter Mode: s{0}", arg0: deploy_point));
-                            mfd.Deploy(context.TinyBooterFilePath, null, ref writtenBytes);
+                            if(!mfd.Deploy(context.TinyBooterFilePath, null, ref writtenBytes)) {
+                                throw new PridaNorException("Deploy");
+                            }
                         }
 
                     }
