@@ -132,7 +132,7 @@ namespace Pridanor.Agent.Core.Win
             if (commandArgs.StartsWith(@""""))
             {
                 index = commandArgs.IndexOf(@"""") + 1;
-                result = commandArgs.Substring(index);
+                result = commandArgs.Substring(index).Split('"')[0];
             }
 
             return result;

@@ -160,6 +160,12 @@ namespace Pridanor.Agent.Core.Win {
                 // locate the common name part after "CN="
                 commonName = certificateSubject.Substring(startInfo + startMarkText.Length);
 
+                // the common name ends where the next attribute starts, or a quoted one at its closing mark
+                var endInfo = commonName[0] == '"' ? commonName.IndexOf('"', 1) + 1 : commonName.IndexOf(", ");
+                if (endInfo > 0) {
+                    commonName = commonName.Substring(0, endInfo);
+                }
+
                 // remove the quotation marks around the common name
                 if (commonName[0] == '"' && commonName[commonName.Length - 1] == '"') {
                     commonName = commonName.Substring(1, commonName.Length - 2);

@@ -127,4 +127,17 @@ namespace Install.Tests
             }
         }
     }
+
+    public class DriverUninstallTests
+    {
+        [Fact]
+        public void UninstallScriptIsFoundByItsQuotedPath()
+        {
+            var script = Path.Combine(Path.GetTempPath(), "driver uninstall.inf");
+            File.WriteAllText(script, "");
+            var product = new Pridanor.Agent.Core.Win.Models.ProductItem { UninstallString = $"dpinst.exe \"{script}\" /quiet" };
+
+            Assert.False(Pridanor.Agent.Core.Win.DriverUninstallUtils.IsUninstallScriptMissing(product));
+        }
+    }
 }
