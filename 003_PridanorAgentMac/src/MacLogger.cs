@@ -14,7 +14,7 @@ namespace Pridanor.Agent.Mac
 {
     /// <summary>
     /// Writes log entries as three labeled lines to the console, which may be redirected to files,
-    /// and reads entries back from the agent's stdout log.
+    /// and reads entries back from the stdout log the console is redirected to.
     /// </summary>
     public class MacLogger : ILogger
     {
@@ -264,9 +264,7 @@ namespace Pridanor.Agent.Mac
                 string[] logLines; 
                 int[] logEntryStartIndices;
 
-                // Reads the agent log path, which differs from the uploader paths the console is
-                // redirected to.
-                using (StreamReader logStreamReader = new StreamReader(STANDARD_OUT_LOG))
+                using (StreamReader logStreamReader = new StreamReader(STANDARD_UPLOADER_OUT_LOG))
                 {
                     ComputeLogEntryIndices(logStreamReader, LogEntry.TimeLabel, out logLines, out logEntryStartIndices);
                 }

@@ -120,6 +120,29 @@ namespace Mac.Tests
             }
         }
 
+        [Fact]
+        public void AgentLoggerReadsBackWhatItsRedirectedConsoleWrote()
+        {
+            // the agent's logger redirects the console to these logs when their folder is there
+            const string logs = "/Library/Logs/Pridanor/Web Uploader/Pridanor.Uploader.Mac";
+            Directory.CreateDirectory(logs);
+            TextWriter console = Console.Out, error = Console.Error;
+            try
+            {
+                var logger = new MacLogger(consoleRedirect: true);
+                var message = "entry " + Guid.NewGuid();
+                logger.WriteInfo(message);
+
+                Assert.Contains(logger.GetLogs(), entry => ((string)entry["message"]).Contains(message));
+            }
+            finally
+            {
+                Console.SetOut(console);
+                Console.SetError(error);
+                Directory.Delete(logs, true);
+            }
+        }
+
         static ClientWebSocket ConnectAgent()
         {
             var until = DateTime.UtcNow.AddSeconds(60);
