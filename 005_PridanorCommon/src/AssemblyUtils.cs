@@ -123,10 +123,10 @@ namespace Pridanor.Common
                 Assembly assembly = Assembly.GetEntryAssembly();
                 if (assembly != null)
                 {
-                    object[] attr = assembly.GetCustomAttributes(typeof(AssemblyVersionAttribute), false);
-                    if ((attr != null) && (attr.Length > 0))
+                    Version assemblyVersion = assembly.GetName().Version;
+                    if (assemblyVersion != null)
                     {
-                        version = ((AssemblyVersionAttribute)attr[0]).Version;
+                        version = assemblyVersion.ToString();
                     }
                     if (string.IsNullOrEmpty(version))
                     {

@@ -14,7 +14,7 @@ namespace Pridanor.Common
         /// <summary>
         /// m_delta getter/setter lock
         /// </summary>
-        private object m_deltaLock;
+        private object m_deltaLock = new object();
 
         public DateTimeOffset DateTimeOffsetNow
         {

@@ -127,7 +127,7 @@ namespace Pridanor.Common
         public static bool ExtractLiteral(string version, out string literal)
         {
             literal = null;
-            if (version != null && version.Length >= 2 && version.StartsWith("[") && version.EndsWith("]"))
+            if (version != null && version.Length >= 2 && version.StartsWith("[") && version.EndsWith("]") && !version.Contains('-'))
             {
                 literal = version.Substring(1, version.Length - 2);
                 return true;

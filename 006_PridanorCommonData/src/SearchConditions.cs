@@ -147,7 +147,7 @@ namespace Pridanor.Common.Data
             if (!this.HasRightCondition)
                 return string.Format("{0}{1}", negated, this.LeftCondition.ToString());
             var op = MapExpressionOperatorToSql(this.Operator);
-            return string.Format("{0}{1} {2} {3}", negated, this.LeftCondition.ToString(), op,
+            return string.Format("{0}({1} {2} {3})", negated, this.LeftCondition.ToString(), op,
                 this.RightCondition.ToString());
         }
 

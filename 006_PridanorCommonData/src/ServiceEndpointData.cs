@@ -11,6 +11,7 @@ namespace Pridanor.Common.Data
 		private string m_description;
 		private string m_distributor;
 		private bool m_userSelectable;
+		private bool m_useDefault;
 		private bool m_enabled;
 		private List<ServiceEndpointData> m_distributorEndpoint;
 		private SortedList<string, string> m_list;
@@ -37,6 +38,12 @@ namespace Pridanor.Common.Data
 		{
 			get { return this.m_userSelectable; }
 			protected set { this.m_userSelectable = value; }
+		}
+
+		public bool UseDefault
+		{
+			get { return this.m_useDefault; }
+			protected set { this.m_useDefault = value; }
 		}
 
 		public bool Enabled
@@ -120,7 +127,7 @@ namespace Pridanor.Common.Data
 			XAttribute useDefaultAttribute = source.Attribute("useDefault");
 			if (useDefaultAttribute != null)
 			{
-				this.UserSelectable = Convert.ToBoolean(useDefaultAttribute.Value);
+				this.UseDefault = Convert.ToBoolean(useDefaultAttribute.Value);
 			}
 
 			this.m_list = new SortedList<string, string>();

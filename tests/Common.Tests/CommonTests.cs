@@ -1,6 +1,8 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Xml;
+using System.Xml.Linq;
 using Pridanor.Common;
 using Pridanor.Common.Data;
 using Xunit;
@@ -60,6 +62,47 @@ namespace Pridanor.Common.Tests
             Assert.Equal(id, read.SystemId);
             Assert.Equal(XEventLogEntry.EventEntryType.SecurityChangedAudit, read.EventType);
             Assert.Equal(Guid.Empty, read.TargetId);
+        }
+
+        [Fact]
+        public void VersionRangeMatchesBracketedRangesAndLiterals()
+        {
+            Assert.True(new VersionRange("[1.0.0.0-2.0.0.0]").Match("1.5.0.0"));
+            Assert.False(new VersionRange("[1.0.0.0-2.0.0.0)").Match("2.0.0.0"));
+            Assert.True(new VersionRange("[1.2.3.4]").Match("1.2.3.4"));
+        }
+
+        [Fact]
+        public void MockTimeAddsItsDelta()
+        {
+            var time = new MockTime();
+            time.IncrementDelta(TimeSpan.FromHours(2));
+
+            Assert.Equal(TimeSpan.FromHours(2), time.Delta);
+            Assert.True(time.DateTimeUtcNow > DateTime.UtcNow.AddHours(1));
+        }
+
+        [Fact]
+        public void ConditionExpressionTextGroupsEachExpression()
+        {
+            var a = new ConditionPredicate("A", ConditionalOperator.Equals, valueName: "@a");
+            var b = new ConditionPredicate("B", ConditionalOperator.Equals, valueName: "@b");
+            var c = new ConditionPredicate("C", ConditionalOperator.Equals, valueName: "@c");
+            var expression = new ConditionExpression(new ConditionExpression(a, ExpressionOperator.Or, b), ExpressionOperator.And, c).Negate();
+
+            Assert.Equal("NOT (( [A] = (@a) OR  [B] = (@b)) AND  [C] = (@c))", expression.ToString());
+        }
+
+        [Fact]
+        public void ServiceEndpointKeepsUserSelectableBesideUseDefault()
+        {
+            var endpoints = new ServiceEndpointCollection(new[]
+            {
+                XElement.Parse("<SERVICE name='US' desc='United States' userSelectable='true' useDefault='false'/>")
+            });
+
+            Assert.Equal("US", endpoints.DisplayableEndpoints.Single().Name);
+            Assert.False(endpoints["US"].UseDefault);
         }
     }
 }
