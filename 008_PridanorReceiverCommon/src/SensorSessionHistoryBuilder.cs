@@ -243,6 +243,7 @@ namespace Pridanor.Receiver.Common
 			case SensorSessionState.SessionStoppedOnTransmitterFromThisDisplay:
 			case SensorSessionState.SessionAlreadyStoppedOnTransmitter:
 			case SensorSessionState.SessionStoppedDueToTransmitterEndOfLife:
+			case SensorSessionState.SensorFailedDuetoProgressiveSensorDecline:
 				return SimpleSessionState.Ended;
 			case SensorSessionState.SessionStartedOnTransmitterFromThisDisplay:
 			case SensorSessionState.JoinedSessionOnTransmitter:

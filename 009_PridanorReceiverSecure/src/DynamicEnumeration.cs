@@ -220,7 +220,7 @@ namespace Pridanor.Receiver.Secure
                 throw new IndexOutOfRangeException(
                     "The dynamic enumeration cannot fit in the specified byte array at the offset");
 
-            if (_metadata.ByteLength != bytes.Length)
+            if (_metadata.ByteLength != bytes.Length - offset)
                 throw new PridanorException(
                     $"An unsupported dynamic enumerations for a value of size {_metadata.ByteLength} matches a byte array of size {bytes.Length}");
 

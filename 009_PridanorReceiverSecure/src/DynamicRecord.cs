@@ -212,7 +212,7 @@ namespace Pridanor.Receiver.Secure
             return DoFromXml(element, schema);
         }
 
-        private static Type GetFieldTypeFromXmlNode(XmlNode node)
+        private static Type GetFieldTypeFromXmlNode(XmlNode node, object fieldValue)
         {
             XmlAttribute xmlAttribute = node.Attributes["Type"];
             if (xmlAttribute == null)
@@ -220,7 +220,7 @@ namespace Pridanor.Receiver.Secure
                 throw new PridanorException("The following node does not have an attribute \"Type\": " + node.Name);
             }
 
-            return Type.GetType(xmlAttribute.Value);
+            return fieldValue.GetType();
         }
 
         private static void AssignValuesFromXml(IDynamicRecord record, XmlNode root, string xpath, XmlNode node)
@@ -261,7 +261,7 @@ namespace Pridanor.Receiver.Secure
                 }
 
                 var xmlNode = fieldNode;
-                Type type = GetFieldTypeFromXmlNode(xmlNode);
+                Type type = GetFieldTypeFromXmlNode(xmlNode, value);
                 AssignFieldValueFromString(record, fieldName, type, xmlNode.InnerText);
             }
         }
@@ -407,7 +407,10 @@ namespace Pridanor.Receiver.Secure
             unchecked
             {
                 int hash = 17; // Start with a prime
-                hash = 23 * hash + _blob.GetHashCode();
+                foreach (byte value in _blob)
+                {
+                    hash = 23 * hash + value;
+                }
                 hash = 23 * hash + _metadata.GetHashCode();
                 return hash;
             }

@@ -30,7 +30,7 @@ namespace Pridanor.Receiver.Secure
         internal static bool IsBitSet<T>(T value, int position)
             where T : struct, IConvertible
         {
-            return (value.ToInt64(CultureInfo.CurrentCulture) & (1 << position)) != 0;
+            return (value.ToInt64(CultureInfo.CurrentCulture) & (1L << position)) != 0;
         }
 
         /// <summary>
@@ -48,11 +48,11 @@ namespace Pridanor.Receiver.Secure
 
             if (set)
             {
-                longValue |= (1 << position);  // Set the bit.
+                longValue |= (1L << position);  // Set the bit.
             }
             else
             {
-                longValue &= ~(1 << position); // Clear the bit.
+                longValue &= ~(1L << position); // Clear the bit.
             }
 
             return (T)Convert.ChangeType(longValue, value.GetType(), CultureInfo.CurrentCulture);

@@ -297,9 +297,10 @@ namespace Pridanor.Receiver.Secure
                 return returned;
             }
 
-            var segment = GetSegmentNumberFromFirstRecordIndex((int) Convert.ToUInt32(recordRange[WellKnownRecordFieldNames.RecordRangeFirstRecord]), recordLength, numberOfSegments);
+            var firstRecordIndex = (int) Convert.ToUInt32(recordRange[WellKnownRecordFieldNames.RecordRangeFirstRecord]);
+            var segment = GetSegmentNumberFromFirstRecordIndex(firstRecordIndex, recordLength, numberOfSegments);
 
-            var offset = 0;
+            var offset = firstRecordIndex % (4096 / recordLength) * recordLength;
             var data = GetDatabaseSegment(receiverRecordType, segment);
 
             for (var index = 0; index < recordCount; index++)

@@ -83,6 +83,15 @@ namespace Receiver.Tests
             Assert.Equal(true, record["High"]);
             Assert.Equal(0x5A, record["Count"]);
             Assert.Throws<PridanorException>(() => record["Missing"]);
+            // a record over a copy of the same bytes is the same key
+            Assert.Single(new System.Collections.Generic.HashSet<IDynamicRecord> { record, DynamicRecord.Create(definition, (byte[])data.Clone(), 2) });
+        }
+
+        [Fact]
+        public void BitHelpersReachTheTopBitOfUInt32()
+        {
+            Assert.Equal(0x80000001L, ReceiverApiHelpers.GetIntegerFromBits(0x80000001u, 0, 32));
+            Assert.Equal(0x80000000u, ReceiverApiHelpers.SetIntegerFromBits(0u, 31, 1, 1));
         }
 
         [Fact]

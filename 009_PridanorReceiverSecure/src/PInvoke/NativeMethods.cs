@@ -460,7 +460,7 @@ namespace Pridanor.Receiver.Secure.PInvoke
         /// </list></exception>
         internal static void Ping(IntPtr hSerialPort, uint timeoutInMilliseconds)
         {
-            uint retValue = Unmanaged_PingReceiver(hSerialPort, timeoutInMilliseconds);
+            uint retValue = Unmanaged_PingReceiver(hSerialPort, (timeoutInMilliseconds + 999) / 1000);
 
             if (retValue != PridanorConstants.ErrorSuccess)
             {

@@ -529,6 +529,10 @@ namespace Pridanor.Receiver.Secure.Schema
         /// <returns>The value of the object in the union that should be used for the parent record.</returns>
         internal object GetValue(IDynamicRecord parentRecord)
         {
+            if (!this.HasDependentField)
+            {
+                return parentRecord.GetFieldValue(GetActiveField(parentRecord).Name);
+            }
             object dependentPropertyValue = parentRecord.GetFieldValue(this.DependentField);
             DynamicEnumeration enumeration = dependentPropertyValue as DynamicEnumeration;
             int dependentValue;
@@ -564,6 +568,13 @@ namespace Pridanor.Receiver.Secure.Schema
         internal object SetValue(IDynamicRecord parent, object value)
         {
             IDynamicRecord parentRecord = DynamicRecord.Create(this.ParentStructure, parent.GetData(), this.ParentStructure.Offset);
+            if (!this.HasDependentField)
+            {
+                UnionFieldEntry activeEntry = GetActiveField(parentRecord);
+                object lastValue = parentRecord.GetFieldValue(activeEntry.Name);
+                parentRecord.SetFieldValue(activeEntry.Name, value);
+                return lastValue;
+            }
             object dependentPropertyValue = parentRecord.GetFieldValue(this.DependentField);
             DynamicEnumeration enumeration = dependentPropertyValue as DynamicEnumeration;
             int dependentValue;

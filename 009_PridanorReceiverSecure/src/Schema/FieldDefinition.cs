@@ -344,7 +344,7 @@ namespace Pridanor.Receiver.Secure.Schema
 			}
 			if (MetadataTools.IsNumericType(receiverType) || receiverType.IsEnum)
 			{
-				Type type2 = metadata.Enumeration.UnderlyingType;
+				Type type2 = metadata.Enumeration?.UnderlyingType ?? receiverType;
 				return Convert.ChangeType(managedValue, type2, CultureInfo.CurrentCulture);
 			}
 			return managedValue;
