@@ -18,8 +18,6 @@ namespace Pridanor.Agent.Mac
     /// </summary>
     public class MacLogger : ILogger
     {
-        private static string STANDARD_OUT_LOG = "/Library/Logs/Pridanor/Web Uploader/Pridanor.Agent.Mac/standard.out.log";    
-
         private static string STANDARD_UPLOADER_OUT_LOG = "/Library/Logs/Pridanor/Web Uploader/Pridanor.Uploader.Mac/standard.out.log";    
 
         private static string STANDARD_UPLOADER_ERR_LOG = "/Library/Logs/Pridanor/Web Uploader/Pridanor.Uploader.Mac/standard.error.log";            
