@@ -407,10 +407,7 @@ namespace Pridanor.Receiver.Secure
             unchecked
             {
                 int hash = 17; // Start with a prime
-                foreach (byte value in _blob)
-                {
-                    hash = 23 * hash + value;
-                }
+                hash = 23 * hash + DataHash(_blob);
                 hash = 23 * hash + _metadata.GetHashCode();
                 return hash;
             }
@@ -426,6 +423,22 @@ namespace Pridanor.Receiver.Secure
         internal static bool EqualRecords(IDynamicRecord record1, IDynamicRecord record2)
         {
             return ReferenceEquals(record1, null) ? ReferenceEquals(record1, record2) : ReferenceEquals(record2, null) ? false : record1.GetType() == record2.GetType() && record1.GetData().SequenceEqual(record2.GetData());
+        }
+
+        /// <summary>
+        /// A hash of the record bytes' contents, as EqualRecords compares them.
+        /// </summary>
+        internal static int DataHash(byte[] data)
+        {
+            unchecked
+            {
+                int hash = 17;
+                foreach (byte value in data)
+                {
+                    hash = 23 * hash + value;
+                }
+                return hash;
+            }
         }
 
         internal static IDynamicRecord Create(IStructureElement metadata, byte[] blob, int offset)

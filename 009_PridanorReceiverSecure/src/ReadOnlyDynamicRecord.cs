@@ -267,14 +267,13 @@ namespace Pridanor.Receiver.Secure
         }
 
         /// <summary>
-        /// As per Object's version; see the Xml and Data below, where the hashcode is computed on each payload.
+        /// Computed on the data's contents, which the XML is parsed from, as Equals compares them.
         /// </summary>
         /// <returns>The hashcode</returns>
         public override int GetHashCode()
         {
             var num = 17;
-            num = 23 * num + _data.GetHashCode();
-            num = 23 * num + _xml.GetHashCode();
+            num = 23 * num + DynamicRecord.DataHash(_data);
 
             return num;
         }

@@ -30,6 +30,8 @@ namespace Receiver.Tests
             Assert.Equal("2.4.3.4", header[EnumNames.SwVersion]);
             Assert.Equal("Receiver", header["productname"]);
             Assert.Throws<PridanorException>(() => header["NoSuchField"]);
+            // a header read again from the same bytes is the same key
+            Assert.Single(new System.Collections.Generic.HashSet<IDynamicRecord> { header, ReadOnlyDynamicRecord.CreateFromXmlNodeAttributes("receiver-firmware-header", Encoding.ASCII.GetBytes(FirmwareHeaderXml)) });
         }
 
         [Fact]
