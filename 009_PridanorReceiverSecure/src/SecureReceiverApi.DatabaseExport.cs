@@ -37,7 +37,7 @@ namespace Pridanor.Receiver.Secure
 
 			while (offset + downloadedRecordSize < encryptedPartitionData.Length)
 			{
-				short partSize = Convert.ToInt16(DynamicRecord.Create(schema[WellKnownRecordNames.HeaderDownloadDatabasePartitionSince], encryptedPartitionData, offset)[WellKnownFieldNames.Size]);
+				int partSize = Convert.ToInt32(DynamicRecord.Create(schema[WellKnownRecordNames.HeaderDownloadDatabasePartitionSince], encryptedPartitionData, offset)[WellKnownFieldNames.Size]);
 				if (partSize < 0 || partSize > encryptedPartitionData.Length - offset - downloadedRecordSize)
 					throw new PridanorException($"Partition size({partSize}) at offset({offset}) does not fit in the partition data({encryptedPartitionData.Length}). The data is corrupt");
 				byte[] partitionPayload = new byte[partSize];

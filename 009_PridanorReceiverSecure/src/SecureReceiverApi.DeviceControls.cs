@@ -387,7 +387,7 @@ namespace Pridanor.Receiver.Secure
                 var pixelRecords = new List<IDynamicRecord>();
                 for (var pixelRecordIndex = 0; pixelRecordIndex < width; ++pixelRecordIndex)
                 {
-                    var record = ReceiverSchema.CreateRecordFromPayload(WellKnownRecordNames.ScreenBufferPixel, payload, rowRecordIndex + pixelRecordIndex * pixelSize);
+                    var record = ReceiverSchema.CreateRecordFromPayload(WellKnownRecordNames.ScreenBufferPixel, payload, rowRecordIndex + rowHeaderSize + pixelRecordIndex * pixelSize);
                     pixelRecords.Add(record);
                 }
 

@@ -331,7 +331,7 @@ namespace Pridanor.Receiver.Secure
         /// <param name="alertTime">The time.</param>
         public void SetReAlertTime(TimeSpan alertTime)
         {
-            byte[] data = SendCommand(ReceiverCommand.SetReAlertTime, Timeout, (byte)alertTime.TotalSeconds);
+            byte[] data = SendCommand(ReceiverCommand.SetReAlertTime, Timeout, checked((byte)alertTime.TotalSeconds));
             ReceiverApiHelpers.VerifyPayloadLength(0, data.Length);
         }
 

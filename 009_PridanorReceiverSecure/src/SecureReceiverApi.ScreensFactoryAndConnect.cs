@@ -66,7 +66,7 @@ namespace Pridanor.Receiver.Secure
             ReceiverApiHelpers.VerifyParameterRange(Resources._120_0_to_100_0, 0, 100, batteryLevel);
 
             var payload = SendCommand(
-                ReceiverCommand.UsbEnumerationOverrideEnable,
+                ReceiverCommand.OverrideBatteryLevel,
                 Timeout,
                 enableOverride ? (byte)1 : (byte)0, (byte)batteryLevel);
 

@@ -67,8 +67,8 @@ namespace Pridanor.Receiver.Secure
         {
             if (_tasksCompleted != NumberOfTasks)
             {
-                CurrentTaskPercentage = 6;
-                _tasksCompleted %= 6;
+                CurrentTaskPercentage = 0;
+                _tasksCompleted += v;
             }
             else
             {

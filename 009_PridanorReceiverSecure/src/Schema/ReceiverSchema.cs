@@ -321,8 +321,8 @@ namespace Pridanor.Receiver.Secure.Schema
                 }
             }
 
-            //search for database structures
-            XmlNode databaseStructuresNode = _root.SelectSingleNode(SchemaNodeNames.DatabaseStructsXPath);
+            //search for command structures
+            XmlNode databaseStructuresNode = _root.SelectSingleNode(SchemaNodeNames.CommandStructsXPath);
             List<RecordDefinition> databaseStructs = new List<RecordDefinition>();
 
             foreach (XmlNode unionOrStructNode in databaseStructuresNode.ChildNodes)

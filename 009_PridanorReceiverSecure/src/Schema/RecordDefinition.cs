@@ -285,7 +285,7 @@ namespace Pridanor.Receiver.Secure.Schema
         /// <returns>A new dynamic record for this RecordDefinition</returns>
         internal IDynamicRecord CreateDynamicRecord(int offset)
         {
-            return DynamicRecord.Create(this, new byte[ByteLength], 8);
+            return DynamicRecord.Create(this, new byte[ByteLength + 8], 8);
         }
         #endregion
     }

@@ -153,7 +153,7 @@ namespace Pridanor.Receiver.Secure.Schema
         {
             string result;
 
-            var item = DynamicRecord.Create( Parent, parentRecord.GetData(), Parent.Offset ).GetFieldValue( Parent.DependentField ) as DynamicEnumeration;
+            var item = parentRecord.GetFieldValue( Parent.DependentField ) as DynamicEnumeration;
             if( item == null )
             {
                 result = string.Format( CultureInfo.InvariantCulture, "[{0}]", DependentValue );
