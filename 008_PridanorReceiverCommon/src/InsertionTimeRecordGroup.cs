@@ -246,7 +246,7 @@ namespace Pridanor.Receiver.Common
                 // This could be because we reset the system time or the user put the sensor in and out
                 if (IsStartingRecord || _currentMatchingStartRecord.InsertionTime != record.InsertionTime)
                 {
-                    ProcessToAddRecord(false);
+                    ProcessToAddRecord(true);
                 }
             }
 
@@ -343,9 +343,9 @@ namespace Pridanor.Receiver.Common
                 case SensorSessionState.SessionStoppedOnTransmitterFromThisDisplay:
                 case SensorSessionState.SessionAlreadyStoppedOnTransmitter:
                 case SensorSessionState.SessionStoppedDueToTransmitterEndOfLife:
+                case SensorSessionState.SensorFailedDuetoProgressiveSensorDecline:
                     simpleSessionState = SimpleSessionState.Ended;
                     break;
-                case SensorSessionState.SensorFailedDuetoProgressiveSensorDecline:
                 default:
                     throw new Exception(Constants.ProgrammingErrorMessage);
             }

@@ -245,6 +245,7 @@ namespace Pridanor.Receiver.Common
                 case SensorSessionState.SessionStoppedOnTransmitterFromThisDisplay:
                 case SensorSessionState.SessionAlreadyStoppedOnTransmitter:
                 case SensorSessionState.SessionStoppedDueToTransmitterEndOfLife:
+                case SensorSessionState.SensorFailedDuetoProgressiveSensorDecline:
                     result = SimpleSessionState.Ended;
                     break;
                 case SensorSessionState.SensorRemoved:

@@ -248,7 +248,7 @@ namespace Pridanor.Receiver.Common
             xo.SetAttribute("Transmitter_SoftwareNumber", TransmitterSoftwareNumber);
             xo.SetAttribute("Transmitter_RunTimeDays", TransmitterRunTimeDays);
             xo.SetAttribute("Transmitter_Activation_Date", TransmitterActivationDate);
-            xo.SetAttribute("Transmitter_Activate_By_Date ", TransmitterActivateByDate);
+            xo.SetAttribute("Transmitter_Activate_By_Date", TransmitterActivateByDate);
             xo.SetAttribute("Transmitter_Code", TransmitterCode);
             xo.SetAttribute("Transmitter_Id", TransmitterId);
             xo.SetAttribute("Transmitter_IsBonded", IsBonded);

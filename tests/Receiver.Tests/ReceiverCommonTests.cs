@@ -39,6 +39,14 @@ namespace Receiver.Tests
         }
 
         [Fact]
+        public void TransmitterInfoRecordIsWrittenToXml()
+        {
+            var record = new TransmitterInfoRecord(new byte[64], 0, 1);
+
+            Assert.True(record.ToXml().HasAttribute("Transmitter_Activate_By_Date"));
+        }
+
+        [Fact]
         public void EgvRecordOfUnknownRevisionIsRefused()
         {
             Assert.Throws<PridaNorException>(() => new EGVRecord(new byte[64], 0, 9));
