@@ -166,7 +166,7 @@ namespace Pridanor.Agent.Core.Win
                 return;
             }
 
-            var uninstallScriptErrors = DriverUninstallUtils.GetUninstallScriptErrorsFromLog(productItem, dpInstallLogPath);
+            var uninstallScriptErrors = DriverUninstallUtils.GetUninstallScriptErrorsFromLog(productItem, Environment.ExpandEnvironmentVariables(dpInstallLogPath));
             if (uninstallScriptErrors.Length <= 0)
                 return;
 

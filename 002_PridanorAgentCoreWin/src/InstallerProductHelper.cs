@@ -117,12 +117,12 @@ namespace Pridanor.Agent.Core.Win
 
         private void SplitUninstallComponents(string uninstallString, out string command, out string arguments)
         {
-            command = "";
+            command = uninstallString.Trim('"');
             arguments = "";
-            var index = uninstallString.IndexOf(" ");
+            var index = uninstallString.StartsWith("\"") ? uninstallString.IndexOf("\" ", 1) + 1 : uninstallString.IndexOf(" ");
             if (index <= 0)
                 return;
-            command = uninstallString.Substring(0, index);
+            command = uninstallString.Substring(0, index).Trim('"');
             arguments = uninstallString.Substring(index + 1);
         }
     }

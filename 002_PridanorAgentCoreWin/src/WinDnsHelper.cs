@@ -88,8 +88,9 @@ namespace Pridanor.Agent.Core.Win
                     while (!sr.EndOfStream)
                     {
                         line = sr.ReadLine();
+                        var fields = line.Split('#')[0].Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
 
-                        if (!string.IsNullOrWhiteSpace(line) && line.ToLower().Contains(host) && line.Contains(ip))
+                        if (fields.Length > 1 && fields[0] == ip && fields.Skip(1).Any(x => x.ToLower() == host))
                         {
                             return true;
                         }

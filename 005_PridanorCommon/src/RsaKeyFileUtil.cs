@@ -80,7 +80,7 @@ namespace Pridanor.Common
             {
                 if(cryptographySubKey != null)
                 {
-                    machineGuid = cryptographySubKey.GetValue("MachineGuid").ToString();
+                    machineGuid = cryptographySubKey.GetValue("MachineGuid", string.Empty).ToString();
                 }
             }
 

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using Pridanor.Agent.Core.Commands;
 using Pridanor.Agent.Core.Models;
@@ -60,6 +62,28 @@ namespace Agent.Tests
                 var error = client.Next();
                 Assert.Equal("error", (string)error["status"]);
                 Assert.Equal(400, (int)error["data"]["code"]);
+            }
+        }
+
+        [Fact]
+        public void StartMapsItsHostUnlessTheHostsFileAlreadyDoes()
+        {
+            // Mono's system folder is empty, so the start's hosts file is this relative path
+            var hostsFile = Path.GetFullPath(@"Drivers\etc\hosts");
+            const string host = "agent-tests-dns.example";
+            try
+            {
+                File.WriteAllText(hostsFile, "# 127.0.0.1 " + host + "\n127.0.0.1 www." + host + "\n");
+                new Pridanor.Agent.Core.Win.WinDnsHelper(new ListLogger()).EnsureDns(host, "127.0.0.1");
+                Assert.Contains("127.0.0.1 " + host, File.ReadAllLines(hostsFile));
+
+                File.WriteAllText(hostsFile, "127.0.0.1 " + host + "\n");
+                new Pridanor.Agent.Core.Win.WinDnsHelper(new ListLogger()).EnsureDns(host, "127.0.0.1");
+                Assert.Single(File.ReadAllLines(hostsFile));
+            }
+            finally
+            {
+                File.Delete(hostsFile);
             }
         }
     }

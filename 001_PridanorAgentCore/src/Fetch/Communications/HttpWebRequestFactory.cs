@@ -22,6 +22,11 @@ namespace Pridanor.Agent.Core.Fetch.Communications {
             httpWebRequest.Accept = DataPoster.ACCEPT_TYPE;
             httpWebRequest.UserAgent = userAgent;
             httpWebRequest.ContentLength = (long)contentLength;
+            if (headers != null) {
+                foreach (var key in headers.Keys) {
+                    httpWebRequest.Headers.Add(key, headers[key]);
+                }
+            }
             return httpWebRequest;
         }
 

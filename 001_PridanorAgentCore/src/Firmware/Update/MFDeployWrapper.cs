@@ -295,7 +295,7 @@ namespace Pridanor.Agent.Core.Firmware.Update
                 m_engine = GetDbgEngineFromMFDevice(m_device);
             }
 
-            if (!m_engine.ReadMemory(address, 528, out data))
+            if (!m_engine.ReadMemory(address, 8650772, out data))
             {
                 throw new PridaNorException(this.m_readFailException);
             }
