@@ -127,8 +127,8 @@ namespace Pridanor.Tools.DataManager
                     m_existingNames.Add(existing_range.Name);
                 }
 
-                DoUpdateWindowWithRange(Range);
                 DoApplyLanguage();
+                DoUpdateWindowWithRange(Range);
 
                 // Both flags are set only after the controls are filled. The change handlers fired
                 // during filling therefore do nothing, because DoUpdateWindow checks m_isLoaded.

@@ -397,14 +397,14 @@ namespace Pridanor.Tools.DataManager
                         // been made.
                         m_transferId = webServiceClient.PrepareSupportFileTransferToServer(Program.SupportServerContext, PatientSupportFile, serialNumber);
 
+                        // The flag is raised before the upload is handed to a background thread,
+                        // so a transfer that fails at once is cleared by its completion handler.
+                        // Window_Closing and CommandBinding_CanExecute both read it to keep the
+                        // dialog open and the Close button disabled for as long as the transfer runs.
+                        m_isSendingToSupport = true;
+
                         // Start Sending file
                         DoStartTransferToServer();
-
-                        // The flag is raised only after the upload has been handed to a background
-                        // thread. Window_Closing and CommandBinding_CanExecute both read it to
-                        // keep the dialog open and the Close button disabled for as long as the
-                        // transfer runs.
-                        m_isSendingToSupport = true;
 
                         // At this point, success messages will be handled through Transfer Progress events and HTTP thread
                         ProgramContext.Current.AddSessionLogEntry("DoStartTransferToServer() called.");
