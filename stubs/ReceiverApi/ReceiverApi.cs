@@ -5,7 +5,8 @@
 // the answer just as the generic packet methods do.
 // The receiver's state is kept in memory and, when the environment variable PRIDANOR_READER_STATE names a
 // file, in that key=value file (read before and written after every command), so a test can unplug the
-// receiver ("attached=0") or look at what a command changed (blinded, transmitter, erased, resets, ...).
+// receiver ("attached=0"), take its transmitter out of range ("transmitter_in_range=0") or look at what a
+// command changed (blinded, transmitter, erased, resets, ...).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -38,6 +39,7 @@ namespace Pridanor.Receiver.Common
             { "language", "1033" }, { "clock_mode", "0" }, { "device_mode", "0" }, { "system_offset", "0" },
             { "display_offset", "0" }, { "setup_wizard_flag", "0" }, { "setup_wizard_state", "0" }, { "reader_state", "1" },
             { "charger", "2" }, { "database_erased", "0" }, { "resets", "0" }, { "erases", "0" }, { "pc_parameters", "" },
+            { "transmitter_in_range", "1" },
         };
 
         private static readonly Dictionary<uint, byte[]> FlashPages = new Dictionary<uint, byte[]>();
@@ -220,8 +222,9 @@ namespace Pridanor.Receiver.Common
                 case ReceiverCommands.WriteTransmitterID:
                     if (p.Length == 0) break;
                     state["transmitter"] = Encoding.ASCII.GetString(p);
-                    // a reader pairs with the transmitter and extracts its data at once
-                    state["reader_state"] = ((int)ProReaderState.DataExtractionComplete).ToString(CultureInfo.InvariantCulture);
+                    // a reader pairs with the transmitter and extracts its data at once, or keeps pairing while
+                    // no transmitter is in range
+                    state["reader_state"] = ((int)(state["transmitter_in_range"] == "0" ? ProReaderState.Pairing : ProReaderState.DataExtractionComplete)).ToString(CultureInfo.InvariantCulture);
                     return new byte[0];
                 case ReceiverCommands.ReadLanguage:
                     return BitConverter.GetBytes((ushort)Number(state, "language"));

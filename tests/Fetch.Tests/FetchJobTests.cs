@@ -75,6 +75,28 @@ namespace Fetch.Tests
             Assert.Contains("blinded=1", File.ReadAllLines(stateFile));
         }
 
+        // fetch.run with the pair command: a reader that stays in pairing is left when the agent cancels.
+        [Fact]
+        public void FetchRun_PairEndsWhenTheAgentCancels()
+        {
+            var stateFile = Path.GetTempFileName();
+            File.WriteAllText(stateFile, "reader_state=2\ntransmitter_in_range=0");
+            var fetch = agent.StartFetch(FetchRunArgs("device_family=pridanor&pipe_result=true&custom_command=pair&device_type=scout&transmitter_id=8G1234"), stateFile);
+            JObject e;
+            do e = agent.NextEvent(); while (e != null && !((string)e["data"]?["statusText"] ?? "").Contains("State : Pairing"));
+            var callback = agent.Callback(4105);
+
+            agent.SendEvent("cancel", 4105);
+
+            Assert.True(callback.Wait(30000));
+            bool exited = fetch.WaitForExit(30000);
+            if (!exited) fetch.Kill();
+            Assert.True(exited);
+            var exit = agent.EventsUntilExit().Last();
+            Assert.Equal("exit", (string)exit["event"]);
+            Assert.Equal(-15, (int)exit["data"]["errorCode"]);
+        }
+
         // fetch.exportXml: the XML comes back in the exit message.
         [Fact]
         public void ExportXml_SendsTheXmlInTheExitMessage()

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 
 using Pridanor.Common;
 using Pridanor.Common.Data;
+using Pridanor.Fetch.Core.Interfaces;
 using Pridanor.Fetch.Core.Models;
 using Pridanor.Receiver.Common;
 using Unity;
@@ -478,7 +479,7 @@ namespace Pridanor.Fetch.Core.Devices
         /// <summary>
         /// Polls about once a second until the state leaves Undefined, Pairing, Scanning and
         /// AppPaired. It has no time limit, so a reader stuck in one of those states keeps it
-        /// looping until the token is cancelled.
+        /// looping until the agent cancels.
         /// </summary>
         private async Task<DiscoveryReaderState> TrackDiscoveryReaderState(String transmitterId, IProgress<DiscoveryReaderState> stateEventListener, CancellationToken cancelToken = default(CancellationToken), int UpdateCount = 20)
         {
@@ -491,7 +492,7 @@ namespace Pridanor.Fetch.Core.Devices
                 do
                 {
                     // Ability to cancel
-                    if (IsCancelPending() || cancelToken.IsCancellationRequested)
+                    if (IsCancelPending() || cancelToken.IsCancellationRequested || _container.Resolve<IAgentCommunication>().IsCancelled)
                     {
                         return DiscoveryReaderState.Undefined;
                     }
