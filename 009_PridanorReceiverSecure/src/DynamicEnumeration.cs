@@ -325,9 +325,6 @@ namespace Pridanor.Receiver.Secure
             if (ReferenceEquals(other, null))
                 return false;
 
-            // search for this value in current metadata
-            _metadata.VerifyName(other.Name);
-
             return _value == other._value && Name == other.Name && _metadata == other._metadata;
         }
 

@@ -371,8 +371,7 @@ namespace Pridanor.Receiver.Secure
             if (offset < 0) { throw new ArgumentException("Cannot be negative", "offset"); }
             if (_metadata.ByteLength > (data.Length - offset)) { throw new ArgumentException(string.Format("Cannot be larger than {0} while considering offset of {1}", offset, data.Length - offset, _metadata.ByteLength), "offset"); }
 
-            Offset = offset;
-            Array.Copy(data, 0, _blob, 0, _metadata.ByteLength);
+            Array.Copy(data, offset, _blob, Offset, _metadata.ByteLength);
         }
         public object GetFieldValue(string fieldName)
         {

@@ -121,7 +121,13 @@ namespace Pridanor.Receiver.Secure
                 {
                     // if our port is empty port still, then we should wait next port connection from OS
                     Disconnect();
-                    this.DoConnect(portName, DefaultTimeout, baudRate, reportSwapProgress, true);
+                    try
+                    {
+                        this.DoConnect(portName, DefaultTimeout, baudRate, reportSwapProgress, true);
+                    }
+                    catch (PridanorException)
+                    {
+                    }
                 }
 
                 if (swapStatus >= 100) break;

@@ -260,7 +260,7 @@ namespace Pridanor.Receiver.Secure.Schema
 						case TreatAs.MacAddress:
 							return ReceiverApiHelpers.ConvertMacAddressToByteArray(managedValue.ToString());
 						case TreatAs.UInt24:
-							return ReceiverApiHelpers.ConvertInt32ToInt24ByteArray((int)managedValue);
+							return ReceiverApiHelpers.ConvertInt32ToInt24ByteArray(Convert.ToInt32(managedValue));
 						case TreatAs.Version:
 							return ReceiverApiHelpers.ConvertVersionToByteArray((Version)managedValue);
 						case TreatAs.TimeSpan:
