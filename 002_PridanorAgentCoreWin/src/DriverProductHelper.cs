@@ -125,6 +125,7 @@ namespace Pridanor.Agent.Core.Win
                 {
                     Id = id,
                     Name = name,
+                    Version = (string) productItemKey.GetValue("DisplayVersion"),
                     UninstallString = uninstallString,
                     UninstallRegistryKey = productItemKey.ToString()
                 };

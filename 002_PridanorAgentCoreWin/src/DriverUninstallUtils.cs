@@ -26,10 +26,10 @@ namespace Pridanor.Agent.Core.Win
 
             if (!uninstallString.IsNullOrWhiteSpace())
             {
-                var spacePosition = uninstallString.IndexOf(' ');
+                var spacePosition = uninstallString.StartsWith("\"") ? uninstallString.IndexOf("\" ", 1) + 1 : uninstallString.IndexOf(' ');
                 if (spacePosition > 0)
                 {
-                    command = uninstallString.Substring(0, spacePosition);
+                    command = uninstallString.Substring(0, spacePosition).Trim('"');
                     arguments = uninstallString.Substring(spacePosition + 1);
                 }
             }

@@ -47,7 +47,7 @@ namespace Pridanor.Agent.Core.Firmware.Update
                 {
                     SpecialInfoAreaFirstPageIndex = 1752;
                     ProcessorErrorPageIndex = 1752;
-                    ReservedPageIndex = 1273;
+                    ReservedPageIndex = 1753;
                     FirmWareParameterPageIndex = 1754;
                     PcUpdateStatePageIndex0 = 1755;
                     PcUpdateStatePageIndex1 = 1756;

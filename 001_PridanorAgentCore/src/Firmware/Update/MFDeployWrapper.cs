@@ -721,6 +721,12 @@ namespace Pridanor.Agent.Core.Firmware.Update
                 return;
             }
 
+            if (m_engine != null)
+            {
+                m_engine.Dispose();
+                m_engine = null;
+            }
+
             if (m_device != null)
             {
                 m_device.Dispose();
